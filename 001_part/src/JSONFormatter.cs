@@ -1,0 +1,87 @@
+using System.Text;
+
+/// <summary>
+/// Re-indents JSON text with four spaces per level; whitespace outside strings is dropped and
+/// whitespace inside strings is kept.
+/// </summary>
+public static class JSONFormatter
+{
+	public static string format(string json)
+	{
+		int num = 0;
+		bool flag = false;
+		StringBuilder stringBuilder = new StringBuilder();
+		for (int i = 0; i < json.Length; i++) {
+			char c = json [i];
+			switch (c) {
+			case '[':
+			case '{':
+				if (!flag) {
+					stringBuilder.Append(c + "\n" + "    ".Repeat(num + 1));
+					num++;
+				} else {
+					stringBuilder.Append(c);
+				}
+				break;
+			case ']':
+			case '}':
+				if (!flag) {
+					num--;
+					stringBuilder.Append("\n" + "    ".Repeat(num) + c);
+				} else {
+					stringBuilder.Append(c);
+				}
+				break;
+			case ',':
+				if (!flag) {
+					stringBuilder.Append(",\n" + "    ".Repeat(num));
+				} else {
+					stringBuilder.Append(c);
+				}
+				break;
+			case ':':
+				if (!flag) {
+					stringBuilder.Append(": ");
+				} else {
+					stringBuilder.Append(c);
+				}
+				break;
+			case ' ':
+			case '\t':
+			case '\n':
+				if (flag) {
+					stringBuilder.Append(c);
+				}
+				break;
+			// A quote only toggles the in-string flag when the character before it is not a
+			// backslash. A quote at index 0 never toggles the flag.
+			case '"':
+				if (i > 0 && json [i - 1] != '\\') {
+					flag = !flag;
+				}
+				stringBuilder.Append(c);
+				break;
+			default:
+				stringBuilder.Append(c);
+				break;
+			}
+		}
+		return stringBuilder.ToString();
+	}
+
+	/// <summary>
+	/// An empty or null str is returned unchanged. A count of zero or less gives an empty string,
+	/// because the loop does not run.
+	/// </summary>
+	public static string Repeat(this string str, int count)
+	{
+		if (string.IsNullOrEmpty(str)) {
+			return str;
+		}
+		StringBuilder stringBuilder = new StringBuilder(str.Length * count);
+		for (int i = 0; i < count; i++) {
+			stringBuilder.Append(str);
+		}
+		return stringBuilder.ToString();
+	}
+}
