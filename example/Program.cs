@@ -1,0 +1,186 @@
+// The start: does Unity's part and no more. It loads the game scene (Scene.json; with --automation the
+// QA automation scene), runs frames and passes on the commands it reads, one a line, from standard
+// input: show, tap PATH, drag PATH PATH, touch X Y, key NAME, wait SECONDS, pause, resume, quit.
+// The screen goes to standard output, the game's own log to standard error.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+public static class Program
+{
+	public static int Main(string[] args)
+	{
+		string folder = AppContext.BaseDirectory;
+		register_scene(0, Path.Combine(folder, "AutomationScene.json"));
+		register_scene(1, Path.Combine(folder, "Scene.json"));
+		PlayerLoop.load_level(Array.IndexOf(args, "--automation") >= 0 ? 0 : 1);
+		PlayerLoop.run_frame();
+
+		string line;
+		while (PlayerLoop.IsRunning && (line = Console.In.ReadLine()) != null)
+		{
+			line = line.Trim();
+			if (line.Length > 0)
+			{
+				run_command(line);
+			}
+		}
+		PlayerLoop.quit();
+		return 0;
+	}
+
+	private static void register_scene(int index, string path)
+	{
+		if (File.Exists(path))
+		{
+			PlayerLoop.register_scene(index, path);
+		}
+	}
+
+	private static void run_command(string line)
+	{
+		int space = line.IndexOf(' ');
+		string command = space < 0 ? line : line.Substring(0, space);
+		string argument = space < 0 ? "" : line.Substring(space + 1).Trim();
+		switch (command)
+		{
+			case "show":
+				show();
+				return;
+			case "tap":
+				tap(argument);
+				break;
+			case "drag":
+				drag(argument);
+				break;
+			case "touch":
+				string[] point = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+				Input.feed_touch(new Vector2(float.Parse(point[0], CultureInfo.InvariantCulture), float.Parse(point[1], CultureInfo.InvariantCulture)));
+				PlayerLoop.run_frame();
+				break;
+			case "key":
+				Input.feed_key((KeyCode)Enum.Parse(typeof(KeyCode), argument));
+				break;
+			case "wait":
+				PlayerLoop.run_seconds(float.Parse(argument, CultureInfo.InvariantCulture));
+				return;
+			case "pause":
+				PlayerLoop.pause();
+				return;
+			case "resume":
+				PlayerLoop.resume();
+				break;
+			case "quit":
+				PlayerLoop.quit();
+				return;
+			default:
+				Console.Error.WriteLine("unknown command: " + line);
+				return;
+		}
+		PlayerLoop.run_frame();
+	}
+
+	private static GameObject find(string path)
+	{
+		GameObject found = GameObject.Find(path);
+		if (found == null)
+		{
+			Console.Error.WriteLine("nothing on screen at " + path);
+		}
+		return found;
+	}
+
+	/// <summary>
+	/// A tap as the UI camera reports it: press, release, click.
+	/// </summary>
+	private static void tap(string path)
+	{
+		GameObject target = find(path);
+		if (target != null)
+		{
+			target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+			target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+		}
+	}
+
+	/// <summary>
+	/// Press on the first object, drag, drop on the second, release. The two paths are split where
+	/// both name an object on screen.
+	/// </summary>
+	private static void drag(string argument)
+	{
+		int split = argument.IndexOf(' ');
+		while (split > 0 && (GameObject.Find(argument.Substring(0, split)) == null || GameObject.Find(argument.Substring(split + 1)) == null))
+		{
+			split = argument.IndexOf(' ', split + 1);
+		}
+		if (split < 0)
+		{
+			Console.Error.WriteLine("drag needs two objects on screen: " + argument);
+			return;
+		}
+		GameObject source = GameObject.Find(argument.Substring(0, split));
+		GameObject target = GameObject.Find(argument.Substring(split + 1));
+		source.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
+		source.SendMessage("OnDrag", Vector2.zero, SendMessageOptions.DontRequireReceiver);
+		target.SendMessage("OnDrop", source, SendMessageOptions.DontRequireReceiver);
+		source.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+	}
+
+	/// <summary>
+	/// Prints every active object with its path, the text and sprite its widgets show, and [tap] where
+	/// an enabled collider takes taps.
+	/// </summary>
+	private static void show()
+	{
+		Console.Out.WriteLine("-- screen at " + Time.time.ToString("0.0", CultureInfo.InvariantCulture) + " s --");
+		foreach (Object found in Object.FindObjectsOfType(typeof(Transform)))
+		{
+			Transform transform = (Transform)found;
+			if (transform.parent == null)
+			{
+				show(transform, transform.name);
+			}
+		}
+		Console.Out.Flush();
+	}
+
+	private static void show(Transform transform, string path)
+	{
+		if (!transform.gameObject.activeInHierarchy)
+		{
+			return;
+		}
+		List<string> details = new List<string>();
+		bool tappable = false;
+		foreach (Component component in transform.GetComponents<Component>())
+		{
+			tappable |= component is Collider && ((Collider)component).enabled;
+			add_detail(details, component, "text", "\"{0}\"");
+			add_detail(details, component, "spriteName", "sprite={0}");
+		}
+		Console.Out.WriteLine(path + (details.Count > 0 ? "  " + string.Join("  ", details) : "") + (tappable ? "  [tap]" : ""));
+		foreach (Transform child in transform)
+		{
+			show(child, path + "/" + child.name);
+		}
+	}
+
+	private static void add_detail(List<string> details, Component component, string property_name, string format)
+	{
+		PropertyInfo property = component.GetType().GetProperty(property_name, BindingFlags.Instance | BindingFlags.Public);
+		if (property != null && property.PropertyType == typeof(string) && !(component is Behaviour && !((Behaviour)component).enabled))
+		{
+			string value = (string)property.GetValue(component);
+			if (!string.IsNullOrEmpty(value))
+			{
+				details.Add(string.Format(format, value.Replace("\n", "\\n")));
+			}
+		}
+	}
+}
