@@ -7,6 +7,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
@@ -29,6 +30,8 @@ namespace UnityEngine
 		private static readonly List<KeyValuePair<Object, double>> s_destroy_queue = new List<KeyValuePair<Object, double>>();
 		private static readonly Dictionary<int, string> s_scene_files = new Dictionary<int, string>();
 		private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+		private static readonly List<Action> s_posted = new List<Action>();
+		private static readonly List<Task> s_in_flight = new List<Task>();
 		private static int s_pending_level = -1;
 		private static int s_loaded_level = -1;
 		private static bool s_quit_requested;
@@ -79,6 +82,8 @@ namespace UnityEngine
 			Time.s_delta_time = Time.FRAME_SECONDS * Time.timeScale;
 			Time.s_time += Time.s_delta_time;
 			Input.begin_frame();
+			wait_in_flight();
+			run_posted();
 
 			run_starts();
 			if (Time.timeScale > 0.0f)
@@ -162,6 +167,10 @@ namespace UnityEngine
 			s_coroutines.Clear();
 			s_invokes.Clear();
 			s_destroy_queue.Clear();
+			lock (s_posted)
+			{
+				s_posted.Clear();
+			}
 			s_pending_level = -1;
 			s_loaded_level = -1;
 			s_quit_requested = false;
@@ -173,6 +182,72 @@ namespace UnityEngine
 			Input.clear();
 			PlayerPrefs.forget();
 			Resources.forget();
+		}
+
+		/// <summary>
+		/// Runs the action on the main thread at the start of the next frame, as a plugin's message to
+		/// Unity arrives; any thread may post.
+		/// </summary>
+		internal static void post(Action action)
+		{
+			lock (s_posted)
+			{
+				s_posted.Add(action);
+			}
+		}
+
+		/// <summary>
+		/// Work a stand-in started off the main thread (HTTP); the next frame waits for it, so a request
+		/// made in one frame has its answer by the next, as on a very fast network.
+		/// </summary>
+		internal static void track(Task task)
+		{
+			lock (s_in_flight)
+			{
+				s_in_flight.Add(task);
+			}
+		}
+
+		private static void wait_in_flight()
+		{
+			Task[] tasks;
+			lock (s_in_flight)
+			{
+				tasks = s_in_flight.ToArray();
+				s_in_flight.Clear();
+			}
+			try
+			{
+				if (tasks.Length > 0 && !Task.WaitAll(tasks, 20000))
+				{
+					Debug.LogWarning("PlayerLoop: work started off the main thread is still running after 20 s");
+				}
+			}
+			catch (AggregateException exception)
+			{
+				Debug.LogException(exception.InnerException);
+			}
+		}
+
+		private static void run_posted()
+		{
+			Action[] actions;
+			lock (s_posted)
+			{
+				actions = s_posted.ToArray();
+				s_posted.Clear();
+			}
+			foreach (Action action in actions)
+			{
+				try
+				{
+					action();
+				}
+				catch (Exception exception)
+				{
+					Debug.LogException(exception);
+				}
+			}
 		}
 
 		internal static List<GameObject> live_objects() { return s_objects; }
