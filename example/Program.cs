@@ -1,4 +1,4 @@
-// The start: does Unity's part and no more. It loads the game scene (Scene.json; with --automation the
+// The start: does Unity's part and no more. It starts the server stand-in, loads the game scene (Scene.json; with --automation the
 // QA automation scene), runs frames and passes on the commands it reads, one a line, from standard
 // input: show, tap PATH, drag PATH PATH, touch X Y, key NAME, wait SECONDS, pause, resume, quit.
 // The screen goes to standard output, the game's own log to standard error.
@@ -14,6 +14,7 @@ public static class Program
 {
 	public static int Main(string[] args)
 	{
+		ServerStandIn.start();
 		string folder = AppContext.BaseDirectory;
 		register_scene(0, Path.Combine(folder, "AutomationScene.json"));
 		register_scene(1, Path.Combine(folder, "Scene.json"));
@@ -95,16 +96,14 @@ public static class Program
 	}
 
 	/// <summary>
-	/// A tap as the UI camera reports it: press, release, click.
+	/// A tap through the UI camera: press, release, click.
 	/// </summary>
 	private static void tap(string path)
 	{
 		GameObject target = find(path);
 		if (target != null)
 		{
-			target.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-			target.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
-			target.SendMessage("OnClick", SendMessageOptions.DontRequireReceiver);
+			UICamera.tap(target);
 		}
 	}
 
@@ -124,12 +123,7 @@ public static class Program
 			Console.Error.WriteLine("drag needs two objects on screen: " + argument);
 			return;
 		}
-		GameObject source = GameObject.Find(argument.Substring(0, split));
-		GameObject target = GameObject.Find(argument.Substring(split + 1));
-		source.SendMessage("OnPress", true, SendMessageOptions.DontRequireReceiver);
-		source.SendMessage("OnDrag", Vector2.zero, SendMessageOptions.DontRequireReceiver);
-		target.SendMessage("OnDrop", source, SendMessageOptions.DontRequireReceiver);
-		source.SendMessage("OnPress", false, SendMessageOptions.DontRequireReceiver);
+		UICamera.drag(GameObject.Find(argument.Substring(0, split)), GameObject.Find(argument.Substring(split + 1)));
 	}
 
 	/// <summary>

@@ -21,12 +21,14 @@ internal static class GameStart
 	}
 
 	/// <summary>
-	/// A fresh start in this process: no objects, no PlayerPrefs, time from zero, a new data folder.
+	/// A fresh start in this process: no objects, no PlayerPrefs, time from zero, a new data folder,
+	/// and the server stand-in running.
 	/// </summary>
 	public static string in_process()
 	{
 		string folder = new_data_folder();
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
+		ServerStandIn.start();
 		PlayerLoop.reset();
 		return folder;
 	}

@@ -23,6 +23,7 @@ namespace UnityEngine
 
 		public Camera camera { get { return GetComponent<Camera>(); } }
 		public Collider collider { get { return GetComponent<Collider>(); } }
+		public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
 		public bool CompareTag(string tag) { return m_game_object.CompareTag(tag); }
 

@@ -66,7 +66,22 @@ namespace UnityEngine
 		/// <summary>Ends the player loop at the end of this frame.</summary>
 		public static void Quit() { PlayerLoop.request_quit(); }
 
-		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
+		private static readonly List<string> s_opened_urls = new List<string>();
+
+		/// <summary>Stand-in only: the URLs OpenURL was asked to open, oldest first.</summary>
+		public static List<string> opened_urls { get { return s_opened_urls; } }
+
+		public static void OpenURL(string url)
+		{
+			s_opened_urls.Add(url);
+			Debug.Log("Application.OpenURL: " + url);
+		}
+
+		/// <summary>Writes a blank PNG of the screen's size to persistentDataPath/filename.</summary>
+		public static void CaptureScreenshot(string filename)
+		{
+			File.WriteAllBytes(Path.Combine(persistentDataPath, filename), Png.encode(Screen.width, Screen.height, 3));
+		}
 	}
 
 	public static class Debug
@@ -225,6 +240,10 @@ namespace UnityEngine
 					}
 				}
 				return null;
+			}
+			if (type == typeof(Texture))
+			{
+				type = typeof(Texture2D);
 			}
 			if (type.IsAbstract || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
 			{

@@ -1,0 +1,137 @@
+// Stand-in for the Google Play in-app billing plugin (not the vendor's plugin): billing is supported,
+// the inventory is empty (no prices) and no purchase is ever paid; only a test's pay_next_purchase()
+// makes the next purchase succeed. Answers arrive as the plugin's do: on the main thread, next frame.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GooglePurchase
+{
+	public string productId;
+}
+
+public class GoogleSkuInfo
+{
+	public string productId;
+	public string price;
+}
+
+public static class GoogleIAB
+{
+	private static bool s_pay_next_purchase = false;
+	private static List<string> s_owned = new List<string>();
+
+	/// <summary>
+	/// Stand-in only: the next purchaseProduct is paid (purchaseSucceededEvent) and the product is
+	/// owned until it is consumed.
+	/// </summary>
+	public static void pay_next_purchase() { s_pay_next_purchase = true; }
+
+	public static void init(string public_key)
+	{
+		PlayerLoop.post(GoogleIABManager.billing_supported);
+	}
+
+	public static void queryInventory(string[] skus)
+	{
+		PlayerLoop.post(() => GoogleIABManager.query_inventory_succeeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>()));
+	}
+
+	public static void purchaseProduct(string sku)
+	{
+		if (s_pay_next_purchase)
+		{
+			s_pay_next_purchase = false;
+			s_owned.Add(sku);
+			Debug.Log("GoogleIAB stand-in: purchase of " + sku + " paid");
+			PlayerLoop.post(() => GoogleIABManager.purchase_succeeded(new GooglePurchase { productId = sku }));
+		}
+		else
+		{
+			Debug.Log("GoogleIAB stand-in: purchase of " + sku + " not paid");
+			PlayerLoop.post(() => GoogleIABManager.purchase_failed("Purchase of " + sku + " was not paid"));
+		}
+	}
+
+	public static void consumeProduct(string sku)
+	{
+		if (s_owned.Remove(sku))
+		{
+			PlayerLoop.post(() => GoogleIABManager.consume_succeeded(new GooglePurchase { productId = sku }));
+		}
+		else
+		{
+			PlayerLoop.post(() => GoogleIABManager.consume_failed(sku + " is not owned"));
+		}
+	}
+
+	public static void consumeProducts(string[] skus)
+	{
+		foreach (string sku in skus)
+		{
+			consumeProduct(sku);
+		}
+	}
+}
+
+public static class GoogleIABManager
+{
+	public static event Action billingSupportedEvent;
+	public static event Action<List<GooglePurchase>, List<GoogleSkuInfo>> queryInventorySucceededEvent;
+	public static event Action<GooglePurchase> purchaseSucceededEvent;
+	public static event Action<string> purchaseFailedEvent;
+	public static event Action<GooglePurchase> consumePurchaseSucceededEvent;
+	public static event Action<string> consumePurchaseFailedEvent;
+#pragma warning disable CS0067 // the game listens; billing is always supported and the query never fails here
+	public static event Action<string> billingNotSupportedEvent;
+	public static event Action<string> queryInventoryFailedEvent;
+#pragma warning restore CS0067
+
+	internal static void billing_supported()
+	{
+		if (billingSupportedEvent != null)
+		{
+			billingSupportedEvent();
+		}
+	}
+
+	internal static void query_inventory_succeeded(List<GooglePurchase> purchases, List<GoogleSkuInfo> skus)
+	{
+		if (queryInventorySucceededEvent != null)
+		{
+			queryInventorySucceededEvent(purchases, skus);
+		}
+	}
+
+	internal static void purchase_succeeded(GooglePurchase purchase)
+	{
+		if (purchaseSucceededEvent != null)
+		{
+			purchaseSucceededEvent(purchase);
+		}
+	}
+
+	internal static void purchase_failed(string error)
+	{
+		if (purchaseFailedEvent != null)
+		{
+			purchaseFailedEvent(error);
+		}
+	}
+
+	internal static void consume_succeeded(GooglePurchase purchase)
+	{
+		if (consumePurchaseSucceededEvent != null)
+		{
+			consumePurchaseSucceededEvent(purchase);
+		}
+	}
+
+	internal static void consume_failed(string error)
+	{
+		if (consumePurchaseFailedEvent != null)
+		{
+			consumePurchaseFailedEvent(error);
+		}
+	}
+}
