@@ -120,7 +120,7 @@ public class DownloadManager4Pics : DownloadManager
 				
 				    DateTimeOffset estimated_current_server_time = current_system_time + server_local_delta_time;
 
-				    string advertiser_id = string.IsNullOrEmpty(SystemInfoUtils.advertiser_id) ? "0123456789" : SystemInfoUtils.advertiser_id;
+				    string advertiser_id = string.IsNullOrEmpty(SystemInfoUtils.get_advertiser_id()) ? "0123456789" : SystemInfoUtils.get_advertiser_id();
                     string server_time_string = remote_url + "|" + advertiser_id + "|" + estimated_current_server_time.ToString(SERVER_TIME_FORMAT);
 
 				    UnityHelper.debug_output_function_info_only_debug(server_time_string); 

@@ -46,6 +46,7 @@ public static class ServerStandIn
 			s_listener = new HttpListener();
 			s_listener.Prefixes.Add(s_base_url + "/");
 			s_listener.Start();
+			RenleRiaRoutes.add();
 			Thread thread = new Thread(serve);
 			thread.IsBackground = true;
 			thread.Start();
@@ -91,6 +92,7 @@ public static class ServerStandIn
 		{
 			string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
 			Func<HttpListenerRequest, string, Reply> handler = find(request.Url.AbsolutePath);
+			Console.Error.WriteLine("server stand-in: " + request.HttpMethod + " " + request.Url.AbsolutePath + (handler == null ? " (no route)" : ""));
 			Reply reply = handler == null ? new Reply(404, "not found") : handler(request, body);
 			response.StatusCode = reply.m_status;
 			response.ContentType = reply.m_content_type;

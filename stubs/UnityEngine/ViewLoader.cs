@@ -283,14 +283,27 @@ namespace UnityEngine
 			found = search(name);
 			if (found == null && Assembly.GetEntryAssembly() != null)
 			{
-				foreach (AssemblyName reference in Assembly.GetEntryAssembly().GetReferencedAssemblies())
-				{
-					Assembly.Load(reference);
-				}
+				load_references(Assembly.GetEntryAssembly(), new HashSet<string>());
 				found = search(name);
 			}
 			s_types[name] = found;
 			return found;
+		}
+
+		/// <summary>
+		/// Loads the program's own assemblies (not the framework's) that the host references, directly
+		/// or through another.
+		/// </summary>
+		private static void load_references(Assembly assembly, HashSet<string> seen)
+		{
+			foreach (AssemblyName reference in assembly.GetReferencedAssemblies())
+			{
+				if (reference.Name.StartsWith("System") || reference.Name.StartsWith("Microsoft") || !seen.Add(reference.Name))
+				{
+					continue;
+				}
+				load_references(Assembly.Load(reference), seen);
+			}
 		}
 
 		private static Type search(string name)

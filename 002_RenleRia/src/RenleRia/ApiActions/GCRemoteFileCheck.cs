@@ -7,6 +7,7 @@ using RenleRia.Utility;
 
 namespace RenleRia.ApiActions
 {
+	using File = System.IO.File;
 		public class GCRemoteFileCheck : GCBaseAction
 		{
 				// Missing elements

@@ -78,7 +78,7 @@ namespace RenleRia.Net
 		/// <param name='method'>
 		/// Method.
 		/// </param>
-		public GCHttpCall(string uri, HttpMethods method = HttpMethods.kGET, string thread_name = null) : this(uri, null, method, thread_name) { }
+		public GCHttpCall(string uri, HttpMethods method = HttpMethods.GET, string thread_name = null) : this(uri, null, method, thread_name) { }
 
 		/// <summary>
 		/// Constructor
@@ -92,7 +92,7 @@ namespace RenleRia.Net
 		/// <param name='method'>
 		/// Method.
 		/// </param>
-		public GCHttpCall(string uri, byte[] data, HttpMethods method = HttpMethods.kGET, string thread_name = null) {
+		public GCHttpCall(string uri, byte[] data, HttpMethods method = HttpMethods.GET, string thread_name = null) {
 			// A bad URI leaves Error set and returns before the call is enqueued, so no request is
 			// ever made and no listener is notified.
 			try {

@@ -4,6 +4,7 @@ using System.Text;
 
 namespace RenleRia.Utility
 {
+	using File = System.IO.File;
 	public class FileUtils
 	{
 		// the suffix used for writing new data

@@ -35,7 +35,7 @@ namespace RenleRia.Leaderboards.Internal
 		protected const string BOARD_TYPE_KEY			= "type";
 		protected const string TIMESTAMP_KEY			= "timestamp";
 		
-		protected RenleRia.Leaderboards.User[] m_users;
+		protected User[] m_users;
 		protected RenleRia.Leaderboards.UserScore[] m_scores;
 		
 		protected ScoreAction m_action = ScoreAction.None;
@@ -48,7 +48,7 @@ namespace RenleRia.Leaderboards.Internal
 		{
 		}
 
-		public RenleRia.Leaderboards.User[] Users
+		public User[] Users
 		{
 			get
 			{

@@ -7,7 +7,7 @@ namespace RenleRia.Leaderboards.Internal
     ///
     /// \class User
     /// Encapsulates individual user ids and the local boards of each unique user id.
-    class User
+    public class User
     {
         private const string BOARDS_KEY = "boards";
         private const string USER_KEY = "user";
