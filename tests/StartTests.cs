@@ -1,13 +1,22 @@
+using System.IO;
 using Xunit;
 
 public class StartTests
 {
 	[Fact]
-	public void the_example_runs_frames_shows_the_screen_and_quits()
+	public void the_start_loads_the_save_counts_the_run_and_creates_the_packaged_groups()
 	{
-		GameStart.Run run = GameStart.example(GameStart.new_data_folder(), "show", "wait 1", "quit");
-		Assert.Equal(0, run.ExitCode);
-		Assert.Contains("-- screen at ", run.Screen);
-		Assert.DoesNotContain("Exception", run.Log);
+		string folder = GameStart.new_data_folder();
+		GameStart.Run first = GameStart.example(folder, "show", "wait 1", "quit");
+		Assert.Equal(0, first.ExitCode);
+		Assert.Contains("PuzzleGroupManager/PuzzleGroup01", first.Screen);
+		Assert.Contains("PuzzleGroupManager/PuzzleGroup45", first.Screen);
+		Assert.DoesNotContain("PuzzleGroup46", first.Screen);
+		Assert.Contains("Metrics: initialized, first run: True", first.Log);
+		Assert.True(File.Exists(Path.Combine(folder, "MovieSave_C.sav")));
+
+		GameStart.Run second = GameStart.example(folder, "quit");
+		Assert.Equal(0, second.ExitCode);
+		Assert.Contains("Metrics: initialized, first run: False", second.Log);
 	}
 }

@@ -670,7 +670,7 @@ public class AutomationSetup : MonoBehaviour
     /// <summary>
     /// A call made while a keyboard is already open is ignored and its listener is not added.
     /// </summary>
-    public static void open_keyboard(System.Action<string> keyboard_listener, string text, TouchScreenKeyboardType type, bool auto_correct = false, bool multiline = false, bool secure = false, bool alert = false, string placeholder = null)
+    public static void open_keyboard(System.Action<string> keyboard_listener, string text, TouchScreenKeyboardType type = TouchScreenKeyboardType.Default, bool auto_correct = false, bool multiline = false, bool secure = false, bool alert = false, string placeholder = null)
     {
         if (s_keyboard_input == null)
         {

@@ -123,7 +123,7 @@ public class DebugMenu : MonoBehaviour
     {
         // Main Menu
         FunctionMenu main_menu = new FunctionMenu(FunctionMenu.MAIN_MENU);
-        if (PuzzleMain.CurrentGame == PuzzleMain.Game.EliteEagle)
+        if (PuzzleMain.CurrentGame == PuzzleMain.CurrentGameType.EliteEagle)
         {
             main_menu.insert_into_menu("SERVER !--", server_menu);
         }
@@ -135,7 +135,7 @@ public class DebugMenu : MonoBehaviour
         main_menu.insert_into_menu("Begin sale", () => begin_sale());
         main_menu.insert_into_menu("Show Ad IAP", () => show_ad_remover_iap());
         main_menu.insert_into_menu("Show Wait IAP", () => show_wait_remover_iap());
-        if (PuzzleMain.CurrentGame == PuzzleMain.Game.EliteEagle)
+        if (PuzzleMain.CurrentGame == PuzzleMain.CurrentGameType.EliteEagle)
         {
             main_menu.insert_into_menu("Show Buy Themes IAP", () => show_buy_themes_iap());
             main_menu.insert_into_menu("Show New Buyer IAP", () => show_new_buyer_iap());

@@ -158,7 +158,7 @@ public class GameUIManager : MonoBehaviour {
     /// Parents the object under the screens root; core screens fill their fixed slot and replace
     /// any earlier one, sub screens are appended, and None is only parented.
     /// </summary>
-    public void register_display_object(GameObject display_object, PanelScreenTypes screen_type, bool set_inactive) {
+    public void register_display_object(GameObject display_object, PanelScreenTypes screen_type = PanelScreenTypes.None, bool set_inactive = false) {
         if(display_object != null) {
             UnityHelper.add_child_to_parent(display_object, m_screens_root);
             if(screen_type == PanelScreenTypes.PuzzleScreen || screen_type == PanelScreenTypes.MainScreen) {

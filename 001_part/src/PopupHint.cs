@@ -89,6 +89,10 @@ public class PopupHint : PopupTimed {
 		dismiss_if_not_already_dismissed_and_perform_cleanup(true);
 	}
 
+	private void desired_action_not_performed_before_completing_puzzle_or_quitting() {
+		desired_action_not_performed_before_completing_puzzle_or_quitting(null);
+	}
+
 	private void desired_action_not_performed_before_completing_puzzle_or_quitting(PuzzleGroup unused = null) {
 		dismiss_if_not_already_dismissed_and_perform_cleanup(false);
 	}

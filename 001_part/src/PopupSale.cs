@@ -39,7 +39,7 @@ public class PopupSale : PopupBase {
 		m_price_label.text = price_string + "!";
 			
 		// Fill in amount of coins getting
-		var consumable_info = m_sale_offer.consumable_info;
+		var consumable_info = m_sale_offer.get_consumable_info();
 		int amount = 8888;
 		// When there is no "Coins" entry, TryGetValue sets amount to 0, so the 8888 above is never
 		// displayed.

@@ -104,7 +104,7 @@ public class PopupSpecialIAP : PopupBase {
 			int times_ad_shown = PlayerPrefs.GetInt(TIMES_AD_POPUP_SHOWN, 0);;
 
 			// New buyer is only available at game start so we need to prioritize it.
-			if (PuzzleMain.CurrentGame == PuzzleMain.Game.Songz && 
+			if (PuzzleMain.CurrentGame == PuzzleMain.CurrentGameType.Songz && 
 				(PlayerPrefs.GetInt(TIMES_NEW_BUYER_SHOWN, 0) < MAX_TIME_TO_SHOW_POPUP) &&
 				PuzzleMain.NewBuyerIAPAvailable) {
 				// While the new-buyer offer is still eligible, no other offer is checked; at any
@@ -129,13 +129,13 @@ public class PopupSpecialIAP : PopupBase {
 					s_iap_offer = PurchaseUX.retrieve_correct_case_wait_iap();
 					
 					return is_time_to_show();
-				} else if (PuzzleMain.CurrentGame == PuzzleMain.Game.Songz && 
+				} else if (PuzzleMain.CurrentGame == PuzzleMain.CurrentGameType.Songz && 
 					(PlayerPrefs.GetInt(TIMES_BUY_THEMES_SHOWN, 0) < MAX_TIME_TO_SHOW_POPUP) && 
 					!ThemeManager.are_all_themes_purchased() &&
 					placement == PopupPlacement.GameStart) {		
 					s_iap_offer = IAPIDs.IAPBuyAllThemes;
 					return is_time_to_show();
-				} else if (PuzzleMain.CurrentGame == PuzzleMain.Game.Songz && 
+				} else if (PuzzleMain.CurrentGame == PuzzleMain.CurrentGameType.Songz && 
 					(PlayerPrefs.GetInt(TIMES_UNLOCK_SETLISTS_SHOWN, 0) < MAX_TIME_TO_SHOW_POPUP) && 
 					!IAPOfferUnlockPremiumSetlists.HasPurchased &&
 					placement == PopupPlacement.GameStart) {

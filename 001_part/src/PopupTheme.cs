@@ -115,8 +115,8 @@ public class PopupTheme : PopupBase {
 	
 			bool can_spend = PowerManager.Instance.can_spend_currency_amount(m_theme_ref.Price);
 			
-			m_confirm_button.SetActive((state == Theme.State.UNLOCKED_NOT_PURCHASED) && can_spend == CONSTANT_TRUE);
-			m_coins_button.SetActive((state == Theme.State.UNLOCKED_NOT_PURCHASED) && can_spend == false);
+			m_confirm_button.SetActive((state == Theme.State.Buyable) && can_spend == CONSTANT_TRUE);
+			m_coins_button.SetActive((state == Theme.State.Buyable) && can_spend == false);
 			m_locked_button.SetActive(false);
 
 			// The IAP purchase button is only active when the user cannot afford a purchase and

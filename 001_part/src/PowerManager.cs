@@ -155,7 +155,7 @@ public class PowerManager : MonoBehaviour {
 	/// No change is made while infinite coins are on, so the saved balance is never int.MaxValue
 	/// from this path.
 	/// </summary>
-	public void change_currency_amount(int delta, bool use_delay, bool update_display_immediately) {
+	public void change_currency_amount(int delta, bool use_delay = false, bool update_display_immediately = false) {
 		if(InfiniteCoinsEnabled)
 			return;
 

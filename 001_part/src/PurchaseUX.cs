@@ -191,7 +191,7 @@ public class PurchaseUX : MonoBehaviour
 				}
 			}
 
-			Dictionary<string, int> amounts = offer.consumable_info;
+			Dictionary<string, int> amounts = offer.get_consumable_info();
 			int coins_bought;
 			// Buttons whose offer has no coin count are not refreshed here.
 			if (amounts.TryGetValue("Coins", out coins_bought))

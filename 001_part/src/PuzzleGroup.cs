@@ -439,7 +439,7 @@ public class PuzzleGroup : MonoBehaviour
 		CurrentPuzzle.puzzle_complete();
 	}
 
-	public bool go_to_next_puzzle(bool completed) 
+	public bool go_to_next_puzzle(bool completed = true) 
 	{ 
 		if (IsPuzzleGroupComplete)
 		{

@@ -32,7 +32,11 @@ public class PuzzleMain : MonoBehaviour
 	{
 		None = -1,
 		Songz = 0,
-		Moviez = 1
+		Moviez = 1,
+		// The maker's other games, named by code shared with them; never this game.
+		EliteEagle,
+		CrackingTheCase,
+		PUZZLE
 	}
 	private static CurrentGameType s_current_game = CurrentGameType.None;
 
@@ -354,6 +358,11 @@ public class PuzzleMain : MonoBehaviour
     void OnDestroy()
     {
         CodeProfiler.output_results();
+    }
+
+    private void save_instance_data()
+    {
+        save_instance_data(false);
     }
 
     private void save_instance_data(bool new_session = false)

@@ -1030,7 +1030,7 @@ public class SolutionUIManager : MonoBehaviour
     }
 
     private void open_shop_button() {
-        GameUIManager.Instance.open_shop( ThemeManager.is_theme_available() ? ShopScreen.ShopPage.Themes : ShopScreen.ShopPage.PowerUps );
+        GameUIManager.Instance.open_shop( ThemeManager.is_theme_available() ? ShopScreen.ShopPage.Themes : ShopScreen.ShopPage.Coins );
     }
 
     private void fetch_ads() {

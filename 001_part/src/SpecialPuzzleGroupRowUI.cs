@@ -207,12 +207,12 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 	private void special_puzzle_group_completed_and_popup_dismissed_listener()
 	{
 		//Make sure we should actually show the puzzle group completed banners.
-		if (PuzzleMain.CurrentGame == PuzzleMain.GameType.PUZZLE)
+		if (PuzzleMain.CurrentGame == PuzzleMain.CurrentGameType.PUZZLE)
 		{
 			// Banners show only once no puzzle groups remain before platinum.
 			if (PuzzleGroupManager.PuzzleGroupsUntilPlatinum <= 0)
 			{
-				if (PuzzleMain.CurrentGame == PuzzleMain.GameType.PUZZLE)
+				if (PuzzleMain.CurrentGame == PuzzleMain.CurrentGameType.PUZZLE)
 				{
 					for (int i = 0; i < m_special_pages.Length; ++i)
 					{

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-public class TimeHelper
+public static class TimeHelper
 {
 	/// <summary>
 	/// A DateTime.ToBinary value split into two 32-bit halves, so it fits in int fields.
@@ -154,7 +154,7 @@ public class TimeHelper
 	}
 
 
-	public static string format_time_without_hours(float in_seconds)
+	public static string format_time_without_hours(this float in_seconds)
 	{
 		return format_time_without_hours(Mathf.RoundToInt(in_seconds));
 	}

@@ -59,6 +59,11 @@ public class UILockedTimer : MonoBehaviour
 		}
 	}
 
+	private void update_timers()
+	{
+		update_timers(false);
+	}
+
 	private void update_timers( bool new_session = false )
 	{
 		// Forces a refresh on the next Update after resume or a return to the main menu.

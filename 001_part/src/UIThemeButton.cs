@@ -31,7 +31,7 @@ public class UIThemeButton : UIActionButtonWithInt
         get
         {
             // Null theme reports COMING_SOON; otherwise get_state is cast to State.
-            return (m_theme_ref == null) ? Theme.State.COMING_SOON : (Theme.State)m_theme_ref.get_state();
+            return (m_theme_ref == null) ? Theme.State.ComingSoon : (Theme.State)m_theme_ref.get_state();
         }
     }
 

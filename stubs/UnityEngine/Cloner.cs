@@ -71,7 +71,7 @@ namespace UnityEngine
 				foreach (FieldInfo field in current.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
 				{
 					bool marked = field.IsPublic || field.IsDefined(typeof(SerializeField), true);
-					if (marked && !field.IsInitOnly && (field.Attributes & FieldAttributes.NotSerialized) == 0 && is_serializable(field.FieldType))
+					if (marked && !field.IsInitOnly && !field.IsDefined(typeof(NonSerializedAttribute), false) && is_serializable(field.FieldType))
 					{
 						yield return field;
 					}

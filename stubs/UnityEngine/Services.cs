@@ -186,7 +186,33 @@ namespace UnityEngine
 
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(Type type) { return (ScriptableObject)Activator.CreateInstance(type, true); }
+		/// <summary>Awake and OnEnable run as the instance is made, as in Unity.</summary>
+		public static ScriptableObject CreateInstance(Type type)
+		{
+			ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
+			instance.enable();
+			return instance;
+		}
+
+		/// <summary>Awake and OnEnable, also for one loaded with its fields set.</summary>
+		internal void enable()
+		{
+			foreach (string message in new[] { "Awake", "OnEnable" })
+			{
+				System.Reflection.MethodInfo method = PlayerLoop.find_method(GetType(), message);
+				if (method != null && method.GetParameters().Length == 0)
+				{
+					try
+					{
+						method.Invoke(this, null);
+					}
+					catch (System.Reflection.TargetInvocationException exception)
+					{
+						Debug.LogException(exception.InnerException);
+					}
+				}
+			}
+		}
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
 	}
 

@@ -224,8 +224,12 @@ namespace UnityEngine
 				{
 					concrete = resolve_type(type_name.GetString()) ?? type;
 				}
-				object nested = typeof(ScriptableObject).IsAssignableFrom(concrete) ? ScriptableObject.CreateInstance(concrete) : Activator.CreateInstance(concrete, true);
+				object nested = Activator.CreateInstance(concrete, true);
 				set_fields(nested, value, build);
+				if (nested is ScriptableObject)
+				{
+					((ScriptableObject)nested).enable();
+				}
 				return nested;
 			}
 			Debug.LogError(build.m_file + ": cannot read " + value.GetRawText() + " as " + type.Name);

@@ -1,0 +1,7 @@
+// The state of a purchase: Ongoing until the store answers, then Successful or Failed.
+public enum TransactionResult
+{
+	Ongoing,
+	Successful,
+	Failed
+}
