@@ -87,12 +87,73 @@ public static class Program
 
 	private static GameObject find(string path)
 	{
-		GameObject found = GameObject.Find(path);
+		GameObject found = resolve(path);
 		if (found == null)
 		{
 			Console.Error.WriteLine("nothing on screen at " + path);
 		}
 		return found;
+	}
+
+	/// <summary>
+	/// An active object by its path as show prints it: names from a root joined by '/', where a name
+	/// that several active siblings share carries its place among them, as in "LetterButton(Clone)[3]".
+	/// </summary>
+	private static GameObject resolve(string path)
+	{
+		string[] names = path.Split('/');
+		foreach (Object found in Object.FindObjectsOfType(typeof(Transform)))
+		{
+			Transform current = (Transform)found;
+			if (current.parent != null || shown_name(current) != names[0])
+			{
+				continue;
+			}
+			for (int i = 1; i < names.Length && current != null; i++)
+			{
+				Transform next = null;
+				foreach (Transform child in current)
+				{
+					if (child.gameObject.activeInHierarchy && shown_name(child) == names[i])
+					{
+						next = child;
+						break;
+					}
+				}
+				current = next;
+			}
+			if (current != null)
+			{
+				return current.gameObject;
+			}
+		}
+		return null;
+	}
+
+	/// <summary>
+	/// The object's name, with its place among the active siblings of that name when it shares it.
+	/// </summary>
+	private static string shown_name(Transform transform)
+	{
+		if (transform.parent == null)
+		{
+			return transform.name;
+		}
+		int place = 0;
+		int count = 0;
+		foreach (Transform sibling in transform.parent)
+		{
+			if (sibling.name != transform.name || !sibling.gameObject.activeInHierarchy)
+			{
+				continue;
+			}
+			if (sibling == transform)
+			{
+				place = count;
+			}
+			count++;
+		}
+		return count > 1 ? transform.name + "[" + place + "]" : transform.name;
 	}
 
 	/// <summary>
@@ -114,7 +175,7 @@ public static class Program
 	private static void drag(string argument)
 	{
 		int split = argument.IndexOf(' ');
-		while (split > 0 && (GameObject.Find(argument.Substring(0, split)) == null || GameObject.Find(argument.Substring(split + 1)) == null))
+		while (split > 0 && (resolve(argument.Substring(0, split)) == null || resolve(argument.Substring(split + 1)) == null))
 		{
 			split = argument.IndexOf(' ', split + 1);
 		}
@@ -123,12 +184,13 @@ public static class Program
 			Console.Error.WriteLine("drag needs two objects on screen: " + argument);
 			return;
 		}
-		UICamera.drag(GameObject.Find(argument.Substring(0, split)), GameObject.Find(argument.Substring(split + 1)));
+		UICamera.drag(resolve(argument.Substring(0, split)), resolve(argument.Substring(split + 1)));
 	}
 
 	/// <summary>
-	/// Prints every active object with its path, the text and sprite its widgets show, and [tap] where
-	/// an enabled collider takes taps.
+	/// Prints the screen: every active object that shows a widget or takes taps, with its path, the
+	/// text and sprite its widgets show, the texture a picture shows, and [tap] where an enabled
+	/// collider takes taps.
 	/// </summary>
 	private static void show()
 	{
@@ -141,6 +203,7 @@ public static class Program
 				show(transform, transform.name);
 			}
 		}
+		Console.Out.WriteLine("-- end of screen --");
 		Console.Out.Flush();
 	}
 
@@ -152,16 +215,28 @@ public static class Program
 		}
 		List<string> details = new List<string>();
 		bool tappable = false;
+		bool visible = false;
 		foreach (Component component in transform.GetComponents<Component>())
 		{
 			tappable |= component is Collider && ((Collider)component).enabled;
-			add_detail(details, component, "text", "\"{0}\"");
-			add_detail(details, component, "spriteName", "sprite={0}");
+			if (component is UIWidget && ((UIWidget)component).enabled)
+			{
+				visible = true;
+				add_detail(details, component, "text", "\"{0}\"");
+				add_detail(details, component, "spriteName", "sprite={0}");
+				if (component is UITexture && ((UITexture)component).mainTexture != null)
+				{
+					details.Add("texture=" + ((UITexture)component).mainTexture.name);
+				}
+			}
 		}
-		Console.Out.WriteLine(path + (details.Count > 0 ? "  " + string.Join("  ", details) : "") + (tappable ? "  [tap]" : ""));
+		if (visible || tappable)
+		{
+			Console.Out.WriteLine(path + (details.Count > 0 ? "  " + string.Join("  ", details) : "") + (tappable ? "  [tap]" : ""));
+		}
 		foreach (Transform child in transform)
 		{
-			show(child, path + "/" + child.name);
+			show(child, path + "/" + shown_name(child));
 		}
 	}
 

@@ -1,6 +1,13 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
 
@@ -20,9 +27,38 @@ internal static class GameStart
 		return folder;
 	}
 
+	private static readonly List<KeyValuePair<FieldInfo, object>> s_initial_statics = new List<KeyValuePair<FieldInfo, object>>();
+
 	/// <summary>
-	/// A fresh start in this process: no objects, no PlayerPrefs, time from zero, a new data folder,
-	/// and the server stand-in running.
+	/// Before any test runs, the static fields of the game and of the stand-ins are read once, which
+	/// runs their initializers, and copies of the initial values are kept.
+	/// </summary>
+	[ModuleInitializer]
+	internal static void keep_initial_statics()
+	{
+		foreach (Assembly assembly in new[] { typeof(PuzzleMain).Assembly, typeof(PlayerLoop).Assembly })
+		{
+			foreach (Type type in assembly.GetTypes())
+			{
+				if (type.ContainsGenericParameters)
+				{
+					continue;
+				}
+				foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (!field.IsLiteral)
+					{
+						s_initial_statics.Add(new KeyValuePair<FieldInfo, object>(field, copy(field.GetValue(null))));
+					}
+				}
+			}
+		}
+	}
+
+	/// <summary>
+	/// A fresh start in this process: no objects, every static of the game and the stand-ins back to
+	/// its initial value (a readonly one keeps its object, with the initial contents), no PlayerPrefs,
+	/// time from zero, a new data folder, and the server stand-in running.
 	/// </summary>
 	public static string in_process()
 	{
@@ -30,7 +66,169 @@ internal static class GameStart
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
 		ServerStandIn.start();
 		PlayerLoop.reset();
+		foreach (KeyValuePair<FieldInfo, object> initial in s_initial_statics)
+		{
+			FieldInfo field = initial.Key;
+			object value = copy(initial.Value);
+			if (!field.IsInitOnly)
+			{
+				field.SetValue(null, value);
+			}
+			else if (value != null && !field.FieldType.IsValueType && !(value is string))
+			{
+				object live = field.GetValue(null);
+				if (live is Array)
+				{
+					Array.Copy((Array)value, (Array)live, ((Array)live).Length);
+					continue;
+				}
+				for (Type type = live.GetType(); type != null; type = type.BaseType)
+				{
+					foreach (FieldInfo member in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+					{
+						member.SetValue(live, member.GetValue(value));
+					}
+				}
+			}
+		}
 		return folder;
+	}
+
+	/// <summary>
+	/// Starts the game scene in this process after a fresh start, and runs its first frame.
+	/// </summary>
+	public static string in_process_game()
+	{
+		string folder = in_process();
+		PlayerLoop.register_scene(1, Path.Combine(AppContext.BaseDirectory, "Scene.json"));
+		PlayerLoop.load_level(1);
+		PlayerLoop.run_frame();
+		return folder;
+	}
+
+	/// <summary>
+	/// A copy the game cannot change: collections are copied one level deep, other objects field by
+	/// field; values, strings, delegates and engine objects are kept as they are.
+	/// </summary>
+	private static object copy(object value)
+	{
+		if (value == null || value is string || value is Delegate || value is UnityEngine.Object || value.GetType().IsValueType)
+		{
+			return value;
+		}
+		if (value is Array)
+		{
+			return ((Array)value).Clone();
+		}
+		Type type = value.GetType();
+		if (value is IDictionary && type.GetConstructor(Type.EmptyTypes) != null)
+		{
+			IDictionary table = (IDictionary)Activator.CreateInstance(type);
+			foreach (DictionaryEntry entry in (IDictionary)value)
+			{
+				table.Add(entry.Key, entry.Value);
+			}
+			return table;
+		}
+		if (value is IEnumerable && type.IsGenericType && type.GetConstructor(new[] { typeof(IEnumerable<>).MakeGenericType(type.GetGenericArguments()[0]) }) != null)
+		{
+			return Activator.CreateInstance(type, value);
+		}
+		return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+	}
+
+	/// <summary>
+	/// A player at the example, one command at a time: show answers with the screen, and the game's
+	/// log is kept.
+	/// </summary>
+	public class Player
+	{
+		private readonly Process m_process;
+		private readonly StringBuilder m_log = new StringBuilder();
+
+		public Player(string data_folder, params string[] environment)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
+			start.RedirectStandardInput = true;
+			start.RedirectStandardOutput = true;
+			start.RedirectStandardError = true;
+			start.Environment["GAME_DATA_DIR"] = data_folder;
+			for (int i = 0; i + 1 < environment.Length; i += 2)
+			{
+				start.Environment[environment[i]] = environment[i + 1];
+			}
+			m_process = Process.Start(start);
+			m_process.ErrorDataReceived += (sender, line) => { lock (m_log) { m_log.AppendLine(line.Data); } };
+			m_process.BeginErrorReadLine();
+		}
+
+		public string Log { get { lock (m_log) { return m_log.ToString(); } } }
+
+		public void send(params string[] commands)
+		{
+			foreach (string command in commands)
+			{
+				m_process.StandardInput.WriteLine(command);
+			}
+		}
+
+		public string show()
+		{
+			send("show");
+			StringBuilder screen = new StringBuilder();
+			string line;
+			while ((line = m_process.StandardOutput.ReadLine()) != null && line != "-- end of screen --")
+			{
+				screen.AppendLine(line);
+			}
+			return screen.ToString();
+		}
+
+		/// <summary>
+		/// Quits and waits for the program to end; its exit code.
+		/// </summary>
+		public int quit()
+		{
+			send("quit");
+			m_process.StandardInput.Close();
+			m_process.StandardOutput.ReadToEnd();
+			m_process.WaitForExit();
+			return m_process.ExitCode;
+		}
+	}
+
+	/// <summary>
+	/// The path of each tray tile with the letter it shows, in tray order.
+	/// </summary>
+	public static List<KeyValuePair<string, char>> tray(string screen)
+	{
+		List<KeyValuePair<string, char>> tiles = new List<KeyValuePair<string, char>>();
+		foreach (Match tile in Regex.Matches(screen, "^(.*/Grid/LetterButton\\(Clone\\)\\[\\d+\\])/Jumbled  \"(.)\"$", RegexOptions.Multiline))
+		{
+			tiles.Add(new KeyValuePair<string, char>(tile.Groups[1].Value, tile.Groups[2].Value[0]));
+		}
+		return tiles;
+	}
+
+	/// <summary>
+	/// The taps that spell this text with tray tiles, in order.
+	/// </summary>
+	public static string[] taps_spelling(string screen, string text)
+	{
+		List<KeyValuePair<string, char>> tiles = tray(screen);
+		List<string> taps = new List<string>();
+		foreach (char letter in text.ToUpper().Replace(" ", ""))
+		{
+			if (!char.IsLetter(letter))
+			{
+				continue;
+			}
+			int index = tiles.FindIndex(tile => tile.Value == letter);
+			Assert.True(index >= 0, "no tile " + letter + " in the tray");
+			taps.Add("tap " + tiles[index].Key);
+			tiles.RemoveAt(index);
+		}
+		return taps.ToArray();
 	}
 
 	public class Run

@@ -7,11 +7,9 @@ public class StartTests
 	public void the_start_loads_the_save_counts_the_run_and_creates_the_packaged_groups()
 	{
 		string folder = GameStart.new_data_folder();
-		GameStart.Run first = GameStart.example(folder, "show", "wait 1", "quit");
+		GameStart.Run first = GameStart.example(folder, "wait 1", "quit");
 		Assert.Equal(0, first.ExitCode);
-		Assert.Contains("PuzzleGroupManager/PuzzleGroup01", first.Screen);
-		Assert.Contains("PuzzleGroupManager/PuzzleGroup45", first.Screen);
-		Assert.DoesNotContain("PuzzleGroup46", first.Screen);
+		Assert.Contains("PuzzleGroup::load_puzzle_group() IsLoadedInMemory: False", first.Log);
 		Assert.Contains("Metrics: initialized, first run: True", first.Log);
 		Assert.True(File.Exists(Path.Combine(folder, "MovieSave_C.sav")));
 

@@ -128,7 +128,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Quits as Unity does: OnApplicationQuit to every object, PlayerPrefs saved, then every object
-		/// destroyed (OnDisable, OnDestroy).
+		/// destroyed (OnDisable, OnDestroy), the newest root first.
 		/// </summary>
 		public static void quit()
 		{
@@ -138,7 +138,9 @@ namespace UnityEngine
 			}
 			send_to_all("OnApplicationQuit", null);
 			PlayerPrefs.Save();
-			foreach (GameObject game_object in s_objects.ToArray())
+			GameObject[] objects = s_objects.ToArray();
+			Array.Reverse(objects);
+			foreach (GameObject game_object in objects)
 			{
 				if (Object.is_alive(game_object) && game_object.m_transform.m_parent == null)
 				{
@@ -306,7 +308,11 @@ namespace UnityEngine
 				return;
 			}
 			List<GameObject> order = new List<GameObject>();
-			collect_active_self(game_object, order);
+			order.Add(game_object);
+			foreach (Transform child in game_object.m_transform.m_children.ToArray())
+			{
+				collect_active_self(child.gameObject, order);
+			}
 			foreach (GameObject current in order)
 			{
 				foreach (Component component in current.m_components.ToArray())
