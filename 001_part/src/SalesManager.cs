@@ -3,6 +3,14 @@ using UnityEngine;
 
 public class SalesManager : MonoBehaviour
 {
+	/// <summary>
+	/// At start the sales are checked, so a sale that is due activates.
+	/// </summary>
+	private void Start()
+	{
+		IAPManager.Instance.process_sales();
+	}
+
 	/*
 	 * Returns null if there is not current offer
 	*/

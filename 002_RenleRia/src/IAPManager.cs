@@ -265,12 +265,12 @@ public class IAPManager : MonoBehaviour, IEnumerable, IEnumerable<IAPOffer>
 				old_sale.deactivate();
 			}
 			
+			m_current_sale = new_sale;
 			if(new_sale != null)
 			{
 				new_sale.activate();
 			}
-		
-			m_current_sale = new_sale;
+
 			// inform the subscribers that the sale changed
 			invoke_active_sale_changed_event(old_sale, new_sale);
 		}

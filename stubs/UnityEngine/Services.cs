@@ -57,7 +57,10 @@ namespace UnityEngine
 		public static bool isEditor { get { return false; } }
 		public static bool isPlaying { get { return true; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
+		public static NetworkReachability internetReachability { get; private set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+		/// <summary>Stand-in only: a test takes the device off the network or puts it back.</summary>
+		public static void set_internet_reachability(NetworkReachability reachability) { internetReachability = reachability; }
 		public static int loadedLevel { get { return PlayerLoop.LoadedLevel; } }
 
 		/// <summary>Loads the host's scene at the end of this frame.</summary>
