@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 
@@ -46,7 +47,14 @@ public static class ServerStandIn
 			s_listener = new HttpListener();
 			s_listener.Prefixes.Add(s_base_url + "/");
 			s_listener.Start();
-			RenleRiaRoutes.add();
+			// Every class named *Routes adds its routes with its static add().
+			foreach (Type type in typeof(ServerStandIn).Assembly.GetTypes())
+			{
+				if (type.Name.EndsWith("Routes"))
+				{
+					type.GetMethod("add", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public).Invoke(null, null);
+				}
+			}
 			Thread thread = new Thread(serve);
 			thread.IsBackground = true;
 			thread.Start();
