@@ -93,7 +93,7 @@ public class ProgressTests
 
 	private static void show_panel(string power)
 	{
-		tap(PUZZLE + "/PowerButtons/Center/Default/" + power);
+		tap(PUZZLE + "/PowerButtons/Center/" + (InternalCrossPromoUI.PromoActive ? "Promo/" : "Default/") + power);
 	}
 
 	private static void clear_letters()

@@ -4,7 +4,7 @@ using Xunit;
 public class StartTests
 {
 	[Fact]
-	public void the_start_loads_the_save_counts_the_run_and_lists_the_45_packaged_groups()
+	public void the_start_loads_the_save_counts_the_run_and_lists_the_packaged_groups()
 	{
 		string folder = GameStart.new_data_folder();
 		GameStart.Player first = PlayTests.start_past_tutorial(folder);
@@ -21,7 +21,6 @@ public class StartTests
 		}
 		string screen = second.show();
 		Assert.Contains("/Name  \"45\"", screen);
-		Assert.DoesNotContain("\"46\"", screen);
 		Assert.Equal(0, second.quit());
 		Assert.Contains("Metrics: initialized, first run: False", second.Log);
 		Assert.DoesNotMatch("(?m)^Exception:", first.Log + second.Log);

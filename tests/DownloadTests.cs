@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>
+/// Groups past the packaged 45, from the server's manifest, downloaded as bundles through signed URLs.
+/// </summary>
+public class DownloadTests
+{
+	private const string GROUPS = "GameUIManager/Screens/MainScreen/Groups/UIPuzzlePage2/Row1/Group";
+	private const string POPUP = "PopupUIManager/DownloadGroup/";
+	private const string PUZZLE = "GameUIManager/Screens/PuzzleScreen/";
+	private const string BUNDLE = "GET /cdn-access.example/moviez/bundle_Puzzles";
+
+	/// <summary>
+	/// A first start past the tutorial, back on the main screen at the page with groups 46 to 48.
+	/// </summary>
+	private static GameStart.Player start_at_new_groups(string folder)
+	{
+		GameStart.Player player = PlayTests.start_past_tutorial(folder);
+		player.send("tap " + PUZZLE + "Hud/Back", "wait 1");
+		return to_new_groups(player);
+	}
+
+	private static GameStart.Player to_new_groups(GameStart.Player player)
+	{
+		for (int page = 0; page < 5; page++)
+		{
+			player.send("tap GameUIManager/Screens/MainScreen/PageArrows/Next", "wait 1");
+		}
+		return player;
+	}
+
+	private static int count(string log, string text)
+	{
+		return Regex.Matches(log, Regex.Escape(text)).Count;
+	}
+
+	private static void assert_plays_group_46(GameStart.Player player)
+	{
+		player.send("tap " + GROUPS + "1", "wait 1");
+		string screen = player.show();
+		Assert.Contains(PUZZLE + "Hud/PuzzleCounter  \"1/16\"", screen);
+		for (int picture = 1; picture <= 4; picture++)
+		{
+			Assert.Contains("texture=Puzzle46_01_" + picture, screen);
+		}
+	}
+
+	[Fact]
+	public void the_start_adds_the_manifests_groups_and_saves_it_and_auto_download_fetches_the_unlocked_one_on_resume()
+	{
+		string folder = GameStart.new_data_folder();
+		GameStart.Player player = start_at_new_groups(folder);
+		string screen = player.show();
+		for (int group = 1; group <= 3; group++)
+		{
+			Assert.Contains(GROUPS + group + "/Name  \"4" + (5 + group) + "\"", screen);
+			Assert.Contains(GROUPS + group + "/DownloadArrow", screen);
+		}
+		Assert.Contains(GROUPS + "2/LockedRibbon", screen);
+		Assert.DoesNotContain(GROUPS + "1/LockedRibbon", screen);
+		Assert.Equal(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "ServerData", "download", "manifest.json")),
+			File.ReadAllText(Path.Combine(folder, "manifest.json")));
+
+		player.send("pause", "resume", "wait 1");
+		screen = player.show();
+		Assert.DoesNotContain(GROUPS + "1/DownloadArrow", screen);
+		Assert.Contains(GROUPS + "2/DownloadArrow", screen);
+		Assert.Equal(0, player.quit());
+		Assert.Contains("GET /cdn-access.example/time.php", player.Log);
+		Assert.Equal(1, count(player.Log, BUNDLE + "46"));
+		Assert.Equal(0, count(player.Log, BUNDLE + "47"));
+	}
+
+	[Fact]
+	public void tapping_a_new_group_asks_to_download_it_then_it_plays_and_after_a_restart_loads_from_the_cache()
+	{
+		string folder = GameStart.new_data_folder();
+		GameStart.Player player = start_at_new_groups(folder);
+		player.send("tap " + GROUPS + "1");
+		string screen = player.show();
+		Assert.Contains(POPUP + "Message  \"Sixteen new movies to guess!\"", screen);
+		Assert.Contains(POPUP + "Size  \"The download is 96 KB.\"", screen);
+		Assert.Contains(POPUP + "Confirm  \"Would you like to download?\"", screen);
+		player.send("tap " + POPUP + "Download", "wait 1");
+		assert_plays_group_46(player);
+		Assert.Equal(0, player.quit());
+		string log = player.Log;
+		int signing = log.IndexOf("GET /cdn-access.example/songz.php");
+		Assert.True(signing >= 0 && signing < log.IndexOf(BUNDLE + "46"), log);
+		Assert.Contains("download of Group46 succeeded!", log);
+
+		GameStart.Player again = new GameStart.Player(folder);
+		again.send("wait 2");
+		assert_plays_group_46(to_new_groups(again));
+		Assert.Equal(0, again.quit());
+		Assert.Equal(0, count(again.Log, BUNDLE));
+		Assert.DoesNotMatch("(?m)^Exception:", log + again.Log);
+	}
+
+	[Fact]
+	public void a_bundle_missing_on_the_server_is_asked_for_three_more_times_with_new_signed_urls_then_left()
+	{
+		GameStart.Player player = start_at_new_groups(GameStart.new_data_folder());
+		player.send("tap " + GROUPS + "3");
+		Assert.Contains(POPUP + "Confirm  \"This group is locked. Would you like to download anyways?\"", player.show());
+		player.send("tap " + POPUP + "Download", "wait 3");
+		string screen = player.show();
+		Assert.Contains(GROUPS + "3/DownloadArrow", screen);
+		Assert.Equal(0, player.quit());
+		Assert.Equal(4, count(player.Log, BUNDLE + "48"));
+		Assert.Equal(4, count(player.Log, "GET /cdn-access.example/songz.php"));
+		Assert.Equal(4, count(player.Log, "failed to load Group48"));
+	}
+}
