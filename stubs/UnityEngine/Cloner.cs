@@ -97,6 +97,19 @@ namespace UnityEngine
 				&& !type.IsGenericType;
 		}
 
+		/// <summary>
+		/// A new serialized object: with its parameterless constructor when it has one, else with its
+		/// fields left at their defaults, as Unity's serializer makes it.
+		/// </summary>
+		internal static object create(Type type)
+		{
+			if (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+			{
+				return Activator.CreateInstance(type, true);
+			}
+			return System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
+		}
+
 		private static void copy_fields(object source, object target, Dictionary<Object, Object> map, int depth)
 		{
 			foreach (FieldInfo field in serialized_fields(source.GetType()))
@@ -139,7 +152,7 @@ namespace UnityEngine
 				}
 				return copy;
 			}
-			object nested = Activator.CreateInstance(value.GetType(), true);
+			object nested = create(value.GetType());
 			copy_fields(value, nested, map, depth + 1);
 			return nested;
 		}

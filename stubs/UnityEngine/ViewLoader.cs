@@ -224,7 +224,7 @@ namespace UnityEngine
 				{
 					concrete = resolve_type(type_name.GetString()) ?? type;
 				}
-				object nested = Activator.CreateInstance(concrete, true);
+				object nested = Cloner.create(concrete);
 				set_fields(nested, value, build);
 				if (nested is ScriptableObject)
 				{
