@@ -51,7 +51,7 @@ namespace UnityEngine
 
 		/// <summary>
 		/// Loads scene index now: every object not kept with DontDestroyOnLoad goes, then the scene's
-		/// roots are built and woken.
+		/// roots are built and woken, and every script hears OnLevelWasLoaded (not for the first scene).
 		/// </summary>
 		public static void load_level(int index)
 		{
@@ -62,9 +62,14 @@ namespace UnityEngine
 					destroy_game_object(game_object);
 				}
 			}
+			bool first_level = s_loaded_level < 0;
 			s_loaded_level = index;
 			string path = s_scene_files[index];
 			ViewLoader.load_scene(File.ReadAllText(path), Path.GetFileName(path));
+			if (!first_level)
+			{
+				send_to_all("OnLevelWasLoaded", index);
+			}
 		}
 
 		internal static void request_level(int index) { s_pending_level = index; }
