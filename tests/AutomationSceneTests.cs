@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The QA automation scene (scene 0, example/AutomationScene.json) in this process: its lists, the
+/// choices it stores and the game scene it starts.
+/// </summary>
+public class AutomationSceneTests
+{
+	private const string MENU = "AutomationMenu/";
+	private const string DEBUG_MENU = "GameUIManager/Screens/DebugMenu/Button";
+	private const string TIPS = "GameUIManager/Screens/TutorialTips/PuzzlesAndClues/Tip";
+
+	private static void tap(string path)
+	{
+		GameObject target = GameObject.Find(path);
+		Assert.True(target != null, "nothing at " + path);
+		UICamera.tap(target);
+		PlayerLoop.run_frame();
+	}
+
+	/// <summary>
+	/// A fresh start in the automation scene, with these files of another data folder copied in first.
+	/// </summary>
+	private static AutomationSetup start(string files_from = null)
+	{
+		string folder = GameStart.in_process();
+		if (files_from != null)
+		{
+			foreach (string file in Directory.GetFiles(files_from, "Progression_Save_*"))
+			{
+				File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+			}
+		}
+		File.WriteAllText(Path.Combine(folder, "InputLoop_Tips.txt"), "{}");
+		PlayerPrefs.SetInt("CS::MoreGamesButton", 1);
+		PlayerLoop.register_scene(0, Path.Combine(AppContext.BaseDirectory, "AutomationScene.json"));
+		PlayerLoop.register_scene(1, Path.Combine(AppContext.BaseDirectory, "Scene.json"));
+		PlayerLoop.load_level(0);
+		PlayerLoop.run_frame();
+		return AutomationSetup.Instance;
+	}
+
+	/// <summary>
+	/// Starts the game from the automation scene, then saves progress (100 coins added first) under this
+	/// name, twice, through the debug menu's "Save Progress" and the touch keyboard; the data folder.
+	/// </summary>
+	private static string save_progress(string name)
+	{
+		try
+		{
+			Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", "1");
+			start();
+			tap(MENU + "Start");
+			PlayerLoop.run_seconds(1);
+			for (int tip = 1; tip <= 4; tip++)
+			{
+				tap(TIPS + tip);
+			}
+			PowerManager.Instance.change_currency_amount(100, false, false);
+			// Saved twice: AutomationSetup lists a save only by its _A file, and the first goes to _B.
+			for (int save = 0; save < 2; save++)
+			{
+				foreach (int row in new[] { 3, 2 })
+				{
+					tap(DEBUG_MENU);
+					tap(DEBUG_MENU + "/List/Item" + row);
+					PlayerLoop.run_seconds(1);
+				}
+				TouchScreenKeyboard.type_text(name);
+				PlayerLoop.run_frame();
+			}
+			return Application.persistentDataPath;
+		}
+		finally
+		{
+			Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", null);
+		}
+	}
+
+	[Fact]
+	public void the_scene_lists_case_studies_themes_input_loops_and_saves()
+	{
+		AutomationSetup setup = start(save_progress("qa"));
+		Assert.Equal(2, setup.CaseStudiesList.Count);
+		Assert.Equal("MoreGamesButton", setup.CaseStudiesList.GetItem(1).StudyName);
+		Assert.Equal("hide", setup.CaseStudiesList.GetItem(1).CurrentCaseName);
+		Assert.Equal(6, setup.ThemeList.Count);
+		Assert.Equal("Sci-Fi", setup.ThemeList.GetItem(4).ThemeName);
+		Assert.Equal(-1, setup.ThemeList.SelectedIndex);
+		Assert.Equal("InputLoop_Tips.txt", AutomationSetup.InputLoopListProperty.GetItem(0).FileName);
+		Assert.Equal("Progression_Save_qa", setup.SaveFileList.GetItem(0).FileName);
+		Assert.Equal(1, setup.SaveFileList.Count);
+		Assert.Equal(2, AutomationSetup.PanelIndex);
+	}
+
+	[Fact]
+	public void the_start_button_starts_the_game_with_the_chosen_save_theme_and_case()
+	{
+		AutomationSetup setup = start(save_progress("qa"));
+		setup.SaveFileList.GetItem(0).on_click();
+		setup.ThemeList.GetItem(2).select_theme();
+		CaseStudyItem study = setup.CaseStudiesList.GetItem(0);
+		study.open_case_study();
+		study.CaseList.GetItem(1).set_case();
+		tap(MENU + "CaseStudiesPanel/Apply");
+		tap(MENU + "GameOptionsPanel/Use");
+		tap(MENU + "AutomationPanel/Seconds/Plus");
+		tap(MENU + "StartWithAutomation");
+		PlayerLoop.run_seconds(1);
+
+		Assert.Equal(1, PlayerPrefs.GetInt("CS::RemoveAdsButton"));
+		Assert.Equal("hide", CaseStudyManager.get_current_case_study_case("RemoveAdsButton").m_parameter_name);
+		Assert.Equal("Noir", ThemeManager.get_current_theme().Name);
+		Assert.Equal(130, PowerManager.Instance.CurrentCurrency);
+		Assert.Null(GameObject.Find(MENU + "Start"));
+		Assert.Same(setup, AutomationSetup.Instance);
+		Assert.NotNull(setup.PuzzleSolverInstance);
+		Assert.True(File.Exists(AutomationSetup.MetricsFileName));
+	}
+
+	[Fact]
+	public void the_plain_start_button_clears_the_automation_settings()
+	{
+		AutomationSetup setup = start();
+		tap(MENU + "AutomationPanel/Repeat/Plus");
+		tap(MENU + "AutomationPanel/AutoSolve");
+		Assert.True(setup.ForceInput);
+		Assert.True(AutomationSetup.AutoCompletePuzzle);
+		tap(MENU + "Start");
+		PlayerLoop.run_seconds(1);
+		Assert.False(InputLogger.AutomatedInputRunning);
+		Assert.Equal(0, AutomationSetup.TimesToRepeat);
+		Assert.Null(setup.PuzzleSolverInstance);
+	}
+
+	[Fact]
+	public void typed_repeat_counts_are_capped()
+	{
+		start();
+		tap(MENU + "AutomationPanel/Repeat/Type");
+		TouchScreenKeyboard.type_text("5000");
+		PlayerLoop.run_frame();
+		Assert.Equal(999, AutomationSetup.TimesToRepeat);
+		tap(MENU + "AutomationPanel/Repeat/Type");
+		TouchScreenKeyboard.type_text("-3");
+		PlayerLoop.run_frame();
+		Assert.Equal(999, AutomationSetup.TimesToRepeat);
+		tap(MENU + "AutomationPanel/Seconds/Minus");
+		Assert.Equal(0, AutomationSetup.SecondsToCompletePuzzle);
+		Assert.False(AutomationSetup.AutoCompletePuzzle);
+	}
+}
