@@ -190,11 +190,22 @@ internal static class GameStart
 		public int quit()
 		{
 			send("quit");
-			m_process.StandardInput.Close();
-			m_process.StandardOutput.ReadToEnd();
-			m_process.WaitForExit();
+			close();
 			return m_process.ExitCode;
 		}
+
+		/// <summary>
+		/// Ends the input and waits for the program to end; what it printed since the last show.
+		/// </summary>
+		public string close()
+		{
+			m_process.StandardInput.Close();
+			string screen = m_process.StandardOutput.ReadToEnd();
+			m_process.WaitForExit();
+			return screen;
+		}
+
+		public int ExitCode { get { return m_process.ExitCode; } }
 	}
 
 	/// <summary>
@@ -243,19 +254,9 @@ internal static class GameStart
 	/// </summary>
 	public static Run example(string data_folder, params string[] commands)
 	{
-		ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
-		start.RedirectStandardInput = true;
-		start.RedirectStandardOutput = true;
-		start.RedirectStandardError = true;
-		start.Environment["GAME_DATA_DIR"] = data_folder;
-		using (Process process = Process.Start(start))
-		{
-			var error = process.StandardError.ReadToEndAsync();
-			process.StandardInput.Write(string.Join("\n", commands) + "\n");
-			process.StandardInput.Close();
-			string screen = process.StandardOutput.ReadToEnd();
-			process.WaitForExit();
-			return new Run { ExitCode = process.ExitCode, Screen = screen, Log = error.Result };
-		}
+		Player player = new Player(data_folder);
+		player.send(commands);
+		string screen = player.close();
+		return new Run { ExitCode = player.ExitCode, Screen = screen, Log = player.Log };
 	}
 }

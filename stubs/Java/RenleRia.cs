@@ -6,7 +6,6 @@
 using System;
 using System.Diagnostics;
 using System.Globalization;
-using System.IO;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
@@ -34,12 +33,12 @@ namespace com.dalratec.renleria
 
 		internal static string renleria_get_vendor_id()
 		{
-			return stored_id("VendorId.txt", Guid.NewGuid().ToString("N").Substring(0, 16));
+			return SystemInfo.stored_id("VendorId.txt", Guid.NewGuid().ToString("N").Substring(0, 16));
 		}
 
 		internal static string renleria_get_advertiser_id()
 		{
-			return stored_id("AdvertiserId.txt", Guid.NewGuid().ToString());
+			return SystemInfo.stored_id("AdvertiserId.txt", Guid.NewGuid().ToString());
 		}
 
 		internal static void renleria_check_network_speed(string url, int max_time)
@@ -71,16 +70,6 @@ namespace com.dalratec.renleria
 				}
 				GCPluginUtilities.send_message(callback_object, "speed_test_done", speed);
 			}));
-		}
-
-		private static string stored_id(string file_name, string new_id)
-		{
-			string path = Path.Combine(Application.persistentDataPath, file_name);
-			if (!File.Exists(path))
-			{
-				File.WriteAllText(path, new_id);
-			}
-			return File.ReadAllText(path).Trim();
 		}
 	}
 }

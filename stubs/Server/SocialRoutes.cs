@@ -2,7 +2,7 @@
 // the Facebook achievement post (form fields key, app, user, url; key = gc_hash_crypt("F1", app, user,
 // url) with the project's own RenleRia.Crypto, app = the game's FacebookID), kept in memory; and GET of
 // the pictures the Facebook posts name (http://moviez-images.example/<group>/<puzzle>.png,
-// http://4p1f-images.example/<records>.png): a tiny blank PNG.
+// http://4p1f-images.example/<records>.png): a tiny blank PNG made by the UnityEngine stand-in.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -10,6 +10,7 @@ using System.IO;
 using System.Net;
 using System.Web;
 using RenleRia;
+using UnityEngine;
 
 public static class SocialRoutes
 {
@@ -21,8 +22,6 @@ public static class SocialRoutes
 		public string m_key;
 	}
 
-	/// <summary>A 1x1 PNG.</summary>
-	private static readonly byte[] s_png = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAQAAAC1HAwCAAAAC0lEQVR42mNkYAAAAAYAAjCB0C8AAAAASUVORK5CYII=");
 
 	/// <summary>Every achievement post accepted (its key and app checked), in order.</summary>
 	public static readonly List<Achievement> s_achievements = new List<Achievement>();
@@ -70,7 +69,7 @@ public static class SocialRoutes
 			return new ServerStandIn.Reply(404, "not found");
 		}
 		ServerStandIn.Reply reply = new ServerStandIn.Reply(string.Empty);
-		reply.m_body = s_png;
+		reply.m_body = new Texture2D(1, 1).EncodeToPNG();
 		reply.m_content_type = "image/png";
 		return reply;
 	}

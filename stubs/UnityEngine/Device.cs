@@ -62,15 +62,20 @@ namespace UnityEngine
 		/// <summary>A made-up id, kept in persistentDataPath, so it stays the same for one data folder.</summary>
 		public static string deviceUniqueIdentifier
 		{
-			get
+			get { return stored_id("DeviceUniqueIdentifier.txt", Guid.NewGuid().ToString("N")); }
+		}
+
+		/// <summary>
+		/// Stand-in only: the id kept in this file of persistentDataPath, written with new_id the first time.
+		/// </summary>
+		internal static string stored_id(string file_name, string new_id)
+		{
+			string path = Path.Combine(Application.persistentDataPath, file_name);
+			if (!File.Exists(path))
 			{
-				string file = Path.Combine(Application.persistentDataPath, "DeviceUniqueIdentifier.txt");
-				if (!File.Exists(file))
-				{
-					File.WriteAllText(file, Guid.NewGuid().ToString("N"));
-				}
-				return File.ReadAllText(file);
+				File.WriteAllText(path, new_id);
 			}
+			return File.ReadAllText(path).Trim();
 		}
 	}
 

@@ -29,7 +29,7 @@ namespace UnityEngine
 		private static readonly List<Invocation> s_invokes = new List<Invocation>();
 		private static readonly List<KeyValuePair<Object, double>> s_destroy_queue = new List<KeyValuePair<Object, double>>();
 		private static readonly Dictionary<int, string> s_scene_files = new Dictionary<int, string>();
-		private static readonly Dictionary<string, MethodInfo> s_methods = new Dictionary<string, MethodInfo>();
+		private static readonly Dictionary<(Type, string, bool), MethodInfo> s_methods = new Dictionary<(Type, string, bool), MethodInfo>();
 		private static readonly List<Action> s_posted = new List<Action>();
 		private static readonly List<Task> s_in_flight = new List<Task>();
 		private static int s_pending_level = -1;
@@ -421,7 +421,7 @@ namespace UnityEngine
 		/// </summary>
 		internal static MethodInfo find_method(Type type, string method_name, bool has_argument = false)
 		{
-			string key = type.FullName + ":" + method_name + ":" + has_argument;
+			(Type, string, bool) key = (type, method_name, has_argument);
 			MethodInfo found;
 			if (s_methods.TryGetValue(key, out found))
 			{
@@ -458,9 +458,10 @@ namespace UnityEngine
 				return false;
 			}
 			object[] arguments = null;
-			if (method.GetParameters().Length == 1)
+			ParameterInfo[] parameters = method.GetParameters();
+			if (parameters.Length == 1)
 			{
-				Type parameter_type = method.GetParameters()[0].ParameterType;
+				Type parameter_type = parameters[0].ParameterType;
 				arguments = new object[] { value == null && parameter_type.IsValueType ? Activator.CreateInstance(parameter_type) : value };
 			}
 			try
