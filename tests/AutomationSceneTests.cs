@@ -80,34 +80,50 @@ public class AutomationSceneTests
 		}
 	}
 
+	private static string text(string path)
+	{
+		GameObject label = GameObject.Find(MENU + path);
+		Assert.True(label != null, "nothing at " + path);
+		return label.GetComponent<UILabel>().text;
+	}
+
 	[Fact]
 	public void the_scene_lists_case_studies_themes_input_loops_and_saves()
 	{
-		AutomationSetup setup = start(save_progress("qa"));
-		Assert.Equal(2, setup.CaseStudiesList.Count);
-		Assert.Equal("MoreGamesButton", setup.CaseStudiesList.GetItem(1).StudyName);
-		Assert.Equal("hide", setup.CaseStudiesList.GetItem(1).CurrentCaseName);
-		Assert.Equal(6, setup.ThemeList.Count);
-		Assert.Equal("Sci-Fi", setup.ThemeList.GetItem(4).ThemeName);
-		Assert.Equal(-1, setup.ThemeList.SelectedIndex);
-		Assert.Equal("InputLoop_Tips.txt", AutomationSetup.InputLoopListProperty.GetItem(0).FileName);
-		Assert.Equal("Progression_Save_qa", setup.SaveFileList.GetItem(0).FileName);
-		Assert.Equal(1, setup.SaveFileList.Count);
-		Assert.Equal(2, AutomationSetup.PanelIndex);
+		start(save_progress("qa"));
+		Assert.Equal("InputLoop_Tips.txt", text("AutomationPanel/Loops/Item0/Label"));
+		Assert.Equal("0", text("AutomationPanel/Repeat/Value"));
+		tap(MENU + "Tabs/CaseStudies");
+		Assert.Null(GameObject.Find(MENU + "AutomationPanel"));
+		Assert.Equal("MoreGamesButton", text("CaseStudiesPanel/Studies/Item1/Name"));
+		Assert.Equal("hide", text("CaseStudiesPanel/Studies/Item1/Case"));
+		Assert.Equal("show", text("CaseStudiesPanel/Studies/Item1/Cases/Item0/Label"));
+		tap(MENU + "Tabs/GameOptions");
+		Assert.Equal("Sci-Fi", text("GameOptionsPanel/Themes/Item4/Label"));
+		Assert.Null(GameObject.Find(MENU + "GameOptionsPanel/Themes/Item6"));
+		Assert.Null(GameObject.Find(MENU + "GameOptionsPanel/Themes/Item0/Selected"));
+		Assert.Equal("Progression_Save_qa", text("GameOptionsPanel/Saves/Item0/Label"));
+		Assert.Null(GameObject.Find(MENU + "GameOptionsPanel/Saves/Item1"));
 	}
 
 	[Fact]
 	public void the_start_button_starts_the_game_with_the_chosen_save_theme_and_case()
 	{
 		AutomationSetup setup = start(save_progress("qa"));
-		setup.SaveFileList.GetItem(0).on_click();
-		setup.ThemeList.GetItem(2).select_theme();
-		CaseStudyItem study = setup.CaseStudiesList.GetItem(0);
-		study.open_case_study();
-		study.CaseList.GetItem(1).set_case();
+		tap(MENU + "Tabs/GameOptions");
+		tap(MENU + "GameOptionsPanel/Saves/Item0");
+		tap(MENU + "GameOptionsPanel/Themes/Item2");
+		Assert.NotNull(GameObject.Find(MENU + "GameOptionsPanel/Themes/Item2/Selected"));
+		tap(MENU + "Tabs/CaseStudies");
+		tap(MENU + "CaseStudiesPanel/Studies/Item0");
+		tap(MENU + "CaseStudiesPanel/Studies/Item0/Cases/Item1");
+		Assert.Equal("hide", text("CaseStudiesPanel/Studies/Item0/Case"));
 		tap(MENU + "CaseStudiesPanel/Apply");
+		tap(MENU + "Tabs/GameOptions");
 		tap(MENU + "GameOptionsPanel/Use");
+		tap(MENU + "Tabs/Automation");
 		tap(MENU + "AutomationPanel/Seconds/Plus");
+		Assert.Equal("1", text("AutomationPanel/Seconds/Value"));
 		tap(MENU + "StartWithAutomation");
 		PlayerLoop.run_seconds(1);
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using RenleRia.File;
@@ -28,11 +29,22 @@ public class AutomationToolsTests
 		return folder;
 	}
 
-	private static List<Vector2> released_positions()
+	private static void dismiss_tips()
 	{
-		List<Vector2> positions = new List<Vector2>();
-		UICamera.s_input_receieved_event += (touch, unpressed) => { if (unpressed) positions.Add(touch.pos); };
-		return positions;
+		for (int tip = 1; tip <= 4; tip++)
+		{
+			tap(TIPS + tip);
+		}
+	}
+
+	/// <summary>
+	/// From now on, the object and the point of each released touch.
+	/// </summary>
+	private static List<KeyValuePair<string, Vector2>> released_taps()
+	{
+		List<KeyValuePair<string, Vector2>> taps = new List<KeyValuePair<string, Vector2>>();
+		UICamera.s_input_receieved_event += (touch, unpressed) => { if (unpressed) taps.Add(new KeyValuePair<string, Vector2>(touch.pressed.name, touch.pos)); };
+		return taps;
 	}
 
 	[Fact]
@@ -41,10 +53,7 @@ public class AutomationToolsTests
 		string folder = start();
 		InputLogger.InputLoopFileName = "Tips";
 		InputLogger.begin_logging();
-		for (int tip = 1; tip <= 4; tip++)
-		{
-			tap(TIPS + tip);
-		}
+		dismiss_tips();
 		InputLogger.end_logging();
 
 		GCJsonFile file = new GCJsonFile();
@@ -70,42 +79,41 @@ public class AutomationToolsTests
 	public void a_replayed_loop_repeats_the_taps_and_writes_metrics()
 	{
 		string recorded = start();
-		InputLogger.InputLoopFileName = "Tips";
+		dismiss_tips();
+		PlayerLoop.run_seconds(10);
+		InputLogger.InputLoopFileName = "Shop";
 		InputLogger.begin_logging();
-		for (int tip = 1; tip <= 4; tip++)
-		{
-			tap(TIPS + tip);
-		}
+		List<KeyValuePair<string, Vector2>> taps = released_taps();
+		tap("GameUIManager/Screens/PuzzleScreen/Hud/Shop");
+		PlayerLoop.run_seconds(1);
+		tap("GameUIManager/Screens/ShopScreen/Close");
 		InputLogger.end_logging();
 
 		string folder = GameStart.in_process();
-		File.Copy(Path.Combine(recorded, "InputLoop_Tips.txt"), Path.Combine(folder, "InputLoop_Tips.txt"));
+		File.Copy(Path.Combine(recorded, "InputLoop_Shop.txt"), Path.Combine(folder, "InputLoop_Shop.txt"));
 		PlayerLoop.register_scene(0, Path.Combine(AppContext.BaseDirectory, "AutomationScene.json"));
 		PlayerLoop.register_scene(1, Path.Combine(AppContext.BaseDirectory, "Scene.json"));
 		PlayerLoop.load_level(0);
 		PlayerLoop.run_frame();
-		AutomationSetup.InputLoopListProperty.GetItem(0).on_click();
+		tap("AutomationMenu/AutomationPanel/Loops/Item0");
 		tap("AutomationMenu/AutomationPanel/Repeat/Plus");
 		tap("AutomationMenu/StartWithAutomation");
-		List<Vector2> replayed = released_positions();
+		PlayerLoop.run_seconds(1);
+		dismiss_tips();
+		List<KeyValuePair<string, Vector2>> replayed = released_taps();
 		PlayerLoop.run_seconds(25);
 
-		// Only the count and the per-pass targets: the replay order is wrong (InputLogger.cs:131,226) and
-		// the views place every control at the origin, so replayed taps cannot reach the recorded targets.
+		Assert.Equal(new[] { "Shop", "Close" }, taps.Select(step => step.Key));
+		Assert.Equal(taps.Concat(taps), replayed);
 		string[] touched = File.ReadAllLines(AutomationSetup.MetricsFileName).Where(line => line.StartsWith("Touched Object ")).ToArray();
-		Assert.Equal(8, replayed.Count);
-		Assert.Equal(touched.Take(4), touched.Skip(4));
-		Assert.Equal(new[] { "Tip1", "Tip2", "Tip3", "Tip4" }, touched.Take(4).Select(line => line.Split(' ')[2]).OrderBy(name => name));
+		Assert.Equal(new[] { "Shop", "Close", "Shop", "Close" }, touched.Select(line => line.Split(' ')[2]));
 	}
 
 	[Fact]
 	public void the_auto_solver_taps_the_title_over_the_chosen_seconds()
 	{
 		start();
-		for (int tip = 1; tip <= 4; tip++)
-		{
-			tap(TIPS + tip);
-		}
+		dismiss_tips();
 		PlayerLoop.run_seconds(1);
 		AutomationSetup.AutoCompletePuzzle = true;
 		AutomationSetup.SecondsToCompletePuzzle = 4;
@@ -114,7 +122,7 @@ public class AutomationToolsTests
 		PlayerLoop.run_seconds(1);
 		tap("GameUIManager/Screens/MainScreen/Groups/UIPuzzlePage0/Row1/Group1");
 		string title = PuzzleGroupManager.Instance.CurrentPuzzle.PuzzleSolution;
-		List<Vector2> taps = released_positions();
+		List<KeyValuePair<string, Vector2>> taps = released_taps();
 
 		PlayerLoop.run_seconds(2);
 		Assert.InRange(taps.Count, 1, title.Count(char.IsLetter) - 1);
@@ -122,6 +130,28 @@ public class AutomationToolsTests
 		PlayerLoop.run_seconds(3);
 		Assert.Equal(title.Count(char.IsLetter), taps.Count);
 		Assert.NotNull(GameObject.Find("PopupUIManager/Success"));
+	}
+
+	[Fact]
+	public void a_profiling_build_writes_the_code_profiler_results_at_quit()
+	{
+		string build = GameStart.new_data_folder();
+		ProcessStartInfo compile = new ProcessStartInfo("dotnet", new[] { "build", Path.Combine(AppContext.BaseDirectory, "../../../../example/Example.csproj"), "--property:Profiling=true", "--artifacts-path", build });
+		compile.RedirectStandardOutput = true;
+		using (Process process = Process.Start(compile))
+		{
+			string output = process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
+			Assert.True(process.ExitCode == 0, output);
+		}
+
+		string folder = GameStart.new_data_folder();
+		GameStart.Player player = new GameStart.Player(Path.Combine(build, "bin/Example/debug/Example.dll"), folder, new string[0]);
+		player.send("wait 1");
+		Assert.Equal(0, player.quit());
+		string results = File.ReadAllText(Path.Combine(folder, "PerformanceResults.txt"));
+		Assert.StartsWith("Timing Results (avg | min | max):", results);
+		Assert.Contains("SaveSystem::save_game_state\n", results);
 	}
 
 	[Fact]

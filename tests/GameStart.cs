@@ -108,7 +108,8 @@ internal static class GameStart
 
 	/// <summary>
 	/// A copy the game cannot change: collections are copied one level deep, other objects field by
-	/// field; values, strings, delegates and engine objects are kept as they are.
+	/// field, with their collections copied too; values, strings, delegates and engine objects are
+	/// kept as they are.
 	/// </summary>
 	private static object copy(object value)
 	{
@@ -134,7 +135,18 @@ internal static class GameStart
 		{
 			return Activator.CreateInstance(type, value);
 		}
-		return typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+		object clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+		for (; type != null; type = type.BaseType)
+		{
+			foreach (FieldInfo member in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				if (member.GetValue(clone) is ICollection)
+				{
+					member.SetValue(clone, copy(member.GetValue(clone)));
+				}
+			}
+		}
+		return clone;
 	}
 
 	/// <summary>
@@ -146,9 +158,16 @@ internal static class GameStart
 		private readonly Process m_process;
 		private readonly StringBuilder m_log = new StringBuilder();
 
-		public Player(string data_folder, params string[] environment)
+		public Player(string data_folder, params string[] environment) : this(Path.Combine(AppContext.BaseDirectory, "Example.dll"), data_folder, environment)
 		{
-			ProcessStartInfo start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "Example.dll"));
+		}
+
+		/// <summary>
+		/// The example built elsewhere (this Example.dll), as a player runs it.
+		/// </summary>
+		public Player(string program, string data_folder, string[] environment)
+		{
+			ProcessStartInfo start = new ProcessStartInfo("dotnet", program);
 			start.RedirectStandardInput = true;
 			start.RedirectStandardOutput = true;
 			start.RedirectStandardError = true;

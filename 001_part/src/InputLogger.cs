@@ -125,10 +125,10 @@ public static class InputLogger {
 		if(! file_access.load_file(file_name))
 			return false;
 
-		// The keys are sorted as strings, so all three keys of one step stay together, with target
-		// last, since ":t" sorts after ":x" and ":y".
+		// The keys are sorted by their step's time as a number, so all three keys of one step stay
+		// together and the steps keep their order, with target last, after the x and y it takes.
 		ArrayList sorted_keys = new ArrayList(file_access.keys);
-		sorted_keys.Sort();
+		sorted_keys.Sort(Comparer<string>.Create((a, b) => a.Split(':')[0] != b.Split(':')[0] ? float.Parse(a.Split(':')[0]).CompareTo(float.Parse(b.Split(':')[0])) : b.CompareTo(a)));
 
 		float x = 0, y = 0;
 		string target = string.Empty;

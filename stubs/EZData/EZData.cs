@@ -49,6 +49,9 @@ namespace EZData
 		private readonly List<T> m_items = new List<T>();
 		private int m_selected_index = -1;
 
+		/// <summary>Raised after an item is added or removed, the items are cleared or the selection is set.</summary>
+		public event Action OnChange;
+
 		/// <summary>The callers pass false: nothing is selected until SelectItem.</summary>
 		public Collection(bool auto_select)
 		{
@@ -67,11 +70,13 @@ namespace EZData
 		public void SelectItem(int index)
 		{
 			m_selected_index = index >= 0 && index < m_items.Count ? index : -1;
+			changed();
 		}
 
 		public void Add(T item)
 		{
 			m_items.Add(item);
+			changed();
 		}
 
 		/// <summary>Removing the selected item leaves nothing selected; the selection moves with its item.</summary>
@@ -91,12 +96,22 @@ namespace EZData
 			{
 				--m_selected_index;
 			}
+			changed();
 		}
 
 		public void Clear()
 		{
 			m_items.Clear();
 			m_selected_index = -1;
+			changed();
+		}
+
+		private void changed()
+		{
+			if (OnChange != null)
+			{
+				OnChange();
+			}
 		}
 	}
 }
