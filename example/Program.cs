@@ -1,6 +1,6 @@
 // The start: does Unity's part and no more. It starts the server stand-in, loads the game scene (Scene.json; with --automation the
 // QA automation scene), runs frames and passes on the commands it reads, one a line, from standard
-// input: show, tap PATH, drag PATH PATH, touch X Y, key NAME, wait SECONDS, pause, resume, quit.
+// input: show, tap PATH, drag PATH PATH, touch X Y, key NAME, type TEXT, wait SECONDS, pause, resume, quit.
 // The screen goes to standard output, the game's own log to standard error.
 using System;
 using System.Collections.Generic;
@@ -65,6 +65,9 @@ public static class Program
 				break;
 			case "key":
 				Input.feed_key((KeyCode)Enum.Parse(typeof(KeyCode), argument));
+				break;
+			case "type":
+				TouchScreenKeyboard.type_text(argument);
 				break;
 			case "wait":
 				PlayerLoop.run_seconds(float.Parse(argument, CultureInfo.InvariantCulture));
