@@ -153,6 +153,13 @@ public class AutomationSceneTests
 	}
 
 	[Fact]
+	public void the_game_scene_tells_the_load_test_handler_when_it_has_loaded()
+	{
+		GameStart.in_process_game();
+		Assert.Contains(JavaCalls.recorded, call => call.StartsWith("com.dalratec.GCLoadTestHandler.finished_loading"));
+	}
+
+	[Fact]
 	public void typed_repeat_counts_are_capped()
 	{
 		start();
