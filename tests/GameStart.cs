@@ -82,12 +82,9 @@ internal static class GameStart
 					Array.Copy((Array)value, (Array)live, ((Array)live).Length);
 					continue;
 				}
-				for (Type type = live.GetType(); type != null; type = type.BaseType)
+				foreach (FieldInfo member in instance_fields(live.GetType()))
 				{
-					foreach (FieldInfo member in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					{
-						member.SetValue(live, member.GetValue(value));
-					}
+					member.SetValue(live, member.GetValue(value));
 				}
 			}
 		}
@@ -136,17 +133,28 @@ internal static class GameStart
 			return Activator.CreateInstance(type, value);
 		}
 		object clone = typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
+		foreach (FieldInfo member in instance_fields(type))
+		{
+			if (member.GetValue(clone) is ICollection)
+			{
+				member.SetValue(clone, copy(member.GetValue(clone)));
+			}
+		}
+		return clone;
+	}
+
+	/// <summary>
+	/// The instance fields of a type and of its base types.
+	/// </summary>
+	private static IEnumerable<FieldInfo> instance_fields(Type type)
+	{
 		for (; type != null; type = type.BaseType)
 		{
 			foreach (FieldInfo member in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (member.GetValue(clone) is ICollection)
-				{
-					member.SetValue(clone, copy(member.GetValue(clone)));
-				}
+				yield return member;
 			}
 		}
-		return clone;
 	}
 
 	/// <summary>
