@@ -191,9 +191,9 @@ public static class Program
 	}
 
 	/// <summary>
-	/// Prints the screen: every active object that shows a widget or takes taps, with its path, the
-	/// text and sprite its widgets show, the texture a picture shows, and [tap] where an enabled
-	/// collider takes taps.
+	/// Prints the screen: every active object that shows a widget (alpha above 0) or takes taps, with
+	/// its path, the text and sprite its widgets show, the texture a picture shows, and [tap] where an
+	/// enabled collider takes taps.
 	/// </summary>
 	private static void show()
 	{
@@ -222,7 +222,7 @@ public static class Program
 		foreach (Component component in transform.GetComponents<Component>())
 		{
 			tappable |= component is Collider && ((Collider)component).enabled;
-			if (component is UIWidget && ((UIWidget)component).enabled)
+			if (component is UIWidget && ((UIWidget)component).enabled && ((UIWidget)component).alpha > 0.0f)
 			{
 				visible = true;
 				add_detail(details, component, "text", "\"{0}\"");

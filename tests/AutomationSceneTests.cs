@@ -45,9 +45,10 @@ public class AutomationSceneTests
 
 	/// <summary>
 	/// Starts the game from the automation scene, then saves progress (100 coins added first) under this
-	/// name, twice, through the debug menu's "Save Progress" and the touch keyboard; the data folder.
+	/// name, this many times, through the debug menu's "Save Progress" and the touch keyboard; the data
+	/// folder. The first save goes to _B, the second to _A.
 	/// </summary>
-	private static string save_progress(string name)
+	private static string save_progress(string name, int saves = 2)
 	{
 		try
 		{
@@ -60,8 +61,7 @@ public class AutomationSceneTests
 				tap(TIPS + tip);
 			}
 			PowerManager.Instance.change_currency_amount(100, false, false);
-			// Saved twice: AutomationSetup lists a save only by its _A file, and the first goes to _B.
-			for (int save = 0; save < 2; save++)
+			for (int save = 0; save < saves; save++)
 			{
 				foreach (int row in new[] { 3, 2 })
 				{
@@ -135,6 +135,27 @@ public class AutomationSceneTests
 		Assert.Same(setup, AutomationSetup.Instance);
 		Assert.NotNull(setup.PuzzleSolverInstance);
 		Assert.True(File.Exists(AutomationSetup.MetricsFileName));
+	}
+
+	[Fact]
+	public void a_save_in_its_b_file_is_listed_and_loaded_and_delete_save_removes_it()
+	{
+		string saved = save_progress("beta", 1);
+		Assert.False(File.Exists(Path.Combine(saved, "Progression_Save_beta_A.sav")));
+		start(saved);
+		tap(MENU + "Tabs/GameOptions");
+		Assert.Equal("Progression_Save_beta", text("GameOptionsPanel/Saves/Item0/Label"));
+		tap(MENU + "GameOptionsPanel/Saves/Item0");
+		tap(MENU + "GameOptionsPanel/Use");
+		tap(MENU + "GameOptionsPanel/Delete");
+		Assert.Null(GameObject.Find(MENU + "GameOptionsPanel/Saves/Item0"));
+		tap(MENU + "Start");
+		PlayerLoop.run_seconds(1);
+		Assert.Equal(130, PowerManager.Instance.CurrentCurrency);
+
+		start(Application.persistentDataPath);
+		tap(MENU + "Tabs/GameOptions");
+		Assert.Null(GameObject.Find(MENU + "GameOptionsPanel/Saves/Item0"));
 	}
 
 	[Fact]

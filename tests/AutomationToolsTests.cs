@@ -152,6 +152,7 @@ public class AutomationToolsTests
 		string results = File.ReadAllText(Path.Combine(folder, "PerformanceResults.txt"));
 		Assert.StartsWith("Timing Results (avg | min | max):", results);
 		Assert.Contains("SaveSystem::save_game_state\n", results);
+		Assert.Matches(@"\n[1-9][0-9.]* \w*econds\n", results);
 	}
 
 	[Fact]

@@ -525,13 +525,20 @@ public class AutomationSetup : MonoBehaviour
     private void load_save_file_info()
     {
         DirectoryInfo info = new DirectoryInfo(SaveStateExporter.get_save_file_directory());
+        List<string> listed_names = new List<string>();
         foreach (FileInfo file in info.GetFiles())
         {
-            // A save shows once by its part before "_A"; e.g. "Progression_Save_3_A.dat" is listed
-            // as "Progression_Save_3".
-            if (file.Name.Contains("Progression_Save_") && file.Name.Contains("_A"))
+            // A save shows once by its part before "_A" or "_B", whichever of its two files exists;
+            // e.g. "Progression_Save_3_B.sav" is listed as "Progression_Save_3".
+            string name = Path.GetFileNameWithoutExtension(file.Name);
+            if (file.Name.Contains("Progression_Save_") && (name.EndsWith("_A") || name.EndsWith("_B")))
             {
-                string name = file.Name.Split(new string[] { "_A" }, StringSplitOptions.None)[0];
+                name = name.Substring(0, name.Length - 2);
+                if (listed_names.Contains(name))
+                {
+                    continue;
+                }
+                listed_names.Add(name);
                 SaveFileOption option = new SaveFileOption();
                 option.FileName = name;
                 SaveFileList.Add(option);
@@ -711,8 +718,8 @@ public class AutomationSetup : MonoBehaviour
         }
     }
     /// <summary>
-    /// Removes the chosen save from the menu list, deletes the file at that name and clears the
-    /// choice.
+    /// Removes the chosen save from the menu list, deletes its files where SaveStateExporter keeps
+    /// them and clears the choice.
     /// </summary>
     public void delete_game_file()
     {
@@ -730,7 +737,7 @@ public class AutomationSetup : MonoBehaviour
                 break;
             }
         }
-        System.IO.File.Delete(AlternateFileName);
+        SaveStateExporter.delete_save_files(AlternateFileName);
         AlternateFileName = string.Empty;
     }
 }

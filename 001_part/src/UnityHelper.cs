@@ -209,11 +209,11 @@ public static class UnityHelper
 	}
 
 	/// <summary>
-	/// Whether the device runs exactly this OS version. The engine here reports no OS version
-	/// (SystemInfo has no operatingSystem), so no version matches and this is false.
+	/// Whether the device runs exactly this OS version, as SystemInfo.operatingSystem names it on
+	/// Android: "Android OS 4.4.2 / API-19" runs version "4.4.2".
 	/// </summary>
 	public static bool is_os_version_equal_to_this_version(string version)
 	{
-		return false;
+		return SystemInfo.operatingSystem.StartsWith("Android OS " + version + " ", StringComparison.Ordinal);
 	}
 }

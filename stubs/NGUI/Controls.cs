@@ -9,6 +9,8 @@ public class UIToggle : MonoBehaviour
 	/// <summary>The object whose method functionName gets the new value (bool) on a change.</summary>
 	public GameObject eventReceiver;
 	public string functionName;
+	/// <summary>The widget shown (alpha 1) only while the toggle is on, else hidden (alpha 0).</summary>
+	public UIWidget activeSprite;
 	[SerializeField] private bool m_value;
 
 	public bool value
@@ -16,6 +18,10 @@ public class UIToggle : MonoBehaviour
 		get { return m_value; }
 		set
 		{
+			if (activeSprite != null)
+			{
+				activeSprite.alpha = value ? 1.0f : 0.0f;
+			}
 			if (m_value == value)
 			{
 				return;

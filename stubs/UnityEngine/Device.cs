@@ -59,6 +59,9 @@ namespace UnityEngine
 
 	public static class SystemInfo
 	{
+		/// <summary>A plain value in the form Unity gives on Android.</summary>
+		public static string operatingSystem { get { return "Android OS 4.4.2 / API-19"; } }
+
 		/// <summary>A made-up id, kept in persistentDataPath, so it stays the same for one data folder.</summary>
 		public static string deviceUniqueIdentifier
 		{

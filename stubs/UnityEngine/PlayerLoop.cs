@@ -84,6 +84,7 @@ namespace UnityEngine
 			}
 			Time.s_frame_count++;
 			Time.s_realtime += Time.FRAME_SECONDS;
+			Time.s_frame_watch.Restart();
 			Time.s_delta_time = Time.FRAME_SECONDS * Time.timeScale;
 			Time.s_time += Time.s_delta_time;
 			Input.begin_frame();
@@ -184,6 +185,8 @@ namespace UnityEngine
 			s_running = true;
 			Time.s_time = 0.0;
 			Time.s_realtime = 0.0;
+			Time.s_realtime_read = 0.0;
+			Time.s_frame_watch.Restart();
 			Time.s_frame_count = 0;
 			Time.timeScale = 1.0f;
 			Input.clear();

@@ -1,6 +1,8 @@
 // Stand-in for Unity's yield instructions and Time (not the engine). A frame is 1/30 s of game time.
+using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 
 namespace UnityEngine
 {
@@ -52,6 +54,8 @@ namespace UnityEngine
 
 		internal static double s_time;
 		internal static double s_realtime;
+		internal static double s_realtime_read;
+		internal static readonly Stopwatch s_frame_watch = Stopwatch.StartNew();
 		internal static float s_delta_time = FRAME_SECONDS;
 		internal static int s_frame_count;
 		private static float s_time_scale = 1.0f;
@@ -59,7 +63,14 @@ namespace UnityEngine
 		public static float time { get { return (float)s_time; } }
 		public static float deltaTime { get { return s_delta_time; } }
 		public static float fixedDeltaTime { get { return FRAME_SECONDS; } }
-		public static float realtimeSinceStartup { get { return (float)s_realtime; } }
+		/// <summary>
+		/// Moves on by a frame's time each frame and, within a frame, by the real time since it began;
+		/// never back.
+		/// </summary>
+		public static float realtimeSinceStartup
+		{
+			get { return (float)(s_realtime_read = Math.Max(s_realtime_read, s_realtime + s_frame_watch.Elapsed.TotalSeconds)); }
+		}
 		public static int frameCount { get { return s_frame_count; } }
 		public static float timeScale { get { return s_time_scale; } set { s_time_scale = value < 0.0f ? 0.0f : value; } }
 	}
