@@ -103,9 +103,10 @@ public class RenleRiaTests
 	}
 
 	[Fact]
-	public void receipts_are_verified_and_a_missing_one_is_reported()
+	public void a_paid_receipt_is_verified_a_made_up_one_refused_and_a_missing_one_reported()
 	{
 		start();
+		RenleRiaRoutes.mark_receipt_paid("receipt-1");
 		GCIAPVerifier verifier = new GCIAPVerifier();
 		verifier.ProductId = "coins_tier1";
 		verifier.Receipt = "receipt-1";
@@ -116,11 +117,31 @@ public class RenleRiaTests
 		Assert.Equal("verified", status);
 		Assert.Equal(1, verifier.UseCount);
 
+		GCIAPVerifier made_up = new GCIAPVerifier();
+		made_up.ProductId = "coins_tier1";
+		made_up.Receipt = "made-up";
+		object refused = null;
+		made_up.add_success_listener((action, result) => refused = result);
+		made_up.run_action();
+		run_until(() => refused != null);
+		Assert.Equal("invalid", refused);
+
 		GCIAPVerifier empty = new GCIAPVerifier();
 		object missing = null;
 		empty.add_missing_argument_listener((action, code) => missing = code);
 		empty.run_action();
 		Assert.NotNull(missing);
+	}
+
+	[Fact]
+	public void debug_logging_reaches_the_log_event_listeners()
+	{
+		start();
+		DebugManager.LogLevel = LogLevel.LogVerbose;
+		string heard = null;
+		DebugManager.OnLogEvent += (level, message) => heard = level + ": " + message;
+		DebugManager.log_debug("seen");
+		Assert.Equal("LogDebug: RenleRiaTests::debug_logging_reaches_the_log_event_listeners\nseen", heard);
 	}
 
 	[Fact]

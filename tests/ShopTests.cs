@@ -161,8 +161,8 @@ public class ShopTests : IDisposable
 		{
 			UIShopButton button = GameObject.Find(TIER + tier).GetComponent<UIShopButton>();
 			Assert.Equal("Coins Tier " + tier, button.Offer.Name);
-			Assert.Equal("", button.Offer.Price);
-			Assert.Equal(0f, button.Price);
+			Assert.Equal(new[] { 0.99f, 2.99f, 4.99f, 9.99f }[tier - 1], button.Price);
+			Assert.Equal("$" + button.Price, button.Offer.Price);
 		}
 
 		GoogleIAB.pay_next_purchase();
@@ -222,6 +222,7 @@ public class ShopTests : IDisposable
 		Assert.True(PowerManager.Instance.InfiniteCoinsEnabled);
 
 		restart(folder);
+		Assert.True(PowerManager.Instance.InfiniteCoinsEnabled);
 		Assert.True(SaveSystem.get_bool("THEME::iap_purchased", false));
 		Assert.True(IAPOfferUnlockThemes.HasPurchased && IAPOfferUnlockInfiniteCoins.HasPurchased);
 		Assert.False(offer("Buy Themes").available_for_purchase());
@@ -233,7 +234,7 @@ public class ShopTests : IDisposable
 	}
 
 	[Fact]
-	public void billing_started_off_the_network_waits_for_it_and_then_initialises_without_prices()
+	public void billing_started_off_the_network_waits_for_it_and_then_initialises_with_prices()
 	{
 		start(online: false);
 		Assert.False(IAPManager.Instance.Initialized);
@@ -243,7 +244,7 @@ public class ShopTests : IDisposable
 		Assert.Equal("Billing is not yet available.", text(ERROR + "/Label"));
 		PlayerLoop.run_seconds(10);
 		Assert.True(IAPManager.Instance.Initialized && IAPManager.Instance.ReadyForPurchases);
-		Assert.All(IAPManager.Instance, unpriced => Assert.Equal("", unpriced.Price));
+		Assert.All(IAPManager.Instance, priced => Assert.StartsWith("$", priced.Price));
 		Assert.Contains("PuzzleMain.show_iap_popup: IAPManager initialized, do we show?", Log);
 	}
 
@@ -263,7 +264,7 @@ public class ShopTests : IDisposable
 		restart(folder);
 		Assert.True(shown(SPECIAL + "/AdRemover"));
 		Assert.False(shown(SPECIAL + "/WaitRemover"));
-		Assert.Equal("!", text(SPECIAL + "/AdRemover/Price"));
+		Assert.Equal("$1.99!", text(SPECIAL + "/AdRemover/Price"));
 		Assert.Equal("Ad Disabler", GameObject.Find(SPECIAL + "/Buy").GetComponent<UIShopButton>().Offer.Name);
 		Assert.Equal(1, PlayerPrefs.GetInt(TIMES_SHOWN));
 		near_now(TimeUtility.get_date_from_key(LAST_SHOWN, DateTime.MinValue));
@@ -289,7 +290,7 @@ public class ShopTests : IDisposable
 		Assert.False(offer("Coins Tier 2").OfferEnabled);
 		Assert.True(offer("Coins Tier 2 Sale").OfferEnabled);
 		Assert.Equal("GET 1500 COINS FOR", text(SALE + "Amount"));
-		Assert.Equal("!", text(SALE + "Buy/Price"));
+		Assert.Equal("$2.99!", text(SALE + "Buy/Price"));
 		Assert.Equal("SALE", text(SALE_BUTTON + "/Label"));
 		near_now(TimeUtility.get_date_from_key(IAPSaleGeneric.SALE_EXPIRATION_TIME_KEY, DateTime.MinValue), 1);
 

@@ -24,6 +24,7 @@ public class DebugManager
 		[System.Diagnostics.Conditional ("UNITY_EDITOR")]
 		public static void log (LogLevel level, object message, UnityEngine.Object context = null)
 		{
+				internal_log (level, message, context, 2);
 		}
 
 		[System.Diagnostics.Conditional ("DEBUG")]
@@ -41,24 +42,28 @@ public class DebugManager
 		[System.Diagnostics.Conditional ("DEBUG")]
 		public static void log_verbose (object message, UnityEngine.Object context = null)
 		{
+				internal_log (LogLevel.LogVerbose, message, context, 2);
 		}
 
 		[System.Diagnostics.Conditional ("UNITY_EDITOR")]
 		[System.Diagnostics.Conditional ("DEBUG")]
 		public static void log_debug (object message, UnityEngine.Object context = null)
 		{
+				internal_log (LogLevel.LogDebug, message, context, 2);
 		}
 
 		[System.Diagnostics.Conditional ("DEBUG")]
 		[System.Diagnostics.Conditional ("UNITY_EDITOR")]
 		public static void log_warning (object message, UnityEngine.Object context = null)
 		{
+				internal_log (LogLevel.LogWarning, message, context, 2);
 		}
 
 		[System.Diagnostics.Conditional ("DEBUG")]
 		[System.Diagnostics.Conditional ("UNITY_EDITOR")]
 		public static void log_error (object message, UnityEngine.Object context = null)
 		{
+				internal_log (LogLevel.LogError, message, context, 2);
 		}
 
 		[System.Diagnostics.Conditional ("DEBUG")]
@@ -73,6 +78,7 @@ public class DebugManager
 						if (string.IsNullOrEmpty (errorStr)) {
 								errorStr = "Debug Assertion Failed!";
 						}
+						internal_log (LogLevel.LogError, errorStr, context_object, 2);
 						UnityEngine.Debug.Break ();
 				}
 		}

@@ -1,8 +1,12 @@
 // Stand-in for the Google Play in-app billing plugin (not the vendor's plugin): billing is supported,
-// the inventory is empty (no prices) and no purchase is ever paid; only a test's pay_next_purchase()
-// makes the next purchase succeed. Answers arrive as the plugin's do: on the main thread, next frame.
+// the inventory lists the products asked for at the prices of Catalogue.json beside this file, and as
+// owned what was paid and not consumed (GoogleIABOwned.txt in persistentDataPath, one product a line);
+// no purchase is ever paid: only a test's pay_next_purchase() makes the next purchase succeed. Answers
+// arrive as the plugin's do: on the main thread, next frame.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 using UnityEngine;
 
 public class GooglePurchase
@@ -19,7 +23,9 @@ public class GoogleSkuInfo
 public static class GoogleIAB
 {
 	private static bool s_pay_next_purchase = false;
-	private static List<string> s_owned = new List<string>();
+	private static string owned_file { get { return Path.Combine(Application.persistentDataPath, "GoogleIABOwned.txt"); } }
+
+	private static List<string> owned() { return File.Exists(owned_file) ? new List<string>(File.ReadAllLines(owned_file)) : new List<string>(); }
 
 	/// <summary>
 	/// Stand-in only: the next purchaseProduct is paid (purchaseSucceededEvent) and the product is
@@ -34,7 +40,10 @@ public static class GoogleIAB
 
 	public static void queryInventory(string[] skus)
 	{
-		PlayerLoop.post(() => GoogleIABManager.query_inventory_succeeded(new List<GooglePurchase>(), new List<GoogleSkuInfo>()));
+		Dictionary<string, string> prices = JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Billing", "Catalogue.json")));
+		List<GooglePurchase> purchases = owned().ConvertAll(sku => new GooglePurchase { productId = sku });
+		List<GoogleSkuInfo> details = new List<string>(skus).FindAll(prices.ContainsKey).ConvertAll(sku => new GoogleSkuInfo { productId = sku, price = prices[sku] });
+		PlayerLoop.post(() => GoogleIABManager.query_inventory_succeeded(purchases, details));
 	}
 
 	public static void purchaseProduct(string sku)
@@ -42,7 +51,7 @@ public static class GoogleIAB
 		if (s_pay_next_purchase)
 		{
 			s_pay_next_purchase = false;
-			s_owned.Add(sku);
+			File.AppendAllLines(owned_file, new[] { sku });
 			Debug.Log("GoogleIAB stand-in: purchase of " + sku + " paid");
 			PlayerLoop.post(() => GoogleIABManager.purchase_succeeded(new GooglePurchase { productId = sku }));
 		}
@@ -55,8 +64,10 @@ public static class GoogleIAB
 
 	public static void consumeProduct(string sku)
 	{
-		if (s_owned.Remove(sku))
+		List<string> kept = owned();
+		if (kept.Remove(sku))
 		{
+			File.WriteAllLines(owned_file, kept);
 			PlayerLoop.post(() => GoogleIABManager.consume_succeeded(new GooglePurchase { productId = sku }));
 		}
 		else

@@ -1,7 +1,8 @@
 // Stand-in for the maker's API server (not the real one), under http://api.example: the signed JSON
 // envelope of POST /game (settings; leaderboard putScore and getScore, scores kept in memory) and
-// POST /store (receipt check), and GET/HEAD of the files in data/files with Last-Modified. Requests
-// are checked and answers signed with the project's own RenleRia.Crypto, as the client does.
+// POST /store (receipt check: invalid unless a test marked the receipt paid), and GET/HEAD of the
+// files in data/files with Last-Modified. Requests are checked and answers signed with the project's
+// own RenleRia.Crypto, as the client does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,13 +11,19 @@ using System.Net;
 using System.Text;
 using RenleRia;
 
-internal static class RenleRiaRoutes
+public static class RenleRiaRoutes
 {
 	private const string HOST = "/api.example";
 
 	/// <summary>Scores by "id:type", then board, as (score, day).</summary>
 	private static readonly Dictionary<string, Dictionary<int, List<KeyValuePair<long, DateTime>>>> s_scores = new Dictionary<string, Dictionary<int, List<KeyValuePair<long, DateTime>>>>();
 	private static readonly Dictionary<string, int> s_receipt_uses = new Dictionary<string, int>();
+	private static readonly HashSet<string> s_paid_receipts = new HashSet<string>();
+
+	/// <summary>
+	/// Stand-in only: the receipt check answers "verified" for this receipt.
+	/// </summary>
+	public static void mark_receipt_paid(string receipt) { s_paid_receipts.Add(receipt); }
 
 	internal static void add()
 	{
@@ -195,7 +202,7 @@ internal static class RenleRiaRoutes
 		}
 		Hashtable answer = new Hashtable();
 		answer["code"] = verify["code"];
-		answer["status"] = receipt.Length > 0 ? "verified" : "invalid";
+		answer["status"] = s_paid_receipts.Contains(receipt) ? "verified" : "invalid";
 		answer["uses"] = uses.ToString();
 		Hashtable data = new Hashtable();
 		data["verify"] = answer;

@@ -1,6 +1,7 @@
 // Stand-in only: where the stand-ins' HTTP goes. The hosts the code names end in ".example"; those
 // requests go to the server stand-in, whose base URL is the setting GAME_SERVER, as
-// {GAME_SERVER}/{host}{path}. No run reaches any other machine.
+// {GAME_SERVER}/{host}{path}; any other host but this machine is refused, so no run reaches any other
+// machine.
 using System;
 using System.Net.Http;
 
@@ -13,9 +14,13 @@ namespace UnityEngine
 		internal static string route(string url)
 		{
 			Uri uri;
-			if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || !uri.Host.EndsWith(".example"))
+			if (!Uri.TryCreate(url, UriKind.Absolute, out uri) || uri.IsLoopback)
 			{
 				return url;
+			}
+			if (!uri.Host.EndsWith(".example"))
+			{
+				throw new InvalidOperationException("Cannot resolve destination host");
 			}
 			string server = Environment.GetEnvironmentVariable("GAME_SERVER");
 			if (string.IsNullOrEmpty(server))

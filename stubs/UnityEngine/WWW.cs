@@ -59,27 +59,20 @@ namespace UnityEngine
 				else
 				{
 					string routed = GameServer.route(m_url);
-					if (routed == m_url && !new Uri(routed).IsLoopback)
+					Task<HttpResponseMessage> request = form == null
+						? GameServer.s_client.GetAsync(routed)
+						: GameServer.s_client.PostAsync(routed, new FormUrlEncodedContent(form.m_fields));
+					using (HttpResponseMessage response = await request)
 					{
-						error = "Cannot resolve destination host";
-					}
-					else
-					{
-						Task<HttpResponseMessage> request = form == null
-							? GameServer.s_client.GetAsync(routed)
-							: GameServer.s_client.PostAsync(routed, new FormUrlEncodedContent(form.m_fields));
-						using (HttpResponseMessage response = await request)
+						bytes = await response.Content.ReadAsByteArrayAsync();
+						if (!response.IsSuccessStatusCode)
 						{
-							bytes = await response.Content.ReadAsByteArrayAsync();
-							if (!response.IsSuccessStatusCode)
-							{
-								error = (int)response.StatusCode + " " + response.ReasonPhrase;
-							}
-							else if (cache_file != null)
-							{
-								Directory.CreateDirectory(Path.GetDirectoryName(cache_file));
-								await File.WriteAllBytesAsync(cache_file, bytes);
-							}
+							error = (int)response.StatusCode + " " + response.ReasonPhrase;
+						}
+						else if (cache_file != null)
+						{
+							Directory.CreateDirectory(Path.GetDirectoryName(cache_file));
+							await File.WriteAllBytesAsync(cache_file, bytes);
 						}
 					}
 				}

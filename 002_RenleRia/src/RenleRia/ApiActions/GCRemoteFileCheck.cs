@@ -77,17 +77,16 @@ namespace RenleRia.ApiActions
 								return null;
 						}
 
+						// make sure our path isn't a dir
+						if (Directory.Exists (m_local_path)) {
+								notify_failure_listeners (PATH_IS_DIRECTORY);
+								return null;
+						}
+
 						if (!File.Exists (m_local_path)) {
 								m_local_mod_time = 0D;
 								m_remote_mod_time = 1D;
 								do_queue_notification ();
-								return null;
-						}
-
-						// make sure our path isn't a dir
-						FileAttributes curAttr = File.GetAttributes (m_local_path);
-						if ((curAttr & FileAttributes.Directory) == FileAttributes.Directory) {
-								notify_failure_listeners (PATH_IS_DIRECTORY);
 								return null;
 						}
 						// get the local mod time
