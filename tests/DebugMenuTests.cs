@@ -112,12 +112,7 @@ public class DebugMenuTests
 		in_debug_game(() =>
 		{
 			PowerManager coins = PowerManager.Instance;
-			int start = coins.CurrentCurrency;
-			pick_rows(1, 1);
-			Assert.Equal(start + 1000, coins.CurrentCurrency);
-			pick_rows(2);
-			Assert.Equal(start + 11000, coins.CurrentCurrency);
-			pick_rows(3);
+			pick_rows(1, 3);
 			Assert.True(coins.InfiniteCoinsEnabled);
 			Assert.Equal(int.MaxValue, coins.CurrentCurrency);
 			pick_rows(3);

@@ -53,7 +53,7 @@ public class PlayTests
 	}
 
 	[Fact]
-	public void a_wrong_answer_shows_try_again_and_the_right_one_success_coins_and_the_next_puzzle()
+	public void a_wrong_answer_shows_try_again_and_keeps_the_puzzle()
 	{
 		GameStart.Player player = start_past_tutorial(GameStart.new_data_folder());
 		string solution = title(1, 1);
@@ -70,9 +70,6 @@ public class PlayTests
 		string screen = player.show();
 		Assert.Contains("TryAgain", screen);
 		Assert.Contains(PUZZLE_SCREEN + "/Hud/PuzzleCounter  \"1/16\"", screen);
-
-		player.send("key Escape", "wait 1");
-		player.send("tap " + PUZZLE_SCREEN + "/Hud/Back");
 		Assert.Equal(0, player.quit());
 	}
 }

@@ -328,7 +328,6 @@ public class FlurryAdapter : AdWrapperBase, IBanner, IInterstitial
 #else
 public class FlurryAdapter : AdWrapperBase
 {
-	public static event Action<string> OnVideoCompletedEvent;
 	public static event Action<string> OnVideoOrInterstitialFailedToLoadEvent
 	{
 		add { s_on_interstitial_or_video_failed_to_load_event -= value; s_on_interstitial_or_video_failed_to_load_event += value; }

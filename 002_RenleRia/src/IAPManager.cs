@@ -270,7 +270,7 @@ public class IAPManager : MonoBehaviour, IEnumerable, IEnumerable<IAPOffer>
 			{
 				new_sale.activate();
 			}
-
+		
 			// inform the subscribers that the sale changed
 			invoke_active_sale_changed_event(old_sale, new_sale);
 		}

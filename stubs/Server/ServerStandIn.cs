@@ -30,8 +30,6 @@ public static class ServerStandIn
 	private static HttpListener s_listener;
 	private static string s_base_url;
 
-	public static string BaseUrl { get { return s_base_url; } }
-
 	/// <summary>
 	/// Starts the listener once and points GAME_SERVER at it; returns its base URL.
 	/// </summary>

@@ -59,8 +59,6 @@ namespace UnityEngine
 				PlayerLoop.enabled_changed(this);
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return m_enabled && m_game_object != null && m_game_object.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -113,9 +111,7 @@ namespace UnityEngine
 		public void StopAllCoroutines() { PlayerLoop.stop_coroutines(this, null, null); }
 
 		public void Invoke(string method_name, float time) { PlayerLoop.add_invoke(this, method_name, time, -1.0f); }
-		public void InvokeRepeating(string method_name, float time, float repeat_rate) { PlayerLoop.add_invoke(this, method_name, time, repeat_rate); }
 		public void CancelInvoke() { PlayerLoop.cancel_invoke(this, null); }
 		public void CancelInvoke(string method_name) { PlayerLoop.cancel_invoke(this, method_name); }
-		public bool IsInvoking(string method_name) { return PlayerLoop.is_invoking(this, method_name); }
 	}
 }

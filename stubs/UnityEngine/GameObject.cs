@@ -261,18 +261,6 @@ namespace UnityEngine
 			return null;
 		}
 
-		public static GameObject FindWithTag(string tag)
-		{
-			foreach (GameObject game_object in PlayerLoop.live_objects())
-			{
-				if (game_object.m_tag == tag && game_object.activeInHierarchy)
-				{
-					return game_object;
-				}
-			}
-			return null;
-		}
-
 		public void SendMessage(string method_name) { SendMessage(method_name, null, SendMessageOptions.RequireReceiver); }
 
 		public void SendMessage(string method_name, object value) { SendMessage(method_name, value, SendMessageOptions.RequireReceiver); }

@@ -15,8 +15,6 @@ namespace UnityEngine
 
 		public virtual string name { get { return m_name; } set { m_name = value; } }
 
-		public int GetInstanceID() { return m_instance_id; }
-
 		internal static bool is_alive(Object obj) { return (object)obj != null && !obj.m_destroyed; }
 
 		/// <summary>

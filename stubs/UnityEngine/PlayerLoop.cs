@@ -665,11 +665,6 @@ namespace UnityEngine
 			s_invokes.RemoveAll(invocation => invocation.m_owner == (object)owner && (method_name == null || invocation.m_method_name == method_name));
 		}
 
-		internal static bool is_invoking(MonoBehaviour owner, string method_name)
-		{
-			return s_invokes.Exists(invocation => invocation.m_owner == (object)owner && invocation.m_method_name == method_name);
-		}
-
 		private static void run_invokes()
 		{
 			foreach (Invocation invocation in s_invokes.ToArray())

@@ -69,14 +69,8 @@ namespace UnityEngine
 		/// <summary>Ends the player loop at the end of this frame.</summary>
 		public static void Quit() { PlayerLoop.request_quit(); }
 
-		private static readonly List<string> s_opened_urls = new List<string>();
-
-		/// <summary>Stand-in only: the URLs OpenURL was asked to open, oldest first.</summary>
-		public static List<string> opened_urls { get { return s_opened_urls; } }
-
 		public static void OpenURL(string url)
 		{
-			s_opened_urls.Add(url);
 			Debug.Log("Application.OpenURL: " + url);
 		}
 
@@ -152,12 +146,10 @@ namespace UnityEngine
 
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int default_value) { object value; return values.TryGetValue(key, out value) && value is int ? (int)value : default_value; }
-		public static float GetFloat(string key, float default_value = 0.0f) { object value; return values.TryGetValue(key, out value) && value is float ? (float)value : default_value; }
 		public static string GetString(string key) { return GetString(key, ""); }
 		public static string GetString(string key, string default_value) { object value; return values.TryGetValue(key, out value) && value is string ? (string)value : default_value; }
 
 		public static void SetInt(string key, int value) { values[key] = value; }
-		public static void SetFloat(string key, float value) { values[key] = value; }
 		public static void SetString(string key, string value) { values[key] = value; }
 
 		public static void Save()

@@ -33,10 +33,6 @@ namespace UnityEngine
 			}
 		}
 
-		public int childCount { get { return m_children.Count; } }
-
-		public Transform GetChild(int index) { return m_children[index]; }
-
 		public void SetParent(Transform new_parent) { SetParent(new_parent, true); }
 
 		public void SetParent(Transform new_parent, bool world_position_stays)

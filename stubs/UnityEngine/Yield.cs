@@ -62,7 +62,6 @@ namespace UnityEngine
 
 		public static float time { get { return (float)s_time; } }
 		public static float deltaTime { get { return s_delta_time; } }
-		public static float fixedDeltaTime { get { return FRAME_SECONDS; } }
 		/// <summary>
 		/// Moves on by a frame's time each frame and, within a frame, by the real time since it began;
 		/// never back.
