@@ -107,24 +107,18 @@ public class RenleRiaTests
 	{
 		start();
 		RenleRiaRoutes.mark_receipt_paid("receipt-1");
-		GCIAPVerifier verifier = new GCIAPVerifier();
-		verifier.ProductId = "coins_tier1";
-		verifier.Receipt = "receipt-1";
-		object status = null;
-		verifier.add_success_listener((action, result) => status = result);
-		verifier.run_action();
-		run_until(() => status != null);
-		Assert.Equal("verified", status);
-		Assert.Equal(1, verifier.UseCount);
-
-		GCIAPVerifier made_up = new GCIAPVerifier();
-		made_up.ProductId = "coins_tier1";
-		made_up.Receipt = "made-up";
-		object refused = null;
-		made_up.add_success_listener((action, result) => refused = result);
-		made_up.run_action();
-		run_until(() => refused != null);
-		Assert.Equal("invalid", refused);
+		foreach (string receipt in new[] { "receipt-1", "made-up" })
+		{
+			GCIAPVerifier verifier = new GCIAPVerifier();
+			verifier.ProductId = "coins_tier1";
+			verifier.Receipt = receipt;
+			object status = null;
+			verifier.add_success_listener((action, result) => status = result);
+			verifier.run_action();
+			run_until(() => status != null);
+			Assert.Equal(receipt == "made-up" ? "invalid" : "verified", status);
+			Assert.Equal(1, verifier.UseCount);
+		}
 
 		GCIAPVerifier empty = new GCIAPVerifier();
 		object missing = null;
