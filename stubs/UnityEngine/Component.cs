@@ -110,7 +110,7 @@ namespace UnityEngine
 		public void StopCoroutine(Coroutine routine) { if (routine != null) { PlayerLoop.stop_coroutines(this, null, routine.m_routine); } }
 		public void StopAllCoroutines() { PlayerLoop.stop_coroutines(this, null, null); }
 
-		public void Invoke(string method_name, float time) { PlayerLoop.add_invoke(this, method_name, time, -1.0f); }
+		public void Invoke(string method_name, float time) { PlayerLoop.add_invoke(this, method_name, time); }
 		public void CancelInvoke() { PlayerLoop.cancel_invoke(this, null); }
 		public void CancelInvoke(string method_name) { PlayerLoop.cancel_invoke(this, method_name); }
 	}

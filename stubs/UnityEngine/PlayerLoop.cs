@@ -18,7 +18,6 @@ namespace UnityEngine
 			public MonoBehaviour m_owner;
 			public string m_method_name;
 			public double m_due;
-			public float m_repeat_rate;
 		}
 
 		private const double TIME_EPSILON = 1e-6;
@@ -650,13 +649,12 @@ namespace UnityEngine
 
 		// ---- Invoke ----
 
-		internal static void add_invoke(MonoBehaviour owner, string method_name, float time, float repeat_rate)
+		internal static void add_invoke(MonoBehaviour owner, string method_name, float time)
 		{
 			Invocation invocation = new Invocation();
 			invocation.m_owner = owner;
 			invocation.m_method_name = method_name;
 			invocation.m_due = Time.s_time + time;
-			invocation.m_repeat_rate = repeat_rate;
 			s_invokes.Add(invocation);
 		}
 
@@ -682,14 +680,7 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				if (invocation.m_repeat_rate > 0.0f)
-				{
-					invocation.m_due += invocation.m_repeat_rate;
-				}
-				else
-				{
-					s_invokes.Remove(invocation);
-				}
+				s_invokes.Remove(invocation);
 				if (!call(invocation.m_owner, invocation.m_method_name, null, false))
 				{
 					Debug.LogError("Trying to Invoke method: " + invocation.m_owner.GetType().Name + "." + invocation.m_method_name + " couldn't be called.");
