@@ -90,6 +90,33 @@ public class RulesTests
 	}
 
 	[Fact]
+	public void a_title_past_the_sockets_shows_none_one_too_wide_shows_the_error_tiles_and_the_next_title_lays_out_as_usual()
+	{
+		GameStart.in_process_game();
+		PlayerLoop.run_seconds(1);
+		SolutionUIManager display = SolutionUIManager.Instance;
+		Puzzle puzzle = PuzzleGroupManager.Instance.CurrentPuzzle;
+		string tray = puzzle.PuzzleJumbledSolution;
+		Func<string> tiles = () => new string(display.UILetterButtonPool.Where(tile => tile.gameObject.activeSelf).Select(tile => tile.CharacterOnButton).ToArray());
+		SolutionUIManager.CreateDisplayFlags flags = SolutionUIManager.CreateDisplayFlags.SetPuzzleSolutionData | SolutionUIManager.CreateDisplayFlags.CreateSolutionArea;
+
+		display.create_new_display("Beyond The Sockets", tray, new List<int>(), null, flags);
+		Assert.DoesNotContain(display.UILetterSocketPool, socket => socket.gameObject.activeSelf);
+		TextWriter console = Console.Error;
+		StringWriter log = new StringWriter();
+		Console.SetError(log);
+		UICamera.tap(display.UILetterButtonPool[0].gameObject);
+		Console.SetError(console);
+		Assert.DoesNotContain("Exception", log.ToString());
+
+		display.create_new_display("Unstoppable", tray, new List<int>(), null, flags);
+		Assert.Equal("TOOLONGONELINE", tiles());
+		puzzle.shuffle_letter_display(tray);
+		Assert.Equal(sorted(tray), sorted(tiles()));
+		Assert.Equal(letters(puzzle.PuzzleSolution).Length, display.UILetterSocketPool.Count(socket => socket.gameObject.activeSelf));
+	}
+
+	[Fact]
 	public void remove_letter_spares_the_letters_the_title_still_needs_and_the_tray_survives_a_restart()
 	{
 		string folder = GameStart.in_process_game();

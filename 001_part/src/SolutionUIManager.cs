@@ -515,6 +515,7 @@ public class SolutionUIManager : MonoBehaviour
     }
 
     private void create_solution_area( string orig_solution ) {
+        m_error_creating_solution_area_type = CreateDisplayErrorTypes.None;
         List<string> lines_of_solution = break_into_lines_for_display( orig_solution );
         if( lines_of_solution == null ) {
             // there was an error breaking into lines for display
@@ -554,8 +555,8 @@ public class SolutionUIManager : MonoBehaviour
             }
             pos.y -= m_vertical_solution_letter_spacing;
         }
-        // Sockets beyond the solution length are parked so they no longer show.
-        for( int i2 = m_solution_no_spaces.Length; i2 < m_letter_socket_pool.Count; i2++ ) {
+        // Sockets beyond those just placed are parked so they no longer show.
+        for( int i2 = i; i2 < m_letter_socket_pool.Count; i2++ ) {
             put_into_unused_pool( m_letter_socket_pool[ i2 ].gameObject );
         }
         TutorialManager.Instance.refresh_tutorial();
@@ -957,7 +958,7 @@ public class SolutionUIManager : MonoBehaviour
 	#region Gets and Sets
 	private int find_first_empty_spot_in_solution_area() {
 		// Sockets are checked in order, so a tapped tile fills the leftmost empty slot.
-		for( int i = 0; i < m_solution_no_spaces.Length; i++ ) {
+		for( int i = 0; i < m_solution_no_spaces.Length && i < m_letter_socket_pool.Count; i++ ) {
 			if( m_letter_socket_pool[ i ].ButtonInSocket == null ) {
 				return i;
 			}
@@ -966,7 +967,7 @@ public class SolutionUIManager : MonoBehaviour
 	}
 
 	private int find_index_of_letter_socket_that_button_is_on( UILetterButton letter_button ) {
-		for( int i = 0; i < m_solution_no_spaces.Length; i++ ) {
+		for( int i = 0; i < m_solution_no_spaces.Length && i < m_letter_socket_pool.Count; i++ ) {
 			if( m_letter_socket_pool[ i ].ButtonInSocket == letter_button ) {
 				return i;
 			}
