@@ -185,6 +185,20 @@ public class ProgressTests
 	}
 
 	[Fact]
+	public void letters_swapped_while_a_wrong_answer_flashes_flash_once_more_and_then_show_as_answer_letters()
+	{
+		start();
+		spell("UBNKERSUNDAY");
+		PlayerLoop.run_seconds(0.3f);
+		tap("PopupUIManager/TryAgain/Panel/OK");
+		UICamera.drag(in_socket(2).gameObject, in_socket(3).gameObject);
+		PlayerLoop.run_seconds(3);
+		Assert.Equal('K', in_socket(2).CharacterOnButton);
+		Assert.All(Enumerable.Range(0, 12), socket => Assert.Equal(UILetterButton.State.Solution, in_socket(socket).CurrentState));
+		Assert.Equal(0, SolutionUIManager.s_num_letters_flashing);
+	}
+
+	[Fact]
 	public void the_half_price_offer_shows_after_six_puzzles_without_a_power_and_halves_the_next_use()
 	{
 		start();

@@ -78,17 +78,22 @@ public class UILetterButton : UIButtonBase
 	}
 
 	/// <summary>
-	/// Leaving Incorrect stops the flash coroutine and its effect. Entering Incorrect starts them
-	/// again. Only the label for the new state stays enabled, so Hidden shows no label.
+	/// Leaving Incorrect stops the flash coroutine and its effect, and takes the tile off the shared
+	/// flash counter. Entering Incorrect starts them again. Only the label for the new state stays
+	/// enabled, so Hidden shows no label.
 	/// </summary>
 	public void set_state(State state)
 	{
-		// Remembered so the flash coroutine can go back to this state when it finishes.
-		m_previous_state = m_state;
-
-		if (m_previous_state == State.Incorrect)
+		// Remembered so the flash coroutine can go back to this state when it finishes; a tile
+		// flashing again keeps the state from before its first flash.
+		if (m_state != State.Incorrect)
+		{
+			m_previous_state = m_state;
+		}
+		else
 		{
 			this.StopCoroutine("incorrect_answer_flashing_display");
+			--SolutionUIManager.s_num_letters_flashing; // Used so that the letters stop flashing only when all letters have stopped flashing.
 			this.play_solution_letter_incorrect_fx(false);
 		}
 
@@ -499,7 +504,7 @@ public class UILetterButton : UIButtonBase
 
 	/// <summary>
 	/// Alpha swings in steps of 0.25 between about -1 and 1, for as long as the effect plays. Then
-	/// the tile returns to its previous state and the shared flash counter goes back down.
+	/// the tile returns to its previous state, which takes it off the shared flash counter.
 	/// </summary>
 	private IEnumerator incorrect_answer_flashing_display()
 	{
@@ -533,7 +538,5 @@ public class UILetterButton : UIButtonBase
 
 		// Return to previous label state.
 		this.set_state(m_previous_state);
-
-		--SolutionUIManager.s_num_letters_flashing; // Used so that the letters stop flashing only when all letters have stopped flashing.
 	}
 }
