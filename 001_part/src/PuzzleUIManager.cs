@@ -217,8 +217,8 @@ public class PuzzleUIManager : MonoBehaviour
 		// Set up the platinum buy buttons when in platinum mode.
 		if(m_platinum_display_mode)
 		{
-			// Added each time platinum data is set, never removed, so repeated platinum puzzles
-			// call the listener more than once.
+			// Removed first, so repeated platinum puzzles leave the listener attached once.
+			Puzzle.s_platinum_puzzle_image_revealed -= platinum_puzzle_revealed_listener;
 			Puzzle.s_platinum_puzzle_image_revealed += platinum_puzzle_revealed_listener;
 
 			// Update the remaining platinum buy buttons.
@@ -542,10 +542,9 @@ public class PuzzleUIManager : MonoBehaviour
 
 		// Bump the depth of texture so it goes above other ui elements while being scaled.
 		UITexture texture = m_texture_array[index];
-		// Enlarging (credit present) raises depth by 1 and shrinking lowers it by 1. A picture
-		// with an empty credit gets -1 on enlarge as well, so its depth drifts until set_texture
-		// resets it.
-		texture.depth += (string_value_after_coroutine.Length > 0) ? 1 : -1;
+		// Enlarging raises depth by 1 and shrinking lowers it by 1, whether or not the picture has
+		// a credit.
+		texture.depth += (end == LARGE_SCALE) ? 1 : -1;
 
 		Vector3 start = button.transform.localScale;
 		// t grows by 4 × deltaTime per frame. At 60 fps that is about 0.067 a step, so the loop
