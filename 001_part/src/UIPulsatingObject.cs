@@ -107,6 +107,7 @@ public class UIPulsatingObject : MonoBehaviour
 
 	public void reset()
 	{
+		this.StopAllCoroutines();
 		m_time_spent_idling = 0f;
 		m_is_currently_pulsing = false;
 		if(m_cached_transform)
