@@ -164,6 +164,7 @@ public class PowerManager : MonoBehaviour {
 
 		if(update_display_immediately) {
 			m_currency_display = m_currency_amount;
+			m_currency_target_val = m_currency_amount;
 			m_changing_currency = false;
 		} else {
 			StartCoroutine(change_currency_display_amount(CurrencyType.Currency, m_currency_amount, use_delay));
@@ -178,6 +179,7 @@ public class PowerManager : MonoBehaviour {
 
 		if(update_display_immediately) {
 			m_platinum_records_display = m_current_platinum_records;
+			m_platinum_records_target_val = m_current_platinum_records;
 			m_changing_platinum_records = false;
 		} else {
 			StartCoroutine(change_currency_display_amount(CurrencyType.PlatinumRecords, m_current_platinum_records, use_delay));
