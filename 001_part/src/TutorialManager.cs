@@ -307,8 +307,7 @@ public class TutorialManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// Uses the value of the first set that has a visible tip; the break only leaves the inner
-	/// loop.
+	/// Uses the value of the first set that has a visible tip.
 	/// </summary>
 	private void select_ftue_theme()
 	{
@@ -320,7 +319,7 @@ public class TutorialManager : MonoBehaviour
 				{	
 					ThemeManager.set_current_theme_index(m_tutorial_tip_sets[index_set].m_tutorial_value);
 					
-					break;
+					return;
 				}
 			}
 		}
