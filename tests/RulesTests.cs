@@ -100,12 +100,15 @@ public class RulesTests
 		Func<string> tiles = () => new string(display.UILetterButtonPool.Where(tile => tile.gameObject.activeSelf).Select(tile => tile.CharacterOnButton).ToArray());
 		SolutionUIManager.CreateDisplayFlags flags = SolutionUIManager.CreateDisplayFlags.SetPuzzleSolutionData | SolutionUIManager.CreateDisplayFlags.CreateSolutionArea;
 
-		display.create_new_display("Beyond The Sockets", tray, new List<int>(), null, flags);
+		display.create_new_display("No. 9 Beyond The Sockets 9", tray.Substring(0, 13) + (char)14, new List<int> { 2, 3, 20 }, null, flags);
 		Assert.DoesNotContain(display.UILetterSocketPool, socket => socket.gameObject.activeSelf);
 		TextWriter console = Console.Error;
 		StringWriter log = new StringWriter();
 		Console.SetError(log);
-		UICamera.tap(display.UILetterButtonPool[0].gameObject);
+		foreach (UILetterButton tile in display.UILetterButtonPool.Take(13))
+		{
+			UICamera.tap(tile.gameObject);
+		}
 		Console.SetError(console);
 		Assert.DoesNotContain("Exception", log.ToString());
 

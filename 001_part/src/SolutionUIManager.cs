@@ -666,7 +666,7 @@ public class SolutionUIManager : MonoBehaviour
                     button_socket_used.ButtonInSocket = null;
                     m_num_blanks_in_solution_attempt++;
                 }
-                UILetterSocket letter_socket = m_letter_socket_pool[ solution_letter_index ];
+                UILetterSocket letter_socket = solution_letter_index < m_letter_socket_pool.Count ? m_letter_socket_pool[ solution_letter_index ] : null;
                 make_a_permanent_solution_letter_button( letter_button, letter_socket, letter, UILetterButton.State.Solved );
             }
         }
@@ -686,7 +686,7 @@ public class SolutionUIManager : MonoBehaviour
             int letter_index = special_char_indices[ i ];
             char letter = m_solution_no_spaces[ letter_index ];
             UILetterButton letter_button = m_special_letter_button_pool[ i ];
-            UILetterSocket letter_socket = m_letter_socket_pool[ letter_index ];
+            UILetterSocket letter_socket = letter_index < m_letter_socket_pool.Count ? m_letter_socket_pool[ letter_index ] : null;
             make_a_permanent_solution_letter_button( letter_button, letter_socket, letter, UILetterButton.State.Special );
         }
     }
