@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Powers, hint popups, group locks and sounds, played by taps in this process.
+/// Powers, hint popups, group pages and locks, and sounds, played by taps in this process.
 /// </summary>
 public class ProgressTests
 {
@@ -13,6 +13,7 @@ public class ProgressTests
 	private const string PANEL = "PopupUIManager/PowerPanel";
 	private const string HINTS = "GameUIManager/Screens/Hints/Showing/";
 	private const string LOCKED = "PopupUIManager/LockedGroup";
+	private const string GROUPS = "GameUIManager/Screens/MainScreen/Groups";
 	private const string GROUP_1 = "GameUIManager/Screens/MainScreen/Groups/UIPuzzlePage0/Row1/Group1";
 	private const string GROUP_2 = "GameUIManager/Screens/MainScreen/Groups/UIPuzzlePage0/Row1/Group2";
 
@@ -238,6 +239,22 @@ public class ProgressTests
 		tap(GROUP_2);
 		PlayerLoop.run_seconds(1);
 		Assert.Equal(PlayTests.title(2, 1), Title);
+	}
+
+	[Fact]
+	public void a_jump_of_pages_loads_the_page_jumped_to_and_the_pages_show_again_once_the_scene_is_loaded_again()
+	{
+		start();
+		tap(PUZZLE + "/Hud/Back");
+		PlayerLoop.run_seconds(4);
+		UISnapDragPanel panel = GameObject.Find(GROUPS).GetComponent<UISnapDragPanel>();
+		panel.go_to_page(4);
+		UISnapDragPage page = panel.SnapDragPages.Single(loaded => loaded.PageNumber == 4);
+		Assert.Equal("37", text(GROUPS + "/" + page.name + "/Row1/Group1/Name"));
+
+		PlayerLoop.load_level(1);
+		PlayerLoop.run_seconds(4);
+		Assert.NotNull(GameObject.Find(GROUP_1));
 	}
 
 	[Fact]

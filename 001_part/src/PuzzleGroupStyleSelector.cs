@@ -135,7 +135,8 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	{
 		if (new_page != null)
 		{
-			// Nothing ever removes a parent, so destroyed parents stay in this static list.
+			// Destroyed parents stay in this static list until the pages are next hidden or
+			// refreshed.
 			m_group_page_types.Add(new_page);
 		}
 	}
@@ -154,6 +155,7 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	
 	public static void hide_pages()
 	{
+		m_group_page_types.RemoveAll(page => page == null);
 		for (int i = 0; i < m_group_page_types.Count; i++)
 		{
 			m_group_page_types[i].gameObject.SetActive(false);
@@ -163,6 +165,7 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	
 	public static void refresh_pages()
 	{
+		m_group_page_types.RemoveAll(page => page == null);
 		for (int i = 0; i < m_group_page_types.Count; i++)
 		{
 			m_group_page_types[i].gameObject.SetActive(i == m_page_type_index);

@@ -51,10 +51,14 @@ public class PuzzleGroupUIParent : MonoBehaviour
 	{
 		yield return new WaitForEndOfFrame();
 		
-		// Register for callbacks.
+		// Register for callbacks, removing them first in case a disable stopped an earlier run.
+		PuzzleGroupManager.s_puzzle_completed_event -= this.puzzle_completed_or_updated_listener;
 		PuzzleGroupManager.s_puzzle_completed_event += this.puzzle_completed_or_updated_listener;
+		PuzzleGroup.s_puzzle_group_platinum_records_reset -= this.puzzle_completed_or_updated_listener;
 		PuzzleGroup.s_puzzle_group_platinum_records_reset += this.puzzle_completed_or_updated_listener;
+		PuzzleGroup.s_puzzle_group_progress_reset -= this.puzzle_completed_or_updated_listener;
 		PuzzleGroup.s_puzzle_group_progress_reset += this.puzzle_completed_or_updated_listener;
+		PuzzleGroupManager.s_puzzle_group_completed_and_popup_dismissed_event -= this.puzzle_group_completed_and_popup_dismissed_listener;
 		PuzzleGroupManager.s_puzzle_group_completed_and_popup_dismissed_event += this.puzzle_group_completed_and_popup_dismissed_listener;
 		
 		// Create a UI puzzle page for each page's worth of puzzle groups.
@@ -114,6 +118,18 @@ public class PuzzleGroupUIParent : MonoBehaviour
 		}
 		// Calls the static refresh even before init adds this parent to the list.
 		PuzzleGroupStyleSelector.refresh_pages();
+	}
+
+	/////////////////////////////////////////////////////
+	// OnDestroy - Unregister callbacks.
+	/////////////////////////////////////////////////////
+	void OnDestroy()
+	{
+		DownloadManager4Pics.s_new_puzzle_groups_available_from_server_event -= new_groups_need_to_be_added;
+		PuzzleGroupManager.s_puzzle_completed_event -= this.puzzle_completed_or_updated_listener;
+		PuzzleGroup.s_puzzle_group_platinum_records_reset -= this.puzzle_completed_or_updated_listener;
+		PuzzleGroup.s_puzzle_group_progress_reset -= this.puzzle_completed_or_updated_listener;
+		PuzzleGroupManager.s_puzzle_group_completed_and_popup_dismissed_event -= this.puzzle_group_completed_and_popup_dismissed_listener;
 	}
 
 	protected void page_reordered_listener(UISnapDragPage page)

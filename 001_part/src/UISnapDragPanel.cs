@@ -281,6 +281,16 @@ public class UISnapDragPanel : MonoBehaviour
 			int previous_page_to_free = (2*previous_page) - m_page;
 			update_pages_loaded(previous_page_to_free, next_page);
 		}
+
+		// a jump of more than one page moves the pages left behind to the new page and its neighbours
+		for(int page = m_page - 1; page <= m_page + 1; page++)
+		{
+			int slot_to_free = m_pages_currently_loaded.FindIndex(loaded_page => Mathf.Abs(loaded_page - m_page) > 1);
+			if(MathHelper.within(page, 0, m_total_pages) && !m_pages_currently_loaded.Contains(page) && slot_to_free >= 0)
+			{
+				update_pages_loaded(m_pages_currently_loaded[slot_to_free], page);
+			}
+		}
 	}
 
 	private void check_final_page(int previous_total)
