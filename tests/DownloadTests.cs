@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -98,6 +101,52 @@ public class DownloadTests
 		Assert.Equal(0, again.quit());
 		Assert.Equal(0, count(again.Log, BUNDLE));
 		Assert.DoesNotMatch("(?m)^Exception:", log + again.Log);
+	}
+
+	private static void tap(string path)
+	{
+		UICamera.tap(GameObject.Find(path));
+		PlayerLoop.run_seconds(1);
+	}
+
+	/// <summary>
+	/// How many handlers on this event (a static one when source is null) belong to the owner.
+	/// </summary>
+	private static int handlers(object source, string name, Func<object, bool> owner)
+	{
+		Delegate list = (Delegate)typeof(PuzzleGroup).GetField(name, BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance).GetValue(source);
+		return list == null ? 0 : list.GetInvocationList().Count(handler => owner(handler.Target));
+	}
+
+	[Fact]
+	public void a_group_button_set_up_again_hears_downloads_once_and_unhooks_its_progress_display_from_the_group_it_showed()
+	{
+		GameStart.in_process_game();
+		PlayerLoop.run_seconds(1);
+		for (int tip = 1; tip <= 4; tip++)
+		{
+			tap("GameUIManager/Screens/TutorialTips/PuzzlesAndClues/Tip" + tip);
+		}
+		tap(PUZZLE + "Hud/Back");
+		for (int page = 0; page < 5; page++)
+		{
+			tap("GameUIManager/Screens/MainScreen/PageArrows/Next");
+		}
+		UIPuzzleGroupSelectButton button = GameObject.Find(GROUPS + "1").GetComponent<UIPuzzleGroupSelectButton>();
+		button.init(GameUIManager.MainScreen.puzzle_group_button_clicked, 45);
+		Assert.Equal(1, handlers(null, "s_started_loading_asset_bundle_event", target => target == button));
+
+		PuzzleGroup group = button.PuzzleGroup;
+		UICamera.tap(GameObject.Find(GROUPS + "1"));
+		UICamera.tap(GameObject.Find(POPUP + "Download"));
+		for (int frame = 0; frame < 30 && !group.CurrentlyLoadingAssetBundle; frame++)
+		{
+			PlayerLoop.run_frame();
+		}
+		Func<object, bool> display = target => ((Component)target).transform.parent == button.transform;
+		Assert.Equal(1, handlers(group, "m_update_download_progress_event", display));
+		button.init(GameUIManager.MainScreen.puzzle_group_button_clicked, 18);
+		Assert.Equal(0, handlers(group, "m_update_download_progress_event", display));
 	}
 
 	[Fact]

@@ -206,7 +206,7 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void group_2_unlocks_for_coins_once_group_1_is_completed()
+	public void group_2_unlocks_for_coins_once_group_1_is_completed_and_group_1_keeps_its_completed_ribbon()
 	{
 		start();
 		tap(PUZZLE + "/Hud/Back");
@@ -227,6 +227,8 @@ public class ProgressTests
 		Assert.Equal(110, Coins);
 		Assert.Equal(60.0f, group.TotalTimeToUnlockMinutes);
 		Assert.True(group.IsPuzzleGroupLocked && group.IsLockedTimerActive);
+		GameObject.Find(GROUP_1).GetComponent<UIPuzzleGroupSelectButton>().init(GameUIManager.MainScreen.puzzle_group_button_clicked, 0);
+		Assert.NotNull(GameObject.Find(GROUP_1 + "/CompletedRibbon"));
 
 		tap(GROUP_2);
 		Assert.Matches("^This group will unlock in 00:59:[0-5][0-9]\\.\nHaving Fun\\? You can unlock this group for 30 coins\\.$", text(LOCKED + "/Description"));

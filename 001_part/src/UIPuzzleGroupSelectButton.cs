@@ -55,6 +55,12 @@ public class UIPuzzleGroupSelectButton : UIActionButtonWithInt
         }
     }
 
+    private void OnDestroy()
+    {
+        PuzzleGroup.s_started_loading_asset_bundle_event -= puzzle_group_download_started_listener;
+        PuzzleGroup.s_finished_loading_asset_bundle_event -= puzzle_group_download_finished_listener;
+    }
+
     /// <summary>
     /// Order matters: the ribbons and banners read PuzzleGroup, so it must be assigned first. A
     /// group outside the game package subscribes to download start. Any progress display left from
@@ -67,6 +73,7 @@ public class UIPuzzleGroupSelectButton : UIActionButtonWithInt
 
         m_can_click_button = PuzzleGroupManager.Instance.is_group_available;
         this.LabelText = PuzzleGroupManager.Instance.get_puzzle_group_name(group_index);
+        PuzzleGroup previous_puzzle_group = this.PuzzleGroup;
         this.PuzzleGroup = PuzzleGroupManager.Instance.get_puzzle_group(group_index);
 
         set_show_completed_banner();
@@ -79,7 +86,9 @@ public class UIPuzzleGroupSelectButton : UIActionButtonWithInt
         if (PuzzleGroup.IsIncludedInGamePackage == false)
         {
             // Static event, so each button that is not a special group hears every group's
-            // download and filters by reference in the listener.
+            // download and filters by reference in the listener; removed first so a re-init
+            // subscribes once.
+            PuzzleGroup.s_started_loading_asset_bundle_event -= puzzle_group_download_started_listener;
             PuzzleGroup.s_started_loading_asset_bundle_event += puzzle_group_download_started_listener;
         }
 
@@ -88,7 +97,7 @@ public class UIPuzzleGroupSelectButton : UIActionButtonWithInt
             // Re-init tears down a live display so its progress handler and finish listener do not
             // stay attached to the previous group.
             PuzzleGroup.s_finished_loading_asset_bundle_event -= puzzle_group_download_finished_listener;
-            this.PuzzleGroup.m_update_download_progress_event -= m_download_progress_display.update_progress_amount;
+            previous_puzzle_group.m_update_download_progress_event -= m_download_progress_display.update_progress_amount;
             GameObject.Destroy(m_download_progress_display.gameObject);
             m_download_progress_display = null;
 
@@ -172,8 +181,8 @@ public class UIPuzzleGroupSelectButton : UIActionButtonWithInt
 
     public virtual void set_show_completed_platinum_banner()
     {
-        // is this group platinum in any way?
-        UnityHelper.set_active_and_tag(m_completed_ribbon, this.PuzzleGroup.CurrentPlatinumRecords > 0, "Untagged", "Keep Off");
+        // is this group platinum in any way? (a ribbon the completion check showed stays)
+        UnityHelper.set_active_and_tag(m_completed_ribbon, m_completed_ribbon.activeSelf || this.PuzzleGroup.CurrentPlatinumRecords > 0, "Untagged", "Keep Off");
 
         if (m_platinum_ribbon_label != null && this.PuzzleGroup.CurrentPlatinumRecords > 0)
         {
