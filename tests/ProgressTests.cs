@@ -260,6 +260,25 @@ public class ProgressTests
 	}
 
 	[Fact]
+	public void premium_pack_pages_not_built_yet_and_buttons_without_a_pack_are_passed_over()
+	{
+		start();
+		GameObject packs = new GameObject("Packs");
+		packs.AddComponent<UIDraggablePanel>();
+		UISnapDragPanel panel = packs.AddComponent<UISnapDragPanel>();
+		SpecialPuzzleGroupUIParent parent = packs.AddComponent<SpecialPuzzleGroupUIParent>();
+		parent.init(GameUIManager.MainScreen);
+		GameUIManager.MainScreen.PuzzleGroupStyleSelector.show_next_page_type();
+		PlayerLoop.run_frame();
+		panel.NumTotalPages = 1;
+		parent.show_special_pages(true);
+		new GameObject("Pack").AddComponent<UISpecialPuzzleGroupSelectButton>().refresh_ui();
+		spell(Title);
+		PlayerLoop.run_seconds(1);
+		Assert.NotNull(GameObject.Find("PopupUIManager/Success"));
+	}
+
+	[Fact]
 	public void letters_answers_and_powers_play_their_sounds()
 	{
 		start();

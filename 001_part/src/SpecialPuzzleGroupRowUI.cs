@@ -133,11 +133,15 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 
         yield return new WaitForEndOfFrame();
 
-		// These subscriptions are added each time the coroutine runs, so repeated runs add
-		// duplicate listeners.
+		// These subscriptions are removed before they are added each time the coroutine runs, so
+		// repeated runs keep one listener each.
+		PuzzleGroupManager.s_puzzle_completed_event				-= special_puzzle_completed_or_updated_listener;
 		PuzzleGroupManager.s_puzzle_completed_event				+= special_puzzle_completed_or_updated_listener;
+		PuzzleGroup.s_puzzle_group_platinum_records_reset 			-= special_puzzle_completed_or_updated_listener;
 		PuzzleGroup.s_puzzle_group_platinum_records_reset 			+= special_puzzle_completed_or_updated_listener;
+		PuzzleGroup.s_puzzle_group_progress_reset 					-= special_puzzle_completed_or_updated_listener;
 		PuzzleGroup.s_puzzle_group_progress_reset 					+= special_puzzle_completed_or_updated_listener;
+        PuzzleGroupManager.s_puzzle_group_completed_and_popup_dismissed_event   -= special_puzzle_group_completed_and_popup_dismissed_listener;
         PuzzleGroupManager.s_puzzle_group_completed_and_popup_dismissed_event   += special_puzzle_group_completed_and_popup_dismissed_listener;
 
         // Only null pages are created, so rerunning after new packs arrive adds pages without
@@ -150,6 +154,7 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 		}
 
 		//First, we assign the pages to the snap drag panel.
+		m_special_ui_snap_drag_panel.m_page_reordered_event -= page_reordered_listener;
 		m_special_ui_snap_drag_panel.m_page_reordered_event += page_reordered_listener;
 		// Pages still null here (count below NUMBER_OF_SPECIAL_PAGES) are handed to the panel as
 		// null entries.
@@ -188,8 +193,10 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 	private void special_puzzle_completed_or_updated_listener(PuzzleGroup puzzle_group) {
 		if (puzzle_group != null) {
 			for (int i=0; i < m_special_pages.Length && i < m_special_ui_snap_drag_panel.NumTotalPages; ++i) {
-				// Assumes every page below NumTotalPages was created; a page still being built is
-				// null here.
+				// A page below NumTotalPages that is still being built is null here and skipped.
+				if (m_special_pages[i] == null) {
+					continue;
+				}
 				for (int j=0; j < m_special_pages[i].PuzzleGroupRows.Length; ++j) {
 					if (m_special_pages[i].PuzzleGroupRows[j].try_update_puzzle_group(puzzle_group)) {
 						m_special_pages[i].PuzzleGroupRows[j].set_show_completed_banners();
@@ -233,11 +240,13 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 	}
 	
     /// <summary>
-    /// Expects all NUMBER_OF_SPECIAL_PAGES pages to exist; a null page throws here.
+    /// Pages not created (fewer packs than NUMBER_OF_SPECIAL_PAGES pages hold) are skipped.
     /// </summary>
     public void show_special_pages(bool show) {
 		for (int i=0; i < m_special_pages.Length; ++i) {
-			m_special_pages[i].gameObject.SetActive(show);
+			if (m_special_pages[i] != null) {
+				m_special_pages[i].gameObject.SetActive(show);
+			}
 		}
 	}
 	
@@ -276,6 +285,15 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 			}
 		}
         PuzzleGroupStyleSelector.refresh_pages();
+    }
+
+    private void OnDestroy() {
+        DownloadManager4Pics.s_new_puzzle_groups_available_from_server_event -= this.new_groups_need_to_be_added;
+        IAPOfferUnlockPremiumSetlists.s_purchase_completed_event -= refresh_ui;
+        PuzzleGroupManager.s_puzzle_completed_event -= special_puzzle_completed_or_updated_listener;
+        PuzzleGroup.s_puzzle_group_platinum_records_reset -= special_puzzle_completed_or_updated_listener;
+        PuzzleGroup.s_puzzle_group_progress_reset -= special_puzzle_completed_or_updated_listener;
+        PuzzleGroupManager.s_puzzle_group_completed_and_popup_dismissed_event -= special_puzzle_group_completed_and_popup_dismissed_listener;
     }
 
     #endregion

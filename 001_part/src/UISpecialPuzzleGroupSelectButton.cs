@@ -41,8 +41,9 @@ public class UISpecialPuzzleGroupSelectButton : UIPuzzleGroupSelectButton
 
             if (this.PuzzleGroup.IsIncludedInGamePackage == false)
             {
-                // Base.init may already have subscribed for the non-pack group; the listener
-                // filters by reference, so only this group's downloads act.
+                // Base.init may already have subscribed for the non-pack group, so it is removed
+                // first; the listener filters by reference, so only this group's downloads act.
+                PuzzleGroup.s_started_loading_asset_bundle_event -= puzzle_group_download_started_listener;
                 PuzzleGroup.s_started_loading_asset_bundle_event += puzzle_group_download_started_listener;
             }
 
@@ -149,11 +150,15 @@ public class UISpecialPuzzleGroupSelectButton : UIPuzzleGroupSelectButton
     }
 
     /// <summary>
-    /// Assumes PuzzleGroup and the progress fields are non-null; the null check further down comes
-    /// too late to guard the earlier lines.
+    /// Does nothing for a slot with no pack group; assumes the progress fields are non-null.
     /// </summary>
     public void refresh_ui()
     {
+        if (this.PuzzleGroup == null)
+        {
+            return;
+        }
+
         // Refreshes the display when showing a purchase completed popup for this puzzle pack group
         if (this.PuzzleGroup.IsPlatinumMode)
         {
