@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
@@ -400,6 +402,21 @@ public class ShopTests : IDisposable
 		tap(SLOT + "4");
 		buy(THEME_POPUP + "Buttons/BuyTheme");
 		Assert.Equal(3, SaveSystem.get_int("THEME::Current", 0));
+	}
+
+	[Fact]
+	public void a_bought_theme_recolours_a_widget_with_only_a_default_colour_and_fills_an_empty_screenshot()
+	{
+		start();
+		tap(HUD + "Shop");
+		ThemeWidget widget = GameObject.Find(SHOP + "Title").GetComponent<ThemeWidget>();
+		((List<Color>)typeof(ThemeWidget).GetField("m_theme_colors", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(widget)).Clear();
+		UITexture screen_shot = GameObject.Find(SLOT + "2/ScreenShot").GetComponent<UITexture>();
+		screen_shot.mainTexture = null;
+		tap(SLOT + "2");
+		tap(THEME_POPUP + "Buttons/Confirm");
+		Assert.Equal(new Color(1f, 0.9f, 0.6f, 1f), GameObject.Find(SHOP + "Title").GetComponent<UILabel>().color);
+		Assert.Equal(ThemeManager.get_theme(1).ScreenShot, screen_shot.mainTexture);
 	}
 }
 

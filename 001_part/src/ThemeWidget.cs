@@ -9,9 +9,8 @@ using UnityEngine;
 public class ThemeWidget : MonoBehaviour {
 	#region Methods
 	public void apply_theme(int index, bool broadcast_change) {
-		// Indexes beyond the stored colours return here, so the padding loop below never adds
-		// entries.
-		if (!UnityHelper.ValidIndex(m_theme_colors, index)) {
+		// Only a negative index returns here; indexes beyond the stored colours are padded below.
+		if (index < 0) {
 			return;
 		}
 

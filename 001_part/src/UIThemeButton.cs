@@ -55,9 +55,8 @@ public class UIThemeButton : UIActionButtonWithInt
             m_locked_button.SetActive(state == Theme.State.Locked);
             m_current_button.SetActive(state == Theme.State.Current);
             m_background_current.SetActive(state == Theme.State.Current);
-            // Reads activeInHierarchy, so if this button is inactive both backgrounds may end up
-            // hidden.
-            m_background_other.SetActive(!m_background_current.activeInHierarchy);
+            // Reads activeSelf, so the choice holds while this button is inactive.
+            m_background_other.SetActive(!m_background_current.activeSelf);
             m_label.text = theme.Name;
             m_coin_label.text = m_theme_ref.Price.ToString();
 
@@ -70,7 +69,7 @@ public class UIThemeButton : UIActionButtonWithInt
             m_screen_shot.gameObject.SetActive(true);
 
             // Disabling and enabling the UITexture might be a hack where something is failing somewhere else...some of the in game screenshots are not updating until this occurs
-            if (m_screen_shot.mainTexture.Equals(m_theme_ref.ScreenShot) == false)
+            if (m_screen_shot.mainTexture != m_theme_ref.ScreenShot)
             {
                 m_screen_shot.enabled = false;
                 m_screen_shot.mainTexture = m_theme_ref.ScreenShot;
