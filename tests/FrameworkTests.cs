@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Reflection;
 using RenleRia;
 using UnityEngine;
 using Xunit;
@@ -65,6 +66,24 @@ public class FrameworkTests
 		PlayerLoop.run_seconds(1.0f);
 		Assert.Equal(2, frames.Count);
 		Assert.True(CoroutineManager.Instance.start_coroutine(owner, "count", count_frames(frames, 1)));
+	}
+
+	[Fact]
+	public void a_pop_out_menu_button_moves_its_panel_out_and_back_by_the_whole_displacement()
+	{
+		GameStart.in_process();
+		GameObject panel = new GameObject("Panel");
+		GameObject button = new GameObject("Button");
+		button.AddComponent<BoxCollider>();
+		UIPopOutMenuButton pop_out = button.AddComponent<UIPopOutMenuButton>();
+		typeof(UIPopOutMenuButton).GetField("m_pop_out_panel", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pop_out, panel);
+		typeof(UIPopOutMenuButton).GetField("m_displacement", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(pop_out, new Vector3(200.0f, 0.0f, 0.0f));
+		for (int click = 1; click <= 4; ++click)
+		{
+			button.SendMessage("OnClick");
+			PlayerLoop.run_seconds(1.0f);
+			Assert.Equal(new Vector3(200.0f * (click % 2), 0.0f, 0.0f), panel.transform.localPosition);
+		}
 	}
 
 	private class Layer : IInputLayer

@@ -52,9 +52,10 @@ public class UIPopOutMenuButton : UIButtonBase
 		{
 			m_pop_out_panel.transform.localPosition = Vector3.Lerp(start_position, end_position, t);
 			yield return new WaitForEndOfFrame();
-			// The loop ends before t reaches 1, so the panel may stop just short of the end point.
 			t += Time.deltaTime * inverse_movement_time;
 		}
+		// The loop ends before t reaches 1, so the panel is set on the end point after it.
+		m_pop_out_panel.transform.localPosition = end_position;
 		m_coroutine_running = false;
 	}
 }
