@@ -37,7 +37,7 @@ public class PopupLockedGroup : PopupBase
     {
         m_current_puzzle_group  = current_puzzle_group;
         m_current_currecy_amount= current_currecy_amount;
-        m_can_spend_currency    = m_current_currecy_amount >= m_current_puzzle_group.PuzzleGroupUnlockCost;
+        m_can_spend_currency    = m_current_puzzle_group && m_current_currecy_amount >= m_current_puzzle_group.PuzzleGroupUnlockCost;
 
         // Subscribed before the null check, so a null group still registers the handler; it is
         // only removed in on_dismiss_start.

@@ -104,9 +104,11 @@ public class PopupPlatinumCompleteSubLayout : MonoBehaviour
                 m_timer_button.SetActive(true);
             }
 
-            // These static events are subscribed on each init and never unsubscribed here, so
-            // repeated inits add duplicate handlers.
+            // These static events are removed before they are added, so repeated inits keep one
+            // handler each.
+            PuzzleGroup.s_update_retry_timer -= update_timer_text;
             PuzzleGroup.s_update_retry_timer += update_timer_text;
+            PuzzleGroup.s_retry_timer_finish -= puzzle_retry_timer_finish;
             PuzzleGroup.s_retry_timer_finish += puzzle_retry_timer_finish;
 
             return true;
@@ -189,7 +191,9 @@ public class PopupPlatinumCompleteSubLayout : MonoBehaviour
                 // button stays hidden.
                 if (puzzle_group.RetryTimerActive)
                 {
+                    PuzzleGroup.s_update_retry_timer    -= update_timer_text;
                     PuzzleGroup.s_update_retry_timer    += update_timer_text;
+                    PuzzleGroup.s_retry_timer_finish    -= puzzle_retry_timer_finish;
                     PuzzleGroup.s_retry_timer_finish    += puzzle_retry_timer_finish;
 
                     if (m_timer_button != null)

@@ -907,7 +907,7 @@ public class PuzzleGroup : MonoBehaviour
 	{
 		if ( puzzle_group == this )
 		{
-			StartCoroutine("wait_to_unlock");
+			StopCoroutine("wait_to_unlock");
 			unhook_timer_events();
 		}
 	}

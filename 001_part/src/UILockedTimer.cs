@@ -20,8 +20,10 @@ public class UILockedTimer : MonoBehaviour
 		{
 			m_locked_puzzle_group = value;
 
-			// Each assignment adds another subscription; only OnDestroy removes them.
+			// Removed first so each timer stays subscribed once; OnDestroy removes them.
+			SessionManager.OnApplicationResumeEvent -= update_timers;
 			SessionManager.OnApplicationResumeEvent += update_timers;
+			GameUIManager.s_switch_to_main_menu_event -= update_timers;
 			GameUIManager.s_switch_to_main_menu_event += update_timers;
 
 			// Refreshes the label at once instead of waiting for the next frame.
