@@ -5,7 +5,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Powers, hint popups, group locks and sounds, played by taps in this process.
+/// Powers, hint popups, group pages and locks, and sounds, played by taps in this process.
 /// </summary>
 public class ProgressTests
 {
@@ -13,6 +13,7 @@ public class ProgressTests
 	private const string PANEL = "PopupUIManager/PowerPanel";
 	private const string HINTS = "GameUIManager/Screens/Hints/Showing/";
 	private const string LOCKED = "PopupUIManager/LockedGroup";
+	private const string GROUPS = "GameUIManager/Screens/MainScreen/Groups";
 	private const string GROUP_1 = "GameUIManager/Screens/MainScreen/Groups/UIPuzzlePage0/Row1/Group1";
 	private const string GROUP_2 = "GameUIManager/Screens/MainScreen/Groups/UIPuzzlePage0/Row1/Group2";
 
@@ -219,7 +220,7 @@ public class ProgressTests
 	}
 
 	[Fact]
-	public void group_2_unlocks_for_coins_once_group_1_is_completed()
+	public void group_2_unlocks_for_coins_once_group_1_is_completed_and_group_1_keeps_its_completed_ribbon()
 	{
 		start();
 		tap(PUZZLE + "/Hud/Back");
@@ -240,6 +241,8 @@ public class ProgressTests
 		Assert.Equal(110, Coins);
 		Assert.Equal(60.0f, group.TotalTimeToUnlockMinutes);
 		Assert.True(group.IsPuzzleGroupLocked && group.IsLockedTimerActive);
+		GameObject.Find(GROUP_1).GetComponent<UIPuzzleGroupSelectButton>().init(GameUIManager.MainScreen.puzzle_group_button_clicked, 0);
+		Assert.NotNull(GameObject.Find(GROUP_1 + "/CompletedRibbon"));
 
 		tap(GROUP_2);
 		Assert.Matches("^This group will unlock in 00:59:[0-5][0-9]\\.\nHaving Fun\\? You can unlock this group for 30 coins\\.$", text(LOCKED + "/Description"));
@@ -252,6 +255,41 @@ public class ProgressTests
 		tap(GROUP_2);
 		PlayerLoop.run_seconds(1);
 		Assert.Equal(PlayTests.title(2, 1), Title);
+	}
+
+	[Fact]
+	public void a_jump_of_pages_loads_the_page_jumped_to_and_the_pages_show_again_once_the_scene_is_loaded_again()
+	{
+		start();
+		tap(PUZZLE + "/Hud/Back");
+		PlayerLoop.run_seconds(4);
+		UISnapDragPanel panel = GameObject.Find(GROUPS).GetComponent<UISnapDragPanel>();
+		panel.go_to_page(4);
+		UISnapDragPage page = panel.SnapDragPages.Single(loaded => loaded.PageNumber == 4);
+		Assert.Equal("37", text(GROUPS + "/" + page.name + "/Row1/Group1/Name"));
+
+		PlayerLoop.load_level(1);
+		PlayerLoop.run_seconds(4);
+		Assert.NotNull(GameObject.Find(GROUP_1));
+	}
+
+	[Fact]
+	public void premium_pack_pages_not_built_yet_and_buttons_without_a_pack_are_passed_over()
+	{
+		start();
+		GameObject packs = new GameObject("Packs");
+		packs.AddComponent<UIDraggablePanel>();
+		UISnapDragPanel panel = packs.AddComponent<UISnapDragPanel>();
+		SpecialPuzzleGroupUIParent parent = packs.AddComponent<SpecialPuzzleGroupUIParent>();
+		parent.init(GameUIManager.MainScreen);
+		GameUIManager.MainScreen.PuzzleGroupStyleSelector.show_next_page_type();
+		PlayerLoop.run_frame();
+		panel.NumTotalPages = 1;
+		parent.show_special_pages(true);
+		new GameObject("Pack").AddComponent<UISpecialPuzzleGroupSelectButton>().refresh_ui();
+		spell(Title);
+		PlayerLoop.run_seconds(1);
+		Assert.NotNull(GameObject.Find("PopupUIManager/Success"));
 	}
 
 	[Fact]
