@@ -114,4 +114,15 @@ public class DownloadTests
 		Assert.Equal(4, count(player.Log, "GET /cdn-access.example/songz.php"));
 		Assert.Equal(4, count(player.Log, "failed to load Group48"));
 	}
+
+	[Fact]
+	public void two_downloads_asked_for_together_are_each_reported_once_and_the_failed_one_can_be_asked_for_again()
+	{
+		GameStart.Player player = start_at_new_groups(GameStart.new_data_folder());
+		player.send("tap " + GROUPS + "3", "tap " + POPUP + "Download", "tap " + GROUPS + "1", "tap " + POPUP + "Download", "wait 3", "tap " + GROUPS + "3");
+		Assert.Contains(POPUP + "Download  [tap]", player.show());
+		Assert.Equal(0, player.quit());
+		Assert.Equal(1, count(player.Log, "download of Group46 succeeded!"));
+		Assert.Equal(1, count(player.Log, "download of Group48 failed!"));
+	}
 }

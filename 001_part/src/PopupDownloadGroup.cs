@@ -137,10 +137,12 @@ public class PopupDownloadGroup : PopupBase {
 	}
 
 	private void download_attempt_finished_listener(PuzzleGroup puzzle_group, bool did_load_succeed) {
-		// Unsubscribes on the first finished event from any group, so with several pending
-		// downloads the later ones are not logged.
+		// Each request subscribed once, so one subscription goes with each requested group that
+		// finishes; events for other groups are ignored.
+		if (!m_groups_requested.Remove(puzzle_group)) {
+			return;
+		}
 		PuzzleGroup.s_finished_loading_asset_bundle_event -= download_attempt_finished_listener;
-		m_groups_requested.Remove(puzzle_group);
 		if (did_load_succeed) {
 			UnityEngine.Debug.Log("download of " + (puzzle_group.IsSpecialPack ? "Premium" : "Group") + puzzle_group.GroupName + " succeeded!");
 		}
