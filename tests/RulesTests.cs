@@ -226,6 +226,15 @@ public class RulesTests
 		Assert.Equal(s_ints, ints);
 		Assert.Equal(s_floats, floats);
 		Assert.Equal(state("BUNKERaSUNDAY*"), strings);
+
+		// Saved with no strings it loads back with none; its data cut short, it fails to load.
+		Assert.True(SaveStateExporter.save_game_state_to_file("RulesSave", s_ints, s_floats, null, 8));
+		Assert.Equal(8u, load(out strings, ints, floats));
+		Assert.Empty(strings);
+		string newest = Path.Combine(folder, "RulesSave_B.sav");
+		File.WriteAllBytes(newest, File.ReadAllBytes(newest).Take(27).ToArray());
+		uint counter = 0;
+		Assert.False(SaveStateExporter.load_game_state_from_file("RulesSave", ints, floats, strings, ref counter));
 	}
 
 	[Fact]

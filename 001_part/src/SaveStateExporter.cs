@@ -298,7 +298,10 @@ public class SaveStateExporter
 		}
 
 		// Parse data chunk and write game state to memory:
-		parse_data_chunk(data_chunk, int_dictionary, float_dictionary, string_dictionary);
+		if (parse_data_chunk(data_chunk, int_dictionary, float_dictionary, string_dictionary) == false)
+		{
+			return false;
+		}
 
 		// Back up to the tertiary file, unless we just loaded from it:
 		if (s_file_appendix_to_use != SaveFileAppendixType.Tertiary)
@@ -528,12 +531,12 @@ public class SaveStateExporter
 		return false;
 	}
 
-	private static void parse_data_chunk(byte[] data_chunk, Dictionary<string, int> int_dictionary, Dictionary<string, float> float_dictionary, Dictionary<string, string> string_dictionary)
+	private static bool parse_data_chunk(byte[] data_chunk, Dictionary<string, int> int_dictionary, Dictionary<string, float> float_dictionary, Dictionary<string, string> string_dictionary)
 	{
 		CodeProfiler.start_trace();
 
-		// Parsing errors are only logged; dictionaries may be left partly filled and the caller
-		// still reports success.
+		// On a parsing error the dictionaries may be left partly filled, and false is returned.
+		bool parsed = true;
 		try
 		{
 			int save_data_byte_index = 0;
@@ -556,9 +559,11 @@ public class SaveStateExporter
 		catch (Exception e)
 		{
 			UnityHelper.debug_output_function_info(new object[] { "Failed to parse data chunk: " + e.ToString() });
+			parsed = false;
 		}
 
 		CodeProfiler.end_trace();
+		return parsed;
 	}
 
 	private static SaveFileAppendixAndHeader determine_latest_save_file(string save_file_name)
@@ -832,7 +837,8 @@ public class SaveStateExporter
 		if (the_dictionary == null)
 		{
 			Debug.LogError("Dictionary was null!");
-			return null;
+			// An empty dictionary, just its count of zero, so the file still loads.
+			return new byte[4];
 		}
 
 		// Initialize data serialization buffer:
@@ -862,7 +868,7 @@ public class SaveStateExporter
 			key_string_list.Add(keyValuePair.Key);
 			value_string_list.Add(keyValuePair.Value);
 			key_string_length += (uint)keyValuePair.Key.Length;
-			value_string_length += (uint)keyValuePair.Value.Length;
+			value_string_length += (uint)System.Text.Encoding.UTF8.GetByteCount(keyValuePair.Value);
 		}
 
 		// Create serialization buffer:
@@ -883,12 +889,12 @@ public class SaveStateExporter
 		int target_offset = 4;
 		for (int i = 0; i < value_string_list.Count; ++i)
 		{
-			uint value_to_serialize_as_uint = (uint)value_string_list[i].Length;
+			uint value_to_serialize_as_uint = (uint)System.Text.Encoding.UTF8.GetByteCount(value_string_list[i]);
 
 			byte_buffer = BitConverter.GetBytes(value_to_serialize_as_uint);
 			Buffer.BlockCopy(byte_buffer, 0, serialized_data, target_offset, (int)int_data_size);
 			target_offset += 4;
-			byte[] char_array = System.Text.Encoding.ASCII.GetBytes(value_string_list[i]);
+			byte[] char_array = System.Text.Encoding.UTF8.GetBytes(value_string_list[i]);
 			Buffer.BlockCopy(char_array, 0, serialized_data, target_offset, (int)value_to_serialize_as_uint);
 			target_offset += char_array.Length;
 		}
@@ -929,7 +935,7 @@ public class SaveStateExporter
 			Buffer.BlockCopy(raw_save_data, save_data_byte_index, char_array, 0, string_length);
 			save_data_byte_index += string_length;
 
-			string the_string = System.Text.Encoding.ASCII.GetString(char_array);
+			string the_string = System.Text.Encoding.UTF8.GetString(char_array);
 			value_string_list.Add(the_string);
 		}
 
