@@ -124,7 +124,8 @@ public class SaveSystem : MonoBehaviour
 		{
 			s_save_file_counter++;
 		}
-		// Each call adds another quit subscription.
+		// Removed first, so repeated loads keep a single quit subscription.
+		SessionManager.OnApplicationQuitEvent -= on_application_quit_listener;
 		SessionManager.OnApplicationQuitEvent += on_application_quit_listener;
 
 		CodeProfiler.end_trace();
@@ -150,6 +151,7 @@ public class SaveSystem : MonoBehaviour
 		if (Instance == null)
 		{
 			Debug.LogError("Can't save, the save system is not initialized!");
+			CodeProfiler.end_trace();
 			return;
 		}
 		// Nothing is written unless a setter has run. The counter advances only when the write
