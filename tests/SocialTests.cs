@@ -158,6 +158,9 @@ public class SocialTests
 		Assert.True(SocialNetworkingManager.HasEverLoggedIntoFacebook);
 
 		Assert.Equal("1001", GCFacebook.get_current_user_id());
+		FacebookAndroid.decline_next_reauthorization();
+		Assert.True(GCFacebook.reauthorize_with_publish_permissions());
+		PlayerLoop.run_frame();
 		string url = "http://social.example/achievement/" + Guid.NewGuid().ToString("N");
 		GCFacebook.post_achievement(url);
 		run_until(() => { lock (SocialRoutes.s_achievements) { return SocialRoutes.s_achievements.Any(post => post.m_url == url); } });
@@ -171,6 +174,9 @@ public class SocialTests
 		Assert.Equal("1001", achievement.m_user);
 		Assert.Equal(RenleRia.Crypto.gc_hash_crypt("F1", "100200300400500", "1001", url), achievement.m_key);
 		Assert.Contains("publish_actions", FacebookAndroid.getSessionPermissions());
+		SocialNetworkingManager.Instance.post_to_facebook(false);
+		PlayerLoop.run_frame();
+		Assert.Single(FacebookAndroid.dialogs_shown());
 
 		PlayerLoop.pause();
 		Assert.True(SaveSystem.get_bool("PGM::m_has_ever_logged_into_facebook", false));
@@ -198,6 +204,9 @@ public class SocialTests
 		PlayerLoop.run_seconds(0.5f);
 		Assert.Null(GameObject.Find(POPUP));
 		Assert.Single(TwitterAndroid.posts());
+		SocialNetworkingManager.Instance.post_to_twitter(false);
+		PlayerLoop.run_frame();
+		Assert.Null(GameObject.Find(POPUP));
 	}
 
 	[Fact]

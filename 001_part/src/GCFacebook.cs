@@ -140,6 +140,7 @@ public class GCFacebook : MonoBehaviour
 		FacebookManager.sessionOpenedEvent += call_login_succeeded_events;
 		FacebookManager.loginFailedEvent += login_failed_event;	
 		FacebookManager.reauthorizationSucceededEvent += reauthorization_succeeded_event;
+		FacebookManager.reauthorizationFailedEvent += reauthorization_failed_event;
 		s_login_succeeded_event += reload_user_and_friends;
 		s_logged_out_event += clear_friends;
 		FacebookAndroid.init(false);
@@ -576,6 +577,7 @@ public class GCFacebook : MonoBehaviour
 									s_pictures_to_load[n].www.LoadImageIntoTexture(picture);
 									if (UnityHelper.is_error_texture(picture))
 									{
+										Destroy(picture);
 										s_pictures_to_load[n].attempts_remaining = 0;
 									}
 									else
@@ -697,6 +699,11 @@ public class GCFacebook : MonoBehaviour
 	}
 
 	static void reauthorization_succeeded_event()
+	{
+		m_reauthorization_pending = false;
+	}
+
+	static void reauthorization_failed_event(Prime31.P31Error error)
 	{
 		m_reauthorization_pending = false;
 	}

@@ -97,7 +97,7 @@ public class SocialNetworkingManager : MonoBehaviour
 
     /// <summary>
     /// Logged out, the matching login handlers are attached and the post continues after login. A
-    /// score post with no completed group returns without logging in.
+    /// score post with no completed group returns, logged in or not.
     /// </summary>
     public void post_to_twitter(bool take_screenshot = true)
     {
@@ -127,7 +127,7 @@ public class SocialNetworkingManager : MonoBehaviour
             }
             GCTwitter.login();
         }
-        else
+        else if (take_screenshot || PuzzleGroupManager.Instance.LastPuzzleGroupCompleted != null)
         {
             twitter_login_successful(take_screenshot);
         }
@@ -380,6 +380,10 @@ public class SocialNetworkingManager : MonoBehaviour
         else // send score
         {
             PuzzleGroup puzzle_group = PuzzleGroupManager.Instance.LastPuzzleGroupCompleted;
+            if (puzzle_group == null)
+            {
+                return;
+            }
 
             post.name = FACEBOOK_PLATINUM_NAME;
             post.description = string.Format(TWITTER_STRING_SOCIAL_BRAG, PuzzleGroup.PLATINUM_RECORDS_TO_STRING_MAPPING[puzzle_group.CurrentPlatinumRecords].ToLower(),
@@ -388,8 +392,8 @@ public class SocialNetworkingManager : MonoBehaviour
             post.picture = puzzle_group.PlatinumFacebookImageURL;
         }
 
-        // These handlers are removed and the busy flag cleared in facebook_post_complete, which
-        // the failure path also calls.
+        // These handlers are removed and the busy flag cleared in facebook_post_complete, or in
+        // facebook_post_failed when the dialog fails.
         FacebookManager.dialogCompletedWithUrlEvent += facebook_post_complete;
         FacebookManager.dialogFailedEvent += facebook_post_failed;
 
@@ -414,9 +418,10 @@ public class SocialNetworkingManager : MonoBehaviour
     private void facebook_post_failed(P31Error error)
     {
         Debug.Log("SocialNetworkingManager::facebook_post_failed: " + error.message);
-        // A failure runs the success path too, so the event fires and the ask counter resets even
-        // when the dialog fails.
-        facebook_post_complete(error.message);
+        FacebookManager.dialogCompletedWithUrlEvent -= facebook_post_complete;
+        FacebookManager.dialogFailedEvent -= facebook_post_failed;
+
+        m_attempting_facebook_action = false;
     }
 
     public void log_out_facebook()

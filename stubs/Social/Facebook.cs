@@ -18,6 +18,7 @@ public static class FacebookAndroid
 	private static string s_next_user_id = null;
 	private static string s_next_user_name = null;
 	private static bool s_session_valid = false;
+	private static bool s_decline_next_reauthorization = false;
 	private static string s_user_id = null;
 	private static string s_user_name = null;
 	private static List<object> s_permissions = new List<object>();
@@ -31,6 +32,14 @@ public static class FacebookAndroid
 	{
 		s_next_user_id = user_id;
 		s_next_user_name = user_name;
+	}
+
+	/// <summary>
+	/// Stand-in only: the user declines the next reauthorization (reauthorizationFailedEvent next frame).
+	/// </summary>
+	public static void decline_next_reauthorization()
+	{
+		s_decline_next_reauthorization = true;
 	}
 
 	/// <summary>
@@ -91,13 +100,19 @@ public static class FacebookAndroid
 	public static List<object> getSessionPermissions() { return new List<object>(s_permissions); }
 
 	/// <summary>
-	/// A signed-in user grants the permissions (reauthorizationSucceededEvent next frame); without a
-	/// session nothing happens.
+	/// A signed-in user grants the permissions (reauthorizationSucceededEvent next frame) unless a test
+	/// had them declined; without a session nothing happens.
 	/// </summary>
 	public static void reauthorizeWithPublishPermissions(string[] permissions, FacebookSessionDefaultAudience audience)
 	{
 		if (!s_session_valid)
 		{
+			return;
+		}
+		if (s_decline_next_reauthorization)
+		{
+			s_decline_next_reauthorization = false;
+			PlayerLoop.post(() => FacebookManager.reauthorization_failed(new P31Error("The user declined the permissions")));
 			return;
 		}
 		foreach (string permission in permissions)
@@ -183,6 +198,7 @@ public static class FacebookManager
 	public static event Action sessionOpenedEvent;
 	public static event Action<P31Error> loginFailedEvent;
 	public static event Action reauthorizationSucceededEvent;
+	public static event Action<P31Error> reauthorizationFailedEvent;
 	public static event Action<string> dialogCompletedWithUrlEvent;
 	public static event Action<P31Error> dialogFailedEvent;
 
@@ -207,6 +223,14 @@ public static class FacebookManager
 		if (reauthorizationSucceededEvent != null)
 		{
 			reauthorizationSucceededEvent();
+		}
+	}
+
+	internal static void reauthorization_failed(P31Error error)
+	{
+		if (reauthorizationFailedEvent != null)
+		{
+			reauthorizationFailedEvent(error);
 		}
 	}
 
