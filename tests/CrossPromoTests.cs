@@ -92,6 +92,13 @@ public class CrossPromoTests : IDisposable
 		Assert.Same(banner, GameObject.Find(POPUP + "Icon").GetComponent<UITexture>().mainTexture);
 		Assert.Equal((int)InternalCrossPromoUIStatus.IN_PROGRESS, PlayerPrefs.GetInt(InternalCrossPromoUI.PROMO_STATUS));
 		promo_shown(true);
+
+		// A list with a promotion short of its keys leaves the one shown in place.
+		InternalCrossPromoUI.Instance.populate_promotion_info_from_json("{\"Timers\": [{\"StartTime\": \"2014-01-01T00:00:00\", \"TimeBetweenPromotions\": \"24\", "
+			+ "\"CrossPromotions\": [{\"TextureURL\": \"http://cdn.crosspromo.example/moviez/coindozer_banner.png\"}, {}]}]}");
+		PlayerLoop.run_seconds(1);
+		Assert.DoesNotContain("NullReferenceException", m_log.ToString());
+		promo_shown(true);
 	}
 
 	[Fact]

@@ -61,7 +61,7 @@ public class InternalCrossPromoPopUp: PopupBase {
             // A status of 0 marks the first visit; the saved status becomes 1.
             if (m_status == 0) {
                 //if we launch this game, you have liked the app
-                InternalCrossPromoUI.PromoStatus = m_status;
+                InternalCrossPromoUI.PromoStatus = 1;
                 PlayerPrefs.SetInt(InternalCrossPromoUI.PROMO_STATUS, 1);
             }
         }

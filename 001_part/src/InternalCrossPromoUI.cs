@@ -253,6 +253,7 @@ public class InternalCrossPromoUI : MonoBehaviour
 			return;
 		}
 		
+		GamePromotionInfo[] previous_promotion_info = m_promotion_info;
 		try
 		{
 			ArrayList data = (ArrayList)test_data["Timers"];
@@ -301,7 +302,7 @@ public class InternalCrossPromoUI : MonoBehaviour
 					}
 
 					// Replaces the serialized defaults; a missing key in any promotion throws and
-					// the catch leaves the array partly filled.
+					// the catch puts back the previous array.
 					m_promotion_info = new GamePromotionInfo[promos.Count];
 
 					int counter = 0;
@@ -350,6 +351,7 @@ public class InternalCrossPromoUI : MonoBehaviour
 		catch(Exception e)
 		{
 			Debug.LogError("InternalCrossPromoUI.populate_promotion_info_from_json: Failed to deserialize JSON! " + e.Message);
+			m_promotion_info = previous_promotion_info;
 			return;
 		}
 
