@@ -192,8 +192,8 @@ public class AdSystem4Pics : MonoBehaviour
 		GameUIPanel.s_first_update_after_on_enable_event -= 						shop_screen_banner_delayed_show;
 		GameUIManager.s_core_screen_and_sub_screen_when_sub_screen_changes_event -= sub_screen_dismissal_banner_hide;
 		TapjoyManager.s_offerwall_shown_event -= 									AdSystem.hide_banner;
-		TapjoyManager.s_offerwall_closed_event -= 									AdSystem.show_banner;
-		TapjoyManager.s_offerwall_failed_to_show_event -= 							AdSystem.show_banner;
+		TapjoyManager.s_offerwall_closed_event -= 									offerwall_closed;
+		TapjoyManager.s_offerwall_failed_to_show_event -= 							offerwall_closed;
     }
 	
 	private void setup_interstitials()

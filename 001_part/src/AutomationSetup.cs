@@ -494,9 +494,8 @@ public class AutomationSetup : MonoBehaviour
 
     public void change_panel(int panel_index)
     {
-        // Ignores negative indices, the current panel and indices past the panel count. An index
-        // equal to the count passes this check.
-        if (panel_index < 0 || panel_index == PanelIndex || panel_index > m_option_panels_in_the_scene.Length)
+        // Ignores negative indices, the current panel and indices past the last panel.
+        if (panel_index < 0 || panel_index == PanelIndex || panel_index >= m_option_panels_in_the_scene.Length)
         {
             return;
         }

@@ -260,16 +260,16 @@ public class DownloadManager : MonoBehaviour
 	public void ask_server_for_text(string remote_url, System.Action<string> text_response_handler)
 	{
 		TextRequest request = new TextRequest(remote_url, text_response_handler);
-		StartCoroutine(request.get_text_response_from_server(request.on_response_received));
 		m_text_requests.Add(request);
+		StartCoroutine(request.get_text_response_from_server(request.on_response_received));
 	}
 	public void ask_server_for_signed_url(string remote_url, 
 	                                      int requesting_puzzle_group_id, 
 	                                      System.Action<string, int> signed_url_response_handler)
 	{
 		SignedURLRequest request = new SignedURLRequest(remote_url, requesting_puzzle_group_id, signed_url_response_handler);
-		StartCoroutine(request.get_text_response_from_server(request.on_response_received));
 		m_text_requests.Add(request);
+		StartCoroutine(request.get_text_response_from_server(request.on_response_received));
 	}
 	public void ask_server_for_asset_bundle(string remote_url, 
 	                                        int bundle_version, 
@@ -280,8 +280,8 @@ public class DownloadManager : MonoBehaviour
 		                                                    bundle_version, 
 		                                                    download_progress_update_handler, 
 		                                                    asset_bundle_load_attempt_finished_handler);
-		StartCoroutine(request.get_bundle_from_server(request.on_response_received));
 		m_asset_bundle_requests.Add(request);
+		StartCoroutine(request.get_bundle_from_server(request.on_response_received));
 	}
 	
 	public void ask_cache_for_asset_bundle(string url_needed_for_cache_check, 
@@ -292,15 +292,15 @@ public class DownloadManager : MonoBehaviour
 		                                                    bundle_version, 
 		                                                    null, 
 		                                                    asset_bundle_load_attempt_finished_handler);
-		StartCoroutine(request.get_bundle_from_cache(request.on_response_received));
 		m_asset_bundle_requests.Add(request);
+		StartCoroutine(request.get_bundle_from_cache(request.on_response_received));
 	}
 
 	public void ask_server_for_texture(string remote_url, System.Action<string, Texture2D> texture_response_handler)
 	{
 		TextureRequest request = new TextureRequest(remote_url, texture_response_handler);
-		StartCoroutine(request.get_texture_response_from_server(request.on_response_received));
 		m_texture_requests.Add(request);
+		StartCoroutine(request.get_texture_response_from_server(request.on_response_received));
 	}
 	
 	private void remove_text_request_from_list(TextRequest request)

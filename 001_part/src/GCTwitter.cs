@@ -22,15 +22,15 @@ public class GCTwitter : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The id is stored only when someone is subscribed to the success event. The plugin's message
-	/// prefix is removed to leave the user name.
+	/// The id is stored whether or not someone is subscribed to the success event. The plugin's
+	/// message prefix is removed to leave the user name.
 	/// </summary>
 	void login_successful(string msg = null)
 	{
+		s_twitter_user_id = msg.Replace("login successful: ", string.Empty);
+		PlayerPrefs.SetString(TWITTER_NAME_STRING, s_twitter_user_id);
 		if (s_twitter_login_successful != null)
 		{
-			s_twitter_user_id = msg.Replace("login successful: ", string.Empty);
-			PlayerPrefs.SetString(TWITTER_NAME_STRING, s_twitter_user_id);
 			s_twitter_login_successful();
 		}
 		return;

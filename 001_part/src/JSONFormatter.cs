@@ -53,10 +53,14 @@ public static class JSONFormatter
 					stringBuilder.Append(c);
 				}
 				break;
-			// A quote only toggles the in-string flag when the character before it is not a
-			// backslash. A quote at index 0 never toggles the flag.
+			// A quote only toggles the in-string flag when an even number of backslashes comes
+			// before it. A quote at index 0 never toggles the flag.
 			case '"':
-				if (i > 0 && json [i - 1] != '\\') {
+				int backslashes = 0;
+				while (backslashes < i && json [i - 1 - backslashes] == '\\') {
+					backslashes++;
+				}
+				if (i > 0 && backslashes % 2 == 0) {
 					flag = !flag;
 				}
 				stringBuilder.Append(c);

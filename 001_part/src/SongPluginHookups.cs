@@ -47,6 +47,11 @@ public class SongPluginHookups : MonoBehaviour
         }
     }
 
+    void OnDestroy()
+    {
+        PuzzleGroupManager.s_puzzle_completed_event -= puzzle_completed_event;
+    }
+
     void puzzle_completed_event(PuzzleGroup puzzle_group)
     {
         // Only exact equality triggers, so a count that jumps past the target never prompts and
