@@ -158,6 +158,13 @@ public class RenleRiaTests
 		run_until(() => downloaded);
 		Assert.StartsWith("A file served", System.IO.File.ReadAllText(local));
 
+		bool failed = false;
+		GCDownloadFile not_found = new GCDownloadFile { RemoteUrl = "http://api.example/files/none.txt", LocalPath = Path.Combine(folder, "none.txt") };
+		not_found.add_failure_listener((action, result) => failed = true);
+		not_found.run_action();
+		run_until(() => failed);
+		Assert.False(System.IO.File.Exists(Path.Combine(folder, "none.txt")));
+
 		System.IO.File.SetLastWriteTimeUtc(local, DateTime.UtcNow.AddYears(-20));
 		GCRemoteFileCheck older = new GCRemoteFileCheck { RemoteUrl = url, LocalPath = local };
 		older.add_success_listener((action, result) => checks[1] = (string)result);

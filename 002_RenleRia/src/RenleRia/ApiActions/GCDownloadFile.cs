@@ -78,7 +78,7 @@ namespace RenleRia.ApiActions
 				//=========================================================================
 				protected override void sub_handle_callback (GCHttpCall response, int status_error)
 				{
-						// We don't care what the server responds, so don't care about response code
+						// We don't care what the server responds, as long as it is not an error status
 						if (response != null && status_error == 0) {
 								byte[] responseData = response.ResponseData;
 						

@@ -125,7 +125,7 @@ namespace RenleRia.ApiActions.Internal
 								Manager.Instance.add_request_to_waiting (this);
 								m_requeued = true;
 						} else {
-								sub_handle_callback (response, 0);
+								sub_handle_callback (response, response.ResponseStatus >= 400 ? response.ResponseStatus : 0);
 						}
 				}
 
