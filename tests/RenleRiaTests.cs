@@ -194,6 +194,15 @@ public class RenleRiaTests
 		GCEditorSpeedTest.start_speed_test("http://api.example/files/notes.txt", 10);
 		run_until(() => !double.IsNaN(editor_speed));
 		Assert.True(editor_speed >= 0.0);
+
+		// a server that never answers: the test times out and reports a failure
+		editor_speed = double.NaN;
+		System.Net.Sockets.TcpListener silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		silent.Start();
+		GCEditorSpeedTest.start_speed_test("http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port + "/", 1);
+		run_until(() => !double.IsNaN(editor_speed));
+		silent.Stop();
+		Assert.Equal(-1.0, editor_speed);
 	}
 
 	[Fact]

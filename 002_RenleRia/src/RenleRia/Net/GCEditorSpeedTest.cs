@@ -64,9 +64,9 @@ namespace RenleRia.Net
             double ms = m_timer.ElapsedMilliseconds;
             
             // Number of kilobytes
-            m_results = the_call.ResponseData.Length;
+            m_results = the_call.ResponseData == null ? SPEED_FAILED : the_call.ResponseData.Length;
             
-            if (m_results != 0)
+            if (m_results > 0)
             {
                 // Kilobytes per second times 8 gives kilobits per second. For example, 102400
                 // bytes in 2000 ms is 100 KB / 2 s = 50 KB/s, or 400 kbit/s.
