@@ -34,6 +34,17 @@ public class FrameworkTests
 		KVOCentral.did_change_key(observed, "score", 6);
 		KVOCentral.broadcast_message(observed, "score", 7);
 		Assert.Equal(3, heard.Count);
+
+		// an observer that adds another from its callback: the others are still told
+		List<string> told = new List<string>();
+		foreach (KVOCentral.NotificationTypes type in new[] { KVOCentral.NotificationTypes.WillChange, KVOCentral.NotificationTypes.DidChange })
+		{
+			KVOCentral.add_observer(observed, type.ToString(), type, (key, value) => KVOCentral.add_observer(observed, key, type, (later, ignored) => told.Add("later")));
+			KVOCentral.add_observer(observed, type.ToString(), type, (key, value) => told.Add(key));
+		}
+		KVOCentral.will_change_key(observed, "WillChange", 1);
+		KVOCentral.did_change_key(observed, "DidChange", 2);
+		Assert.Equal(new[] { "WillChange", "DidChange" }, told);
 	}
 
 	private static IEnumerator count_frames(List<int> frames, int count)

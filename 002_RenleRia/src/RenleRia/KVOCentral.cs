@@ -129,7 +129,7 @@ namespace RenleRia
 			if(obj == null)
 			{
 				// Needs to iterate through each instance
-				foreach(KeyValuePair<object, Dictionary<string, Dictionary<Action<string, object>, Observer>>> kvp in s_observers)
+				foreach(KeyValuePair<object, Dictionary<string, Dictionary<Action<string, object>, Observer>>> kvp in new List<KeyValuePair<object, Dictionary<string, Dictionary<Action<string, object>, Observer>>>>(s_observers))
 				{
 					// The key was not registered for notification by this instance, we can skip it
 					if(!kvp.Value.ContainsKey(key))
@@ -142,8 +142,7 @@ namespace RenleRia
 						continue;
 					}
 
-					kvp.Value[key].Remove(observer);
-					break; // we removed the action, so we can break the loop here
+					remove_observer(kvp.Key, key, observer);
 				}
 
 				// we are done with removing the observer
@@ -194,7 +193,7 @@ namespace RenleRia
 			}
 			
 			// Iterate over and perform the actions
-			foreach(KeyValuePair<Action<string, object>, Observer> action in s_observers[obj][key])
+			foreach(KeyValuePair<Action<string, object>, Observer> action in new List<KeyValuePair<Action<string, object>, Observer>>(s_observers[obj][key]))
 			{
 				if(action.Value.m_notification_type == NotificationTypes.WillChange)
 				{
@@ -223,7 +222,7 @@ namespace RenleRia
 			}
 			
 			// Iterate over and perform the actions
-			foreach(KeyValuePair<Action<string, object>, Observer> action in s_observers[obj][key])
+			foreach(KeyValuePair<Action<string, object>, Observer> action in new List<KeyValuePair<Action<string, object>, Observer>>(s_observers[obj][key]))
 			{
 				if(action.Value.m_notification_type == NotificationTypes.DidChange)
 				{
