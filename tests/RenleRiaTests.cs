@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using RenleRia;
 using RenleRia.ApiActions;
+using RenleRia.ApiActions.Internal;
 using RenleRia.Errors;
 using RenleRia.File;
 using RenleRia.IAP;
@@ -103,7 +104,7 @@ public class RenleRiaTests
 	}
 
 	[Fact]
-	public void a_paid_receipt_is_verified_a_made_up_one_refused_and_a_missing_one_reported()
+	public void a_paid_receipt_is_verified_a_made_up_one_refused_a_missing_one_reported_and_a_bodyless_request_answered()
 	{
 		start();
 		RenleRiaRoutes.mark_receipt_paid("receipt-1");
@@ -125,6 +126,14 @@ public class RenleRiaTests
 		empty.add_missing_argument_listener((action, code) => missing = code);
 		empty.run_action();
 		Assert.NotNull(missing);
+
+		// a request with no body goes as a GET; the server's answer (not found) is a failure
+		GCBaseApiRequestAction no_body = new GCBaseApiRequestAction();
+		object failure = null;
+		no_body.add_failure_listener((action, code) => failure = code);
+		no_body.run_action();
+		run_until(() => failure != null);
+		Assert.Equal(GCErrorCodes.UknownServerError, failure);
 	}
 
 	[Fact]

@@ -123,7 +123,7 @@ namespace RenleRia.ApiActions.Internal
 						string url = m_server_url + QUERY_DELIMITER + build_query_params ();
 
 		
-						GCHttpCall curCall = new GCHttpCall (url, System.Text.Encoding.UTF8.GetBytes (bodyStr), httpMethod, this.GetType ().Name);
+						GCHttpCall curCall = new GCHttpCall (url, bodyStr == null ? null : System.Text.Encoding.UTF8.GetBytes (bodyStr), httpMethod, this.GetType ().Name);
 						curCall.set_header (ACCEPTS_HEADER, ACCEPTS_TYPE);
 						curCall.set_header (CONTENT_HEADER, CONTENT_TYPE);
 
