@@ -30,7 +30,7 @@ namespace RenleRia.Utility
 				if(File.Exists(path_to_file)) {
 					file_existed = true;
 					temp_file = Path.GetDirectoryName(path_to_file);
-					temp_file = temp_file + Manager.system_dir_seperator() + Path.GetFileNameWithoutExtension(path_to_file);
+					temp_file = Path.Combine(temp_file, Path.GetFileNameWithoutExtension(path_to_file));
 					move_file = temp_file + MOVE_SUFFIX + Path.GetExtension(path_to_file);
 					temp_file = temp_file + TEMP_SUFFIX + Path.GetExtension(path_to_file);
 					// Removes any leftover _old copy from an earlier failed save, because
@@ -64,8 +64,8 @@ namespace RenleRia.Utility
 			try {
 				// can finally delete the old one
 				if(file_existed) {
-					// When the swap failed, the original is moved back from the _old copy; a
-					// failed restore returns false.
+					// When the swap failed, the original is moved back from the _old copy and the
+					// save returns false.
 					if(error) {
 						// if there was an error restore
 						File.Move(move_file, path_to_file);
@@ -79,7 +79,7 @@ namespace RenleRia.Utility
 				return false;
 			}
 			
-			return true;
+			return !error;
 		}
 		
 		/// <summary>
