@@ -94,6 +94,18 @@ public class RenleRiaTests
 		run_until(() => answer != null);
 		Assert.Equal(5, answer[0].score);
 		Assert.Equal(7, answer[1].score);
+		answer = null;
+		boards.get_score((scores, error) => answer = scores, 2, asked, true);
+		run_until(() => answer != null);
+		Assert.Equal(new[] { 5 }, answer[0].daily_scores);
+
+		// a watched setting that changes to null keeps its interval (2 s): no fetch on every update
+		int fetches = 0;
+		KVOCentral.add_observer(boards, Leaderboards.SCORES_UPDATED, KVOCentral.NotificationTypes.MessageBroadcast, (key, value) => fetches++);
+		KVOCentral.did_change_key(Manager.Instance.ServerSettings, "Leader.BoardUpdateInterval", null);
+		DateTime end = DateTime.Now.AddSeconds(1.0);
+		run_until(() => DateTime.Now > end);
+		Assert.True(fetches <= 2);
 
 		Assert.True(boards.save_leaderboards());
 		GCJsonFile saved = new GCJsonFile();

@@ -206,9 +206,8 @@ namespace RenleRia.Leaderboards
         {
             int result = 0;
 
-            // A null value falls through with result still 0, which sets the matching interval to
-            // zero and makes that timer fire on every update.
-            if (value != null && Int32.TryParse(value.ToString(),out result) == false)
+            // A null value, or one that does not parse, leaves the interval as it was.
+            if (value == null || Int32.TryParse(value.ToString(),out result) == false)
                 return;
 
             if (key == POST_SCORE_INTERVAL)
@@ -566,12 +565,13 @@ namespace RenleRia.Leaderboards
                 
                 try
                 {
-                    // An unparsable board type returns without invoking the callback, so the
-                    // caller hears nothing back.
+                    // An unparsable board type is reported to the caller as malformed JSON.
                     board_type = Int32.Parse(root[BOARD_TYPE_KEY].ToString());
                 }
                 catch(Exception)
                 {
+                    if (callback != null)
+                        callback(users, GCErrorCodes.MalformedJSON);
                     return;
                 }
                 
@@ -646,8 +646,7 @@ namespace RenleRia.Leaderboards
                             
                             if (r2.ContainsKey(SCORE_DAILY_KEY))
                             {
-                                // Daily scores are appended to the board's existing list, not
-                                // replaced, so repeated fetches make it longer.
+                                // The fetched daily scores replace the board's list.
                                 List<int> scores_buffer = board.DailyScores;
                                 System.Collections.ArrayList daily_scores = r2[SCORE_DAILY_KEY] as System.Collections.ArrayList;
                                 // This continue skips to the next score type, which also skips the
@@ -655,6 +654,7 @@ namespace RenleRia.Leaderboards
                                 if (daily_scores == null)
                                     continue;
                                 
+                                scores_buffer.Clear();
                                 for (int di = 0; di < daily_scores.Count; di++)
                                 {
                                     string ds = daily_scores[di] as string;
