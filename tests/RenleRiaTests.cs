@@ -68,6 +68,20 @@ public class RenleRiaTests
 	}
 
 	[Fact]
+	public void http_lines_end_at_cr_lf_and_an_absent_header_reads_empty()
+	{
+		GCBuffer buffer = new GCBuffer();
+		byte[] bytes = System.Text.Encoding.ASCII.GetBytes("a\rb\r\ncd\r\n");
+		buffer.append_bytes(bytes, 0, bytes.Length);
+		Assert.Equal("a\rb", buffer.read_line());
+		Assert.Equal("cd", buffer.read_line());
+
+		HttpBase message = new HttpBase();
+		message.get_headers("location");
+		Assert.Equal(string.Empty, message.get_header("location"));
+	}
+
+	[Fact]
 	public void leaderboards_post_fetch_and_save_through_the_server()
 	{
 		string folder = start();

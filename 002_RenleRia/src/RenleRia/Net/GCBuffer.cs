@@ -75,7 +75,7 @@ namespace RenleRia.Net
                 bool found = false;
                 
                 // The scan stops one byte before the end, so a CR that is the last byte waits for
-                // more data. When CR is not followed by LF, the position steps back so the
+                // more data. When CR is not followed by LF, the position and end step back so the
                 // following byte is checked again.
                 for (; end < m_buffer.Length - 1; end++)
                 {
@@ -91,7 +91,10 @@ namespace RenleRia.Net
                             break;
                         }
                         else
+                        {
                             m_buffer.Position--;
+                            end--;
+                        }
                     }
                 }
 

@@ -161,10 +161,10 @@ namespace RenleRia.Net
         public string get_header(string hkey)
         {
             // The key is not normalized here, so callers must pass a lowercase, trimmed key.
-            if (m_headers.ContainsKey(hkey) == false)
+            // A key with an empty list, which get_headers can create, counts as absent.
+            if (m_headers.ContainsKey(hkey) == false || m_headers[hkey].Count == 0)
                 return string.Empty;
             
-            // Throws if the key exists with an empty list, which get_headers can create.
             return m_headers[hkey][0];
         }
 
