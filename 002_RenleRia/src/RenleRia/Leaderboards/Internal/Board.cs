@@ -139,16 +139,16 @@ namespace RenleRia.Leaderboards.Internal
 			
 			score_object object_to_add = new score_object();
 			object_to_add.score = in_score;
-			object_to_add.score_id = m_next_score_id++;
 			object_to_add.score_ts = score_ts;
 
 			lock(m_scores_lock)
 			{
+				object_to_add.score_id = m_next_score_id++;
 				m_scores.Add(object_to_add.score_id, object_to_add);
+				
+				// Add the new score to the aggregate
+				m_aggregate_score += in_score;
 			}
-			
-			// Add the new score to the aggregate
-			m_aggregate_score += in_score;
 			
 			return object_to_add.score_id;
 		}

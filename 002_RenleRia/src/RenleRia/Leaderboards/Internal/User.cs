@@ -33,10 +33,13 @@ namespace RenleRia.Leaderboards.Internal
             // True if any board of this user has a score to post.
             get
             {
-                foreach (KeyValuePair<int,Board> b in m_boards)
+                lock (m_boards_lock)
                 {
-                    if (b.Value.HasScoreToPost == true)
-                        return true;
+                    foreach (KeyValuePair<int,Board> b in m_boards)
+                    {
+                        if (b.Value.HasScoreToPost == true)
+                            return true;
+                    }
                 }
                 return false;
             }
@@ -89,12 +92,15 @@ namespace RenleRia.Leaderboards.Internal
         {
             // get_board creates boards on demand, so reading a score also adds an empty board that
             // will be saved.
-            if (m_boards.ContainsKey(board_type))
-                return m_boards[board_type];
-            
-            Board b = new Board(board_type);
-            m_boards.Add(board_type, b);
-            return b;
+            lock (m_boards_lock)
+            {
+                if (m_boards.ContainsKey(board_type))
+                    return m_boards[board_type];
+                
+                Board b = new Board(board_type);
+                m_boards.Add(board_type, b);
+                return b;
+            }
         }
 
         //*********************************************************************
