@@ -74,9 +74,10 @@ namespace RenleRia.Utility
 				notifier((Double) arg2);
 			});
 			AndroidJavaClass plugin = RenleRiaBindings.JavaObject;
-			// With no plugin the observer stays registered and the notifier is never called.
+			// With no plugin the observer is removed again and the notifier is never called.
 			if(plugin == null)
 			{
+				KVOCentral.remove_observer(Manager.Instance.AttachedGameObject, SPEED_TEST_DONE, finish_speed_test);
 				return;
 			}
 			plugin.CallStatic(JAVA_FUNC_GET_NETWORK_SPEED, new object[] {speed_file, max_time});
