@@ -4,6 +4,7 @@ using System.IO;
 using System.Threading;
 using RenleRia;
 using RenleRia.ApiActions;
+using RenleRia.ApiActions.Internal;
 using RenleRia.Errors;
 using RenleRia.File;
 using RenleRia.IAP;
@@ -67,6 +68,20 @@ public class RenleRiaTests
 	}
 
 	[Fact]
+	public void http_lines_end_at_cr_lf_and_an_absent_header_reads_empty()
+	{
+		GCBuffer buffer = new GCBuffer();
+		byte[] bytes = System.Text.Encoding.ASCII.GetBytes("a\rb\r\ncd\r\n");
+		buffer.append_bytes(bytes, 0, bytes.Length);
+		Assert.Equal("a\rb", buffer.read_line());
+		Assert.Equal("cd", buffer.read_line());
+
+		HttpBase message = new HttpBase();
+		message.get_headers("location");
+		Assert.Equal(string.Empty, message.get_header("location"));
+	}
+
+	[Fact]
 	public void leaderboards_post_fetch_and_save_through_the_server()
 	{
 		string folder = start();
@@ -93,6 +108,18 @@ public class RenleRiaTests
 		run_until(() => answer != null);
 		Assert.Equal(5, answer[0].score);
 		Assert.Equal(7, answer[1].score);
+		answer = null;
+		boards.get_score((scores, error) => answer = scores, 2, asked, true);
+		run_until(() => answer != null);
+		Assert.Equal(new[] { 5 }, answer[0].daily_scores);
+
+		// a watched setting that changes to null keeps its interval (2 s): no fetch on every update
+		int fetches = 0;
+		KVOCentral.add_observer(boards, Leaderboards.SCORES_UPDATED, KVOCentral.NotificationTypes.MessageBroadcast, (key, value) => fetches++);
+		KVOCentral.did_change_key(Manager.Instance.ServerSettings, "Leader.BoardUpdateInterval", null);
+		DateTime end = DateTime.Now.AddSeconds(1.0);
+		run_until(() => DateTime.Now > end);
+		Assert.True(fetches <= 2);
 
 		Assert.True(boards.save_leaderboards());
 		GCJsonFile saved = new GCJsonFile();
@@ -103,7 +130,7 @@ public class RenleRiaTests
 	}
 
 	[Fact]
-	public void a_paid_receipt_is_verified_a_made_up_one_refused_and_a_missing_one_reported()
+	public void a_paid_receipt_is_verified_a_made_up_one_refused_a_missing_one_reported_and_a_bodyless_request_answered()
 	{
 		start();
 		RenleRiaRoutes.mark_receipt_paid("receipt-1");
@@ -125,6 +152,14 @@ public class RenleRiaTests
 		empty.add_missing_argument_listener((action, code) => missing = code);
 		empty.run_action();
 		Assert.NotNull(missing);
+
+		// a request with no body goes as a GET; the server's answer (not found) is a failure
+		GCBaseApiRequestAction no_body = new GCBaseApiRequestAction();
+		object failure = null;
+		no_body.add_failure_listener((action, code) => failure = code);
+		no_body.run_action();
+		run_until(() => failure != null);
+		Assert.Equal(GCErrorCodes.UknownServerError, failure);
 	}
 
 	[Fact]
@@ -158,6 +193,13 @@ public class RenleRiaTests
 		run_until(() => downloaded);
 		Assert.StartsWith("A file served", System.IO.File.ReadAllText(local));
 
+		bool failed = false;
+		GCDownloadFile not_found = new GCDownloadFile { RemoteUrl = "http://api.example/files/none.txt", LocalPath = Path.Combine(folder, "none.txt") };
+		not_found.add_failure_listener((action, result) => failed = true);
+		not_found.run_action();
+		run_until(() => failed);
+		Assert.False(System.IO.File.Exists(Path.Combine(folder, "none.txt")));
+
 		System.IO.File.SetLastWriteTimeUtc(local, DateTime.UtcNow.AddYears(-20));
 		GCRemoteFileCheck older = new GCRemoteFileCheck { RemoteUrl = url, LocalPath = local };
 		older.add_success_listener((action, result) => checks[1] = (string)result);
@@ -187,6 +229,15 @@ public class RenleRiaTests
 		GCEditorSpeedTest.start_speed_test("http://api.example/files/notes.txt", 10);
 		run_until(() => !double.IsNaN(editor_speed));
 		Assert.True(editor_speed >= 0.0);
+
+		// a server that never answers: the test times out and reports a failure
+		editor_speed = double.NaN;
+		System.Net.Sockets.TcpListener silent = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		silent.Start();
+		GCEditorSpeedTest.start_speed_test("http://127.0.0.1:" + ((System.Net.IPEndPoint)silent.LocalEndpoint).Port + "/", 1);
+		run_until(() => !double.IsNaN(editor_speed));
+		silent.Stop();
+		Assert.Equal(-1.0, editor_speed);
 	}
 
 	[Fact]
