@@ -90,7 +90,7 @@ public class RulesTests
 	}
 
 	[Fact]
-	public void a_title_past_the_sockets_shows_none_one_too_wide_shows_the_error_tiles_and_the_next_title_lays_out_as_usual()
+	public void a_title_past_the_sockets_shows_none_one_too_wide_shows_the_error_tiles_alone_and_the_next_title_lays_out_as_usual()
 	{
 		GameStart.in_process_game();
 		PlayerLoop.run_seconds(1);
@@ -117,6 +117,8 @@ public class RulesTests
 		puzzle.shuffle_letter_display(tray);
 		Assert.Equal(sorted(tray), sorted(tiles()));
 		Assert.Equal(letters(puzzle.PuzzleSolution).Length, display.UILetterSocketPool.Count(socket => socket.gameObject.activeSelf));
+		display.create_new_display("Unstoppable", tray, new List<int>(), null, flags);
+		Assert.DoesNotContain(display.UILetterSocketPool, socket => socket.gameObject.activeSelf);
 	}
 
 	[Fact]

@@ -518,8 +518,8 @@ public class SolutionUIManager : MonoBehaviour
         m_error_creating_solution_area_type = CreateDisplayErrorTypes.None;
         List<string> lines_of_solution = break_into_lines_for_display( orig_solution );
         if( lines_of_solution == null ) {
-            // there was an error breaking into lines for display
-            return;
+            // there was an error breaking into lines for display, so no socket is placed
+            lines_of_solution = new List<string>();
         }
         Vector3 pos = Vector3.zero;
         int i = 0;
