@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// Ads (profile Moviez.GooglePlay), rewarded video, the Tapjoy offer wall and metrics (jobs J15, J16,
@@ -40,11 +41,7 @@ public class AdTests : IDisposable
 	/// </summary>
 	private void start(string folder = null, Action hooks = null)
 	{
-		string data = GameStart.in_process();
-		foreach (string file in folder == null ? new string[0] : Directory.GetFiles(folder))
-		{
-			File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
-		}
+		GameStart.in_process(folder);
 		Console.SetError(m_log = new StringWriter());
 		if (hooks != null)
 		{
@@ -79,14 +76,6 @@ public class AdTests : IDisposable
 			s_day_later = Application.persistentDataPath;
 		}
 		return s_day_later;
-	}
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
 	}
 
 	private static void solve()

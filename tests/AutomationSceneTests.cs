@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// The QA automation scene (scene 0, example/AutomationScene.json) in this process: its lists, the
@@ -12,14 +13,6 @@ public class AutomationSceneTests
 	private const string MENU = "AutomationMenu/";
 	private const string DEBUG_MENU = "GameUIManager/Screens/DebugMenu/Button";
 	private const string TIPS = "GameUIManager/Screens/TutorialTips/PuzzlesAndClues/Tip";
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
-	}
 
 	/// <summary>
 	/// A fresh start in the automation scene, with these files of another data folder copied in first.

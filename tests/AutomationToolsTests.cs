@@ -6,6 +6,7 @@ using System.Linq;
 using RenleRia.File;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// QA tools in this process: input logging and replay, the auto solver, the profilers.
@@ -13,14 +14,6 @@ using Xunit;
 public class AutomationToolsTests
 {
 	private const string TIPS = "GameUIManager/Screens/TutorialTips/PuzzlesAndClues/Tip";
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
-	}
 
 	private static string start()
 	{

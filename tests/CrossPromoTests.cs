@@ -3,6 +3,7 @@ using System.IO;
 using com.dalratec;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// The cross-promotion of the maker's other app on the puzzle screen (job J17).
@@ -43,19 +44,6 @@ public class CrossPromoTests : IDisposable
 		}
 		PlayerLoop.run_seconds(1.5f);
 		return folder;
-	}
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing shown at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
-	}
-
-	private static bool shown(string path)
-	{
-		return GameObject.Find(path) != null;
 	}
 
 	private static void back_from_background()

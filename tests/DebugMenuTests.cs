@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// The debug menu of debug builds (GAME_DEBUG_BUILD=1), picked row by row from its popup list.
@@ -79,14 +80,6 @@ public class DebugMenuTests
 		{
 			Environment.SetEnvironmentVariable("GAME_DEBUG_BUILD", null);
 		}
-	}
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
 	}
 
 	/// <summary>In this process: taps these rows, each from the menu opened again, which shows the last submenu.</summary>

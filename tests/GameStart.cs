@@ -57,9 +57,10 @@ internal static class GameStart
 	/// <summary>
 	/// A fresh start in this process: no objects, every static of the game and the stand-ins back to
 	/// its initial value (a readonly one keeps its object, with the initial contents), no PlayerPrefs,
-	/// time from zero, a new data folder, and the server stand-in running.
+	/// time from zero, a new data folder (a copy of the saved one when given), and the server
+	/// stand-in running.
 	/// </summary>
-	public static string in_process()
+	public static string in_process(string saved = null)
 	{
 		string folder = new_data_folder();
 		Environment.SetEnvironmentVariable("GAME_DATA_DIR", folder);
@@ -87,19 +88,39 @@ internal static class GameStart
 				}
 			}
 		}
+		foreach (string file in saved == null ? new string[0] : Directory.GetFiles(saved))
+		{
+			File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+		}
 		return folder;
 	}
 
 	/// <summary>
 	/// Starts the game scene in this process after a fresh start, and runs its first frame.
 	/// </summary>
-	public static string in_process_game()
+	public static string in_process_game(string saved = null)
 	{
-		string folder = in_process();
+		string folder = in_process(saved);
 		PlayerLoop.register_scene(1, Path.Combine(AppContext.BaseDirectory, "Scene.json"));
 		PlayerLoop.load_level(1);
 		PlayerLoop.run_frame();
 		return folder;
+	}
+
+	/// <summary>
+	/// Taps the object at this path, which must be shown, and runs one frame.
+	/// </summary>
+	public static void tap(string path)
+	{
+		GameObject target = GameObject.Find(path);
+		Assert.True(target != null, "nothing at " + path);
+		UICamera.tap(target);
+		PlayerLoop.run_frame();
+	}
+
+	public static bool shown(string path)
+	{
+		return GameObject.Find(path) != null;
 	}
 
 	/// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// Powers, hint popups, group pages and locks, and sounds, played by taps in this process.
@@ -33,14 +34,6 @@ public class ProgressTests
 			tap("GameUIManager/Screens/TutorialTips/PuzzlesAndClues/Tip" + tip);
 		}
 		PlayerLoop.run_seconds(1);
-	}
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
 	}
 
 	private static string text(string path)

@@ -23,22 +23,6 @@ public class RulesTests
 		return new string(text.OrderBy(c => c).ToArray());
 	}
 
-	/// <summary>
-	/// The game started again on a copy of this data folder.
-	/// </summary>
-	private static string restart(string folder)
-	{
-		string copy = GameStart.in_process();
-		foreach (string file in Directory.GetFiles(folder))
-		{
-			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-		}
-		PlayerLoop.register_scene(1, Path.Combine(AppContext.BaseDirectory, "Scene.json"));
-		PlayerLoop.load_level(1);
-		PlayerLoop.run_frame();
-		return copy;
-	}
-
 	[Fact]
 	public void a_fresh_tray_holds_the_titles_letters_and_filler_and_the_answer_is_the_spaced_upper_case_title()
 	{
@@ -140,7 +124,7 @@ public class RulesTests
 		Assert.Equal(tray, puzzle.PuzzleJumbledSolution);
 
 		PlayerLoop.pause();
-		restart(folder);
+		GameStart.in_process_game(folder);
 		Assert.Equal(tray, PuzzleGroupManager.Instance.CurrentPuzzle.PuzzleJumbledSolution);
 	}
 
@@ -184,7 +168,7 @@ public class RulesTests
 			SaveSystem.set_bit_array("PG_" + group + "::puzzle_status", new BitArray(PuzzleGroup.NUM_PUZZLES_IN_GROUP, true));
 		}
 		SaveSystem.save_game_state();
-		restart(folder);
+		GameStart.in_process_game(folder);
 		PuzzleGroupManager manager = PuzzleGroupManager.Instance;
 		Assert.Equal(13, PuzzleGroupManager.PuzzleGroupsCompleted);
 		Assert.Equal(720.0f, manager.get_puzzle_group(13).TotalTimeToUnlockMinutes);

@@ -5,6 +5,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// Settings, the tutorial, the rate-us prompt and the exit screen, played from the start.
@@ -46,30 +47,6 @@ public class SettingsTests
 		player.send("wait 1", "tap PopupUIManager/Success/Next", "wait 1");
 	}
 
-	/// <summary>
-	/// The game started again in this process on a copy of this data folder.
-	/// </summary>
-	private static string restart(string folder)
-	{
-		string copy = GameStart.in_process();
-		foreach (string file in Directory.GetFiles(folder))
-		{
-			File.Copy(file, Path.Combine(copy, Path.GetFileName(file)));
-		}
-		PlayerLoop.register_scene(1, Path.Combine(AppContext.BaseDirectory, "Scene.json"));
-		PlayerLoop.load_level(1);
-		PlayerLoop.run_seconds(1);
-		return copy;
-	}
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
-	}
-
 	[Fact]
 	public void settings_show_the_version_and_their_toggles_turn_off_notifications_and_auto_download_for_good()
 	{
@@ -90,7 +67,8 @@ public class SettingsTests
 		Assert.Equal(0, player.quit());
 		Assert.Equal(0, scheduled(folder));
 
-		string copy = restart(folder);
+		string copy = in_process_game(folder);
+		PlayerLoop.run_seconds(1);
 		Assert.False(NotificationsManager.Instance.NotificationsEnabled);
 		Assert.False(PuzzleGroupManager.IsGroupAutoDLEnabled);
 		tap(MAIN + "/Hud/Settings");

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// The shop and its purchases, the special offer popup, sales and themes (jobs J8-J10).
@@ -89,19 +90,6 @@ public class ShopTests : IDisposable
 			PlayerLoop.quit();
 		}
 		return start(folder);
-	}
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing shown at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
-	}
-
-	private static bool shown(string path)
-	{
-		return GameObject.Find(path) != null;
 	}
 
 	private static string text(string path)

@@ -6,6 +6,7 @@ using System.Text.Json;
 using System.Threading;
 using UnityEngine;
 using Xunit;
+using static GameStart;
 
 /// <summary>
 /// Facebook and Twitter posts from the puzzle screen, the achievement post, and the local
@@ -24,14 +25,7 @@ public class SocialTests
 	/// </summary>
 	private static string start(string folder = null, string launch = null)
 	{
-		string fresh = GameStart.in_process();
-		if (folder != null)
-		{
-			foreach (string file in Directory.GetFiles(folder))
-			{
-				File.Copy(file, Path.Combine(fresh, Path.GetFileName(file)));
-			}
-		}
+		string fresh = GameStart.in_process(folder);
 		if (launch != null)
 		{
 			com.dalratec.GCLocalNotifications.launch_from(launch);
@@ -45,14 +39,6 @@ public class SocialTests
 		}
 		PlayerLoop.run_seconds(1.5f);
 		return fresh;
-	}
-
-	private static void tap(string path)
-	{
-		GameObject target = GameObject.Find(path);
-		Assert.True(target != null, "nothing at " + path);
-		UICamera.tap(target);
-		PlayerLoop.run_frame();
 	}
 
 	/// <summary>
