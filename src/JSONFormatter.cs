@@ -8,39 +8,39 @@ public static class JSONFormatter
 {
 	public static string format(string json)
 	{
-		int num = 0;
-		bool flag = false;
+		int indent_level = 0;
+		bool in_string = false;
 		StringBuilder stringBuilder = new StringBuilder();
 		for (int i = 0; i < json.Length; i++) {
 			char c = json [i];
 			switch (c) {
 			case '[':
 			case '{':
-				if (!flag) {
-					stringBuilder.Append(c + "\n" + "    ".Repeat(num + 1));
-					num++;
+				if (!in_string) {
+					stringBuilder.Append(c + "\n" + "    ".Repeat(indent_level + 1));
+					indent_level++;
 				} else {
 					stringBuilder.Append(c);
 				}
 				break;
 			case ']':
 			case '}':
-				if (!flag) {
-					num--;
-					stringBuilder.Append("\n" + "    ".Repeat(num) + c);
+				if (!in_string) {
+					indent_level--;
+					stringBuilder.Append("\n" + "    ".Repeat(indent_level) + c);
 				} else {
 					stringBuilder.Append(c);
 				}
 				break;
 			case ',':
-				if (!flag) {
-					stringBuilder.Append(",\n" + "    ".Repeat(num));
+				if (!in_string) {
+					stringBuilder.Append(",\n" + "    ".Repeat(indent_level));
 				} else {
 					stringBuilder.Append(c);
 				}
 				break;
 			case ':':
-				if (!flag) {
+				if (!in_string) {
 					stringBuilder.Append(": ");
 				} else {
 					stringBuilder.Append(c);
@@ -49,7 +49,7 @@ public static class JSONFormatter
 			case ' ':
 			case '\t':
 			case '\n':
-				if (flag) {
+				if (in_string) {
 					stringBuilder.Append(c);
 				}
 				break;
@@ -61,7 +61,7 @@ public static class JSONFormatter
 					backslashes++;
 				}
 				if (i > 0 && backslashes % 2 == 0) {
-					flag = !flag;
+					in_string = !in_string;
 				}
 				stringBuilder.Append(c);
 				break;
