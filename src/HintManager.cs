@@ -100,11 +100,11 @@ public class HintManager : MonoBehaviour {
 		m_popup_hints_for_3x4 = null; // destroyed above.
 
 		// runtime conditions... on seeing hints higher in the heirarchy... means visit the hint popup and look at these conditions.
-		m_popup_hints[0].set_conditions_and_unregister_action(switch_group_conditions, () => { GameUIManager.s_switch_to_main_menu_event -= dismiss_switch_group; } );
-		m_popup_hints[1].set_conditions_and_unregister_action(use_power_conditions, () => { PowerBase.s_power_used -= dismiss_use_power; } );
-		m_popup_hints[2].set_conditions_and_unregister_action(use_power_special_offer_conditions, () => { PowerBase.s_power_used -= dismiss_use_power_special_offer; } );
-		m_popup_hints[3].set_conditions_and_unregister_action(ask_friend_not_logged_in_conditions, () => { SocialNetworkingManager.s_facebook_button_pressed_event -= dismiss_ask_friend_not_logged_in; } );
-		m_popup_hints[4].set_conditions_and_unregister_action(ask_friend_conditions, () => { SocialNetworkingManager.s_facebook_button_pressed_event -= dismiss_ask_friend; } );
+		m_popup_hints[(int)PopupHint.HintType.SwitchGroup].set_conditions_and_unregister_action(switch_group_conditions, () => { GameUIManager.s_switch_to_main_menu_event -= dismiss_switch_group; } );
+		m_popup_hints[(int)PopupHint.HintType.UsePower].set_conditions_and_unregister_action(use_power_conditions, () => { PowerBase.s_power_used -= dismiss_use_power; } );
+		m_popup_hints[(int)PopupHint.HintType.UsePowerSpecialOffer].set_conditions_and_unregister_action(use_power_special_offer_conditions, () => { PowerBase.s_power_used -= dismiss_use_power_special_offer; } );
+		m_popup_hints[(int)PopupHint.HintType.AskFriendNotLoggedIn].set_conditions_and_unregister_action(ask_friend_not_logged_in_conditions, () => { SocialNetworkingManager.s_facebook_button_pressed_event -= dismiss_ask_friend_not_logged_in; } );
+		m_popup_hints[(int)PopupHint.HintType.AskFriend].set_conditions_and_unregister_action(ask_friend_conditions, () => { SocialNetworkingManager.s_facebook_button_pressed_event -= dismiss_ask_friend; } );
 
 		// listeners...
 		PuzzleGroupManager.s_puzzle_incorrect_event += puzzle_incorrect;
@@ -147,9 +147,9 @@ public class HintManager : MonoBehaviour {
 			for (int i = 0; i < m_popup_hints.Length; ++i) {
 				PopupHint popup = m_popup_hints[i];
 				if (popup != null) {
-					PopupHint.HintType ipah = (PopupHint.HintType) i;
-					if (popup.Type != (PopupHint.HintType)ipah) {
-						UnityEngine.Debug.LogError("HintManager::m_popup_hints[" + i + "] should be of type " + ipah.ToString() + "!", this);
+					PopupHint.HintType expected_type = (PopupHint.HintType) i;
+					if (popup.Type != expected_type) {
+						UnityEngine.Debug.LogError("HintManager::m_popup_hints[" + i + "] should be of type " + expected_type.ToString() + "!", this);
 					}
 				}
 				else {
@@ -160,9 +160,9 @@ public class HintManager : MonoBehaviour {
 			for (int i = 0; i < m_popup_hints_for_3x4.Length; ++i) {
 				PopupHint popup = m_popup_hints_for_3x4[i];
 				if (popup != null) {
-					PopupHint.HintType ipah = (PopupHint.HintType) i;
-					if (popup.Type != (PopupHint.HintType)ipah) {
-						UnityEngine.Debug.LogError("HintManager::m_popup_hints_for_3x4[" + i + "] should be of type " + ipah.ToString() + "!", this);
+					PopupHint.HintType expected_type = (PopupHint.HintType) i;
+					if (popup.Type != expected_type) {
+						UnityEngine.Debug.LogError("HintManager::m_popup_hints_for_3x4[" + i + "] should be of type " + expected_type.ToString() + "!", this);
 					}
 				}
 				else {
