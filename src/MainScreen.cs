@@ -53,9 +53,9 @@ public class MainScreen : MonoBehaviour
             Destroy(m_free_coins_button_parent);
         }
 
-		for (int llv_outer = 0; llv_outer < m_puzzle_group_ui_parents.Length; llv_outer++)
+		for (int i = 0; i < m_puzzle_group_ui_parents.Length; i++)
 		{
-			m_puzzle_group_ui_parents[llv_outer].init(this);
+			m_puzzle_group_ui_parents[i].init(this);
 		}
 
 		m_load_puzzle_group_button_clicked	+= PuzzleGroupManager.Instance.switch_to_puzzle_group;
