@@ -338,8 +338,8 @@ public class DebugMenu : MonoBehaviour
         Puzzle currentPuzzle = PuzzleGroupManager.Instance.CurrentPuzzle;
         if (currentPuzzle != null && TutorialManager.Instance.is_tutorial_showing() == false )
         {
-            PowerBase powerType = PowerManager.Instance.get_power(power_type);
-            if (powerType != null)
+            PowerBase power = PowerManager.Instance.get_power(power_type);
+            if (power != null)
             {
                 // Hackish, but does the trick for now.
                 const int SOLVE_MAX_POWER_THOROUGHNESS = 14;
@@ -348,12 +348,12 @@ public class DebugMenu : MonoBehaviour
                 // the loop if use_power keeps succeeding.
                 for (var i = 0; (i < SOLVE_MAX_POWER_THOROUGHNESS); i++)
                 {
-                    powerType.currency_cost = 0;
+                    power.currency_cost = 0;
                     if (PowerManager.Instance.use_power(power_type) == false)
                         break;
                 }
                 // The original cost is restored after the loop, including when it stopped early.
-                powerType.currency_cost = powerType.OriginalCurrencyCost;
+                power.currency_cost = power.OriginalCurrencyCost;
 
                 // If the success popups are currently open, close them immediately.
                 if( show_success_popup == false )
@@ -529,7 +529,7 @@ public class DebugMenu : MonoBehaviour
 
     void auto_complete_group(int puzzle_group_index)
     {
-        StartCoroutine( wait_for_end_of_frame_to_complete(puzzle_group_index) );
+        StartCoroutine( wait_a_second_to_complete(puzzle_group_index) );
     }
 
     void reset_group_complete_status(int puzzle_group_index)
@@ -557,7 +557,7 @@ public class DebugMenu : MonoBehaviour
         }
     }
 
-    IEnumerator wait_for_end_of_frame_to_complete(int puzzle_group_index)
+    IEnumerator wait_a_second_to_complete(int puzzle_group_index)
     {
         // Waits one second before loading the group. The flag is checked again afterward, so
         // turning the option off within that second cancels it.
