@@ -12,13 +12,13 @@ public class DownloadManager : MonoBehaviour
 	
 	private class TextureRequest
 	{
-		private System.Action<string, Texture2D> m_text_response_handler;
+		private System.Action<string, Texture2D> m_texture_response_handler;
 		protected string m_remote_url = string.Empty;
 
-		public TextureRequest(string remote_url, System.Action<string, Texture2D> text_response_handler)
+		public TextureRequest(string remote_url, System.Action<string, Texture2D> texture_response_handler)
 		{
 			m_remote_url = remote_url;
-			m_text_response_handler = text_response_handler;
+			m_texture_response_handler = texture_response_handler;
 		}
 		public IEnumerator get_texture_response_from_server(System.Action<string, Texture2D> response_handler)
 		{
@@ -43,12 +43,12 @@ public class DownloadManager : MonoBehaviour
 					response_handler(www.url, www.texture);
 			}
 		}
-		public virtual void on_response_received(string url, Texture2D text_response)
+		public virtual void on_response_received(string url, Texture2D texture_response)
 		{
-			UnityHelper.debug_output_function_info_only_debug(text_response);
+			UnityHelper.debug_output_function_info_only_debug(texture_response);
 			
-			if (m_text_response_handler != null)
-				m_text_response_handler(url, text_response);
+			if (m_texture_response_handler != null)
+				m_texture_response_handler(url, texture_response);
 			
 			DownloadManager.Instance.remove_texture_request_from_list(this);
 		}
@@ -124,7 +124,7 @@ public class DownloadManager : MonoBehaviour
 	{
 		protected string m_remote_url = string.Empty;
 		private int m_bundle_version_number;
-		private System.Action<float> m_download_progress_update_amount;
+		private System.Action<float> m_download_progress_update_handler;
 		private System.Action<GameObject> m_asset_bundle_load_attempt_finished_handler;
 			
 		public AssetBundleRequest(string remote_url, 
@@ -134,7 +134,7 @@ public class DownloadManager : MonoBehaviour
 		{
 			m_remote_url = remote_url;
 			m_bundle_version_number = bundle_version;
-			m_download_progress_update_amount = download_progress_update_handler;
+			m_download_progress_update_handler = download_progress_update_handler;
 			m_asset_bundle_load_attempt_finished_handler = asset_bundle_load_attempt_finished_handler;
 		}
 		public IEnumerator get_bundle_from_server(System.Action<AssetBundle> response_handler)
@@ -151,8 +151,8 @@ public class DownloadManager : MonoBehaviour
 			{
 				while (!www.isDone)
 				{
-					if (m_download_progress_update_amount != null)
-						m_download_progress_update_amount(www.progress);
+					if (m_download_progress_update_handler != null)
+						m_download_progress_update_handler(www.progress);
 					yield return new WaitForEndOfFrame();
 				}
 				if (www.error != null)
@@ -162,8 +162,8 @@ public class DownloadManager : MonoBehaviour
 						response_handler(null);
 					yield break;
 				}
-				if (m_download_progress_update_amount != null)
-					m_download_progress_update_amount(1.0f);
+				if (m_download_progress_update_handler != null)
+					m_download_progress_update_handler(1.0f);
 
 				if (response_handler != null)
 					response_handler(www.assetBundle);
