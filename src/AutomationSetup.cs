@@ -83,8 +83,8 @@ public class AutomationSetup : MonoBehaviour
     }
     public static string MetricsFileName
     {
-        get { return m_metrics_file_name; }
-        private set { m_metrics_file_name = value; }
+        get { return s_metrics_file_name; }
+        private set { s_metrics_file_name = value; }
     }
     public CaseStudyData[] SongzCaseStudies
     {
@@ -379,7 +379,7 @@ public class AutomationSetup : MonoBehaviour
     /// single callback.
     /// </summary>
     public static event System.Action<string> keyboard_input_complete_event = null;
-    private static string m_metrics_file_name = string.Empty;
+    private static string s_metrics_file_name = string.Empty;
 
     //-------------------------------------------------
 

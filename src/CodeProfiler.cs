@@ -32,7 +32,7 @@ public class CodeProfiler
     /// in the output and the sort.
     /// </summary>
     static System.Collections.Generic.IDictionary<string, FunctionProfile> s_function_table = new System.Collections.Generic.Dictionary<string, FunctionProfile>();
-    static bool m_writing_to_file = false;
+    static bool s_writing_to_file = false;
     static bool s_paused = false;
 
     private CodeProfiler()
@@ -117,14 +117,14 @@ public class CodeProfiler
     {
         // Guards against re-entry while the file is being written; there is no lock, so this is a
         // flag check only.
-        if(m_writing_to_file)
+        if(s_writing_to_file)
         {
             return;
         }
 
         if(s_function_table.Count > 0)
         {
-            m_writing_to_file = true;
+            s_writing_to_file = true;
 
             var list = s_function_table.ToList();
             // Descending by average time, so the slowest functions appear first in the file.
@@ -166,7 +166,7 @@ public class CodeProfiler
 
             // Timings are cleared after a successful write, but the table keys remain.
             reset_profiles();
-            m_writing_to_file = false;
+            s_writing_to_file = false;
         }
 
         // Profiling is paused even when there was nothing to write; restart() or toggle_pause() is

@@ -97,7 +97,7 @@ public class GCFacebook : MonoBehaviour
 	#region private static methods
 
 	static GCFacebook s_instance = null;
-	static bool m_reauthorization_pending = false;
+	static bool s_reauthorization_pending = false;
 	static bool s_process_friends = false;
 	static bool s_attempted_logged_in = false;
 
@@ -186,7 +186,7 @@ public class GCFacebook : MonoBehaviour
 	/// </summary>
 	public static bool reauthorize_with_publish_permissions()
 	{
-		if (m_reauthorization_pending)
+		if (s_reauthorization_pending)
 			return true;
 
 		List<object> permissions = new List<object>();
@@ -196,7 +196,7 @@ public class GCFacebook : MonoBehaviour
 		{
 			if (!permissions.Contains(s_publish_permissions[i]))
 			{
-				m_reauthorization_pending = true;
+				s_reauthorization_pending = true;
 				FacebookAndroid.reauthorizeWithPublishPermissions(s_publish_permissions, FacebookSessionDefaultAudience.Friends);
 				return true;
 			}
@@ -700,12 +700,12 @@ public class GCFacebook : MonoBehaviour
 
 	static void reauthorization_succeeded_event()
 	{
-		m_reauthorization_pending = false;
+		s_reauthorization_pending = false;
 	}
 
 	static void reauthorization_failed_event(Prime31.P31Error error)
 	{
-		m_reauthorization_pending = false;
+		s_reauthorization_pending = false;
 	}
 	#endregion
 
