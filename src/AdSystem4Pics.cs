@@ -40,7 +40,7 @@ public class AdSystem4Pics : MonoBehaviour
     /// <summary>
     /// Starts at MinValue so the first interstitial is never held back by the two-minute gap.
     /// </summary>
-    private DateTime m_time_since_last_interstitial = DateTime.MinValue;
+    private DateTime m_time_of_last_interstitial = DateTime.MinValue;
 
     private const int NUM_PUZZLES_BETWEEN_INTERSTITIALS = 5;
     private int m_num_puzzles_solved_since_last_interstitial;
@@ -107,25 +107,25 @@ public class AdSystem4Pics : MonoBehaviour
 	private string strip_comment_lines_from_string(string input_string)
 	{
 	    StringBuilder sb = new StringBuilder();
-	    string s;
+	    string line;
 	    using(StringReader sr = new StringReader(input_string))
 	    {
-	        while( (s = sr.ReadLine() ) != null )
+	        while( (line = sr.ReadLine() ) != null )
 			{
-				bool s_is_a_comment_line = false;
+				bool is_comment_line = false;
 				// Lines shorter than two characters are kept without trimming; longer comment
 				// lines are dropped and the remaining lines are joined without newlines.
-				if (s.Length >= "//".Length)
+				if (line.Length >= "//".Length)
 				{
-					s = s.TrimStart();
-					if (s.IndexOf( "//" ) == 0)
+					line = line.TrimStart();
+					if (line.IndexOf( "//" ) == 0)
 					{
-						s_is_a_comment_line = true;
+						is_comment_line = true;
 					}
 				}
-			    if (!s_is_a_comment_line)
+			    if (!is_comment_line)
 				{
-					sb.Append(s);
+					sb.Append(line);
 				}
 			}
 	    }
@@ -344,20 +344,20 @@ public class AdSystem4Pics : MonoBehaviour
 
         // Interstitials must be more than 120 seconds apart; the time is set when the ad system
         // reports one displayed.
-        if (DateTime.Now - m_time_since_last_interstitial > TIME_BEFORE_WE_CAN_SHOW_INTERSTITIALS_AGAIN)
+        if (DateTime.Now - m_time_of_last_interstitial > TIME_BEFORE_WE_CAN_SHOW_INTERSTITIALS_AGAIN)
         {
             AdSystem.show_interstitial(get_placement_alias(placement));
         }
         else
         {
-            UnityHelper.debug_output_function_info_only_debug(placement, ((DateTime.Now - m_time_since_last_interstitial) + " is < " + TIME_BEFORE_WE_CAN_SHOW_INTERSTITIALS_AGAIN));
+            UnityHelper.debug_output_function_info_only_debug(placement, ((DateTime.Now - m_time_of_last_interstitial) + " is < " + TIME_BEFORE_WE_CAN_SHOW_INTERSTITIALS_AGAIN));
         }
 
     }
     
     private void interstitial_shown_listener()
     {
-        m_time_since_last_interstitial = System.DateTime.Now;
+        m_time_of_last_interstitial = System.DateTime.Now;
     }
 
     /// <summary>
