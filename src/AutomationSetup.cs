@@ -470,11 +470,11 @@ public class AutomationSetup : MonoBehaviour
         }
     }
 
-    public void select_theme(ThemeItem case_study)
+    public void select_theme(ThemeItem theme_item)
     {
         for (int i = 0; i < ThemeList.Count; ++i)
         {
-            if (ThemeList.GetItem(i) == case_study)
+            if (ThemeList.GetItem(i) == theme_item)
             {
                 ThemeList.SelectItem(i);
                 break;
