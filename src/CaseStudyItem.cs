@@ -62,10 +62,10 @@ public class CaseStudyItem : EZData.Context
         // chosen_case must be a valid index here; -1 or a stale saved value past the end throws.
         CurrentCaseName = m_data.cases[m_data.chosen_case];
 
-        foreach (string cs in m_data.cases)
+        foreach (string case_name in m_data.cases)
         {
             CaseItem case_item = new CaseItem(this);
-            case_item.CaseName = cs;
+            case_item.CaseName = case_name;
             CaseList.Add(case_item);
         }
     }
