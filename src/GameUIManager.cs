@@ -297,9 +297,9 @@ public class GameUIManager : MonoBehaviour {
             }
 
             // texture
-            UIActionButton b = PuzzleUIManager.Instance.current_enlarged_texture_button;
-            if(b != null) {
-                PuzzleUIManager.Instance.texture_clicked_shrink(b);
+            UIActionButton enlarged_button = PuzzleUIManager.Instance.current_enlarged_texture_button;
+            if(enlarged_button != null) {
+                PuzzleUIManager.Instance.texture_clicked_shrink(enlarged_button);
                 return true;
             }
         }
