@@ -230,22 +230,22 @@ public class InternalCrossPromoUI : MonoBehaviour
 	{
 		Debug.Log("InternalCrossPromoUI.populate_promotion_info_from_json: Response Received.");
 
-		Hashtable test_data = JSONParser.from_string(json_response);
+		Hashtable root = JSONParser.from_string(json_response);
 
-		if(test_data == null)
+		if(root == null)
 		{
 			Debug.LogError("InternalCrossPromoUI.populate_promotion_info_from_json: Failed to parse JSON! No root node found. Exiting Function.");
 			return;
 		}
 
 		// The response must have exactly one top-level key; only "Timers" is read from it.
-		if(test_data.Count != 1)
+		if(root.Count != 1)
 		{
 			Debug.LogError("InternalCrossPromoUI.populate_promotion_info_from_json: JSON has multiple top-level keys!");
 			return;
 		}
 
-		IEnumerator keys = test_data.Keys.GetEnumerator();
+		IEnumerator keys = root.Keys.GetEnumerator();
 		
 		if(keys.MoveNext() == false)
 		{
@@ -256,7 +256,7 @@ public class InternalCrossPromoUI : MonoBehaviour
 		GamePromotionInfo[] previous_promotion_info = m_promotion_info;
 		try
 		{
-			ArrayList data = (ArrayList)test_data["Timers"];
+			ArrayList data = (ArrayList)root["Timers"];
 			
 			if(data == null)
 			{
