@@ -133,27 +133,27 @@ public static class InputLogger {
 		float x = 0, y = 0;
 		string target = string.Empty;
 		string time = string.Empty;
-		foreach(string k in sorted_keys) {
+		foreach(string key in sorted_keys) {
 			// Key checks are substring tests in the order x, y, target, so a key is classed by the
 			// first letter it contains.
-			if(k.Contains("x")) {
-				time = k.Split(new char[] {':'})[0];
+			if(key.Contains("x")) {
+				time = key.Split(new char[] {':'})[0];
 
-				object val = file_access.get_setting(k);
-				if(val != null)
-					float.TryParse(val.ToString(), out x);
+				object value = file_access.get_setting(key);
+				if(value != null)
+					float.TryParse(value.ToString(), out x);
 			}
-			else if(k.Contains("y")) {
-				time = k.Split(new char[] {':'})[0];
+			else if(key.Contains("y")) {
+				time = key.Split(new char[] {':'})[0];
 
-				object val = file_access.get_setting(k);
-				if(val != null)
-					float.TryParse(val.ToString(), out y);
+				object value = file_access.get_setting(key);
+				if(value != null)
+					float.TryParse(value.ToString(), out y);
 			}
-			else if(k.Contains("target")) {
-				time = k.Split(new char[] {':'})[0];
-				object val = file_access.get_setting(k);
-				target = val.ToString();
+			else if(key.Contains("target")) {
+				time = key.Split(new char[] {':'})[0];
+				object value = file_access.get_setting(key);
+				target = value.ToString();
 
 				float time_result = float.Parse(time);
 				InputData data = new InputData();
