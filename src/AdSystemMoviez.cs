@@ -10,23 +10,23 @@ public class AdSystemMoviez : AdSystem4Pics
     /// </summary>
     protected override void refresh_ad_profile()
     {
-		string adp = "Moviez";
+		string profile_name = "Moviez";
 		if (Platforms.platform == Platform.ANDROID)
 		{
 			if (Platforms.IsAmazon)
 			{
-				adp += ".Amazon";
+				profile_name += ".Amazon";
 			}
 			else
 			{
-				adp += ".GooglePlay";
+				profile_name += ".GooglePlay";
 			}
 		}
 		else if (Platforms.IsiOS)
 		{
-			adp += ".iPhone";
+			profile_name += ".iPhone";
 		}
 	
-        AdSystem.request_profile(adp);
+        AdSystem.request_profile(profile_name);
     }
 }
