@@ -34,19 +34,19 @@ public class MathHelper : MonoBehaviour {
 	}
 
 	public static string make_ordinal(int val) {
-		int array_val = val;
+		int last_digits = val;
 		// Values up to 20 keep their own digit, so 11 to 13 and 14 to 20 fall to "th"; above 20
 		// the hundreds are dropped first so 111 to 113 also give "th".
 		if (val > 20) {
-			array_val = val % 100;
-			if (array_val > 20) {
+			last_digits = val % 100;
+			if (last_digits > 20) {
 				// Only the last digit decides past the teens, e.g. 122 % 100 = 22, then 22 % 10 =
 				// 2, giving "122nd".
-				array_val = array_val % 10;
+				last_digits = last_digits % 10;
 			}
 		}
 
-		switch (array_val) {
+		switch (last_digits) {
 			case 1: return val + "st";
 			case 2: return val + "nd";
 			case 3: return val + "rd";
