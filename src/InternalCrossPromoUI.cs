@@ -41,7 +41,7 @@ public class InternalCrossPromoUI : MonoBehaviour
 	/// Count of banner downloads still pending; the promo stays hidden until it drops to zero or
 	/// below.
 	/// </summary>
-	protected int m_retrieving_texture = 0;
+	protected int m_textures_being_retrieved = 0;
 
 	public static string PROMO_STATUS = "InternalCrossPromo::Status";
 	public static string ACTIVE_PROMO = "InternalCrossPromo::ActivePromotion";
@@ -316,7 +316,7 @@ public class InternalCrossPromoUI : MonoBehaviour
 						// Counted after the request is issued, so a callback that runs
 						// synchronously sees the counter one lower than expected and can refresh
 						// early.
-						m_retrieving_texture++;
+						m_textures_being_retrieved++;
 
 						// Leaving AppType.None makes is_app_installed treat the Android URL as the
 						// package name.
@@ -384,11 +384,11 @@ public class InternalCrossPromoUI : MonoBehaviour
 			}
 		}
 
-		m_retrieving_texture--;
+		m_textures_being_retrieved--;
 
 		// The UI refreshes only after the last pending banner arrives; a null response returns
 		// before the decrement, so a failed download keeps the promo hidden.
-		if(m_retrieving_texture < 1)
+		if(m_textures_being_retrieved < 1)
 		{
 			refresh();
 		}
@@ -441,7 +441,7 @@ public class InternalCrossPromoUI : MonoBehaviour
 	{
 		// Short-circuit order matters: check_status indexes the current promotion and may advance
 		// or reward, so it must run only while the index is in range.
-		PromoActive = (m_current_active_promo < m_promotion_info.Length) && verify_cross_promo_active(s_instance.is_app_installed()) && (m_retrieving_texture <= 0);
+		PromoActive = (m_current_active_promo < m_promotion_info.Length) && verify_cross_promo_active(s_instance.is_app_installed()) && (m_textures_being_retrieved <= 0);
 	}
 	
 	public virtual bool is_app_installed()
