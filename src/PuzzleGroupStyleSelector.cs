@@ -29,9 +29,9 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	/// Only the first instance counts; static page list and index outlive it and are shared by
 	/// every selector.
 	/// </summary>
-	private static PuzzleGroupStyleSelector m_instance = null;
-	private static List<PuzzleGroupUIParent> m_group_page_types = new List<PuzzleGroupUIParent>();
-	private static int m_page_type_index = 0;
+	private static PuzzleGroupStyleSelector s_instance = null;
+	private static List<PuzzleGroupUIParent> s_group_page_types = new List<PuzzleGroupUIParent>();
+	private static int s_page_type_index = 0;
 	#endregion
 	#endregion
 	
@@ -39,9 +39,9 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	// Use this for initialization
 	void Awake()
 	{
-		if (m_instance == null)
+		if (s_instance == null)
 		{
-			m_instance = this;
+			s_instance = this;
 
 			// Grab the case study.
 			Case layout_case_study = CaseStudyManager.get_current_case_study_case("AlternatePremiumContentButton");
@@ -67,19 +67,19 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	/// Used to cycle between types of page arrays
 	public void show_next_page_type()
 	{
-		if (m_group_page_types != null && m_group_page_types.Count > 0)
+		if (s_group_page_types != null && s_group_page_types.Count > 0)
 		{
 			// Stops at the last page type rather than wrapping.
-			if (m_page_type_index < m_group_page_types.Count - 1)
+			if (s_page_type_index < s_group_page_types.Count - 1)
 			{
-				m_group_page_types[m_page_type_index].gameObject.SetActive(false);
-				m_group_page_types[m_page_type_index].show_page_selection_dots(false);
-				m_page_type_index++;
-				m_group_page_types[m_page_type_index].gameObject.SetActive(true);
-				m_group_page_types[m_page_type_index].show_page_selection_dots(true);
+				s_group_page_types[s_page_type_index].gameObject.SetActive(false);
+				s_group_page_types[s_page_type_index].show_page_selection_dots(false);
+				s_page_type_index++;
+				s_group_page_types[s_page_type_index].gameObject.SetActive(true);
+				s_group_page_types[s_page_type_index].show_page_selection_dots(true);
 				if (m_current_page_label != null)
 				{
-					m_current_page_label.text = m_group_page_types[m_page_type_index].PageName;
+					m_current_page_label.text = s_group_page_types[s_page_type_index].PageName;
 				}
 				
 				update_layout();
@@ -90,18 +90,18 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	
 	public void show_last_page_type()
 	{
-		if (m_group_page_types != null && m_group_page_types.Count > 0)
+		if (s_group_page_types != null && s_group_page_types.Count > 0)
 		{
-			if (m_page_type_index > 0)
+			if (s_page_type_index > 0)
 			{
-				m_group_page_types[m_page_type_index].gameObject.SetActive(false);
-				m_group_page_types[m_page_type_index].show_page_selection_dots(false);
-				m_page_type_index--;
-				m_group_page_types[m_page_type_index].gameObject.SetActive(true);
-				m_group_page_types[m_page_type_index].show_page_selection_dots(true);
+				s_group_page_types[s_page_type_index].gameObject.SetActive(false);
+				s_group_page_types[s_page_type_index].show_page_selection_dots(false);
+				s_page_type_index--;
+				s_group_page_types[s_page_type_index].gameObject.SetActive(true);
+				s_group_page_types[s_page_type_index].show_page_selection_dots(true);
 				if (m_current_page_label != null)
 				{
-					m_current_page_label.text = m_group_page_types[m_page_type_index].PageName;
+					m_current_page_label.text = s_group_page_types[s_page_type_index].PageName;
 				}
 
 				update_layout();
@@ -115,7 +115,7 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 		if (m_current_page_label != null)
 		{
 			// Throws if no page type has been registered yet.
-			m_current_page_label.text = m_group_page_types[m_page_type_index].PageName;
+			m_current_page_label.text = s_group_page_types[s_page_type_index].PageName;
 		}
 
 		update_layout();
@@ -123,11 +123,11 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	
 	public static void go_to_first_page()
 	{
-		if (m_instance != null)
+		if (s_instance != null)
 		{
-			m_page_type_index = 0;
+			s_page_type_index = 0;
 			refresh_pages();
-			m_instance.update_page_name();
+			s_instance.update_page_name();
 		}
 	}
 	
@@ -137,7 +137,7 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 		{
 			// Destroyed parents stay in this static list until the pages are next hidden or
 			// refreshed.
-			m_group_page_types.Add(new_page);
+			s_group_page_types.Add(new_page);
 		}
 	}
 	
@@ -155,26 +155,26 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	
 	public static void hide_pages()
 	{
-		m_group_page_types.RemoveAll(page => page == null);
-		for (int i = 0; i < m_group_page_types.Count; i++)
+		s_group_page_types.RemoveAll(page => page == null);
+		for (int i = 0; i < s_group_page_types.Count; i++)
 		{
-			m_group_page_types[i].gameObject.SetActive(false);
-			m_group_page_types[i].show_page_selection_dots(false);
+			s_group_page_types[i].gameObject.SetActive(false);
+			s_group_page_types[i].show_page_selection_dots(false);
 		}
 	}
 	
 	public static void refresh_pages()
 	{
-		m_group_page_types.RemoveAll(page => page == null);
-		for (int i = 0; i < m_group_page_types.Count; i++)
+		s_group_page_types.RemoveAll(page => page == null);
+		for (int i = 0; i < s_group_page_types.Count; i++)
 		{
-			m_group_page_types[i].gameObject.SetActive(i == m_page_type_index);
-			m_group_page_types[i].show_page_selection_dots(i == m_page_type_index);
+			s_group_page_types[i].gameObject.SetActive(i == s_page_type_index);
+			s_group_page_types[i].show_page_selection_dots(i == s_page_type_index);
 		}
 
-		if (m_instance != null)
+		if (s_instance != null)
 		{
-			m_instance.update_layout();
+			s_instance.update_layout();
 		}
 	}
 	
@@ -189,7 +189,7 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 		{
 			if (m_current_style_indicator_buttons[i] != null)
 			{
-				m_current_style_indicator_buttons[i].SetActive(m_page_type_index == i);
+				m_current_style_indicator_buttons[i].SetActive(s_page_type_index == i);
 			}
 		}
 	}
@@ -215,11 +215,11 @@ public class PuzzleGroupStyleSelector : MonoBehaviour
 	{
 		get
 		{
-			if (m_group_page_types.Count > 0)
+			if (s_group_page_types.Count > 0)
 			{
 				// The index is never clamped to Count, so resetting the list while the index is
 				// high would throw here.
-				return (m_group_page_types[m_page_type_index]);
+				return (s_group_page_types[s_page_type_index]);
 			}
 			return (null);
 		}
