@@ -70,7 +70,7 @@ public class PopupSpecialIAP : PopupBase {
 	/// <summary>
 	/// Dictionary to use to map the name of the IAP offer to the price field.
 	/// </summary>
-	private static readonly Dictionary<string, int> IAP_TO_PRIZE_LABEL_MAPPINGS = 
+	private static readonly Dictionary<string, int> IAP_TO_PRICE_LABEL_MAPPINGS = 
 		new Dictionary<string, int>() {
 			{ "Ad Disabler", 0 },
 			{ "Wait Disabler", 1 }, 
@@ -187,7 +187,7 @@ public class PopupSpecialIAP : PopupBase {
 		// Fill in price from IAP information
 		string price_string = s_iap_offer.Price;
 		// Throws if the offer name is not in the mapping.
-		m_price_labels[IAP_TO_PRIZE_LABEL_MAPPINGS[s_iap_offer.Name]].text = price_string + "!";
+		m_price_labels[IAP_TO_PRICE_LABEL_MAPPINGS[s_iap_offer.Name]].text = price_string + "!";
 	}
 	
 	protected override void on_show_start() {			

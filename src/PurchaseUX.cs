@@ -63,7 +63,7 @@ public class PurchaseUX : MonoBehaviour
 		// its popup has already been shown at least once.
 		bool allow_new_buyer_offer = (new_buyer_iap_case_study != null) && PuzzleMain.NewBuyerIAPAvailable && PopupSpecialIAP.get_times_popup_shown(IAPIDs.IAPNewBuyerIAP) != 0;
 		Case unlock_all_case_study = CaseStudyManager.get_current_case_study_case("UnlockAllSetlistsOffer");
-		bool unlock_all_studly = unlock_all_case_study != null && unlock_all_case_study.m_parameter_name == "offer";
+		bool allow_unlock_all_offer = unlock_all_case_study != null && unlock_all_case_study.m_parameter_name == "offer";
 
 		Case out_of_coins_study = CaseStudyManager.get_current_case_study_case("NotEnoughCoinsPopup");
 		bool out_of_coins_unlimited = out_of_coins_study != null && out_of_coins_study.m_parameter_name == "Infinite Coins";
@@ -79,7 +79,7 @@ public class PurchaseUX : MonoBehaviour
 			}
 			if (m_shop_buttons[i].name.Contains("UnlockAllSetlists"))
 			{
-				m_shop_buttons[i].gameObject.SetActive(unlock_all_studly);
+				m_shop_buttons[i].gameObject.SetActive(allow_unlock_all_offer);
 			}
 			if (m_shop_buttons[i].name.Contains("InfiniteCoins"))
 			{
@@ -139,16 +139,16 @@ public class PurchaseUX : MonoBehaviour
 					if (winning_case != null)
 					{
 						// common case study case order
-						int cascase_study_repeat_offset = 0;
+						int winning_case_offset = 0;
 						// The offers for a case study button are laid out one per case; the
 						// winning case id picks its slot. With 3 cases and a winner of 1, the
 						// offer index moves on by 1, then by 3 - 1 - 1 = 1 more, leaving the next
 						// button aligned past all three variants.
-						cascase_study_repeat_offset = winning_case.m_playerpref_id;
+						winning_case_offset = winning_case.m_playerpref_id;
 
-						offer_idx += cascase_study_repeat_offset;
+						offer_idx += winning_case_offset;
 
-						extra = cs_referenced.get_num_case_studies() - cascase_study_repeat_offset - 1;
+						extra = cs_referenced.get_num_case_studies() - winning_case_offset - 1;
 					}
 
 				} // end of get cs_referenced
@@ -304,11 +304,11 @@ public class PurchaseUX : MonoBehaviour
 		Case wait_time_case_study = CaseStudyManager.get_current_case_study_case("RemoveWaitTimeCost");
 		if (wait_time_case_study != null)
 		{
-			int get_wait_amount = 0;
-			int.TryParse(wait_time_case_study.m_parameter_name, out get_wait_amount);
+			int wait_cost_variant = 0;
+			int.TryParse(wait_time_case_study.m_parameter_name, out wait_cost_variant);
 			// A missing or non-numeric parameter parses to 0 and falls through to the default wait
 			// offer.
-			switch (get_wait_amount)
+			switch (wait_cost_variant)
 			{
 				case 1:
 					return (IAPIDs.IAPWaitDisabler2);
