@@ -57,16 +57,16 @@ public class PuzzleGroup : MonoBehaviour
 	static float			s_max_hours_for_group_unlock_timer			= 12.0f;
 	
 	public static readonly int[] 
-							PLATINUM_IMAGE_REVEAL_TIMES 				= new int[]{PLATINUM_RETRY_COST, PLATINUM_RETRY_COST, PLATINUM_RETRY_COST};
+							PLATINUM_IMAGE_REVEAL_TIMES 				= new int[]{10, 10, 10};
 	
 	public static readonly int[] 
 							PLATINUM_TIME_RANGES						= new int[]{300, 150};
 	public static readonly int[]
-							PLATINUM_BLINK_STAR_RANGES					= new int[]{PLATINUM_RETRY_COST, 30};
+							PLATINUM_BLINK_STAR_RANGES					= new int[]{10, 30};
 	private			 int	m_debug_platinum_count						= -1;
 	
 	public static readonly int[]
-							PLATINUM_COST_TO_UNLOCK_IMAGE 				= new int[]{PLATINUM_RETRY_COST, PLATINUM_RETRY_COST, PLATINUM_RETRY_COST};
+							PLATINUM_COST_TO_UNLOCK_IMAGE 				= new int[]{10, 10, 10};
 	
 	public static readonly Dictionary<int, string>
 							PLATINUM_RECORDS_TO_STRING_MAPPING			= new Dictionary<int, string>{ 
@@ -217,31 +217,31 @@ public class PuzzleGroup : MonoBehaviour
 		{
 			if (IsIncludedInGamePackage)
 			{
-				string group_number = (m_is_special_pack ? PuzzleGroupManager.SpecialPuzzlePackPrefabsFolder : PuzzleGroupManager.PuzzlePrefabsFolder) + "/";
+				string resource_path = (m_is_special_pack ? PuzzleGroupManager.SpecialPuzzlePackPrefabsFolder : PuzzleGroupManager.PuzzlePrefabsFolder) + "/";
 				if (string.IsNullOrEmpty(m_overwritten_filename))
 				{
 					if (m_is_special_pack)
 					{
-						group_number += "Premium" + GroupName;
+						resource_path += "Premium" + GroupName;
 					}
 					else
 					{
-						group_number += "Puzzles" + GroupName;
+						resource_path += "Puzzles" + GroupName;
 					}
 				}
 				else 
 				{
-					group_number += m_overwritten_filename;
+					resource_path += m_overwritten_filename;
 				}
 				
-				UnityEngine.Object resource = Resources.Load(group_number); 
+				UnityEngine.Object resource = Resources.Load(resource_path); 
 				if (resource != null)
 				{
 					m_puzzle_group_instantiated_prefab = UnityEngine.Object.Instantiate(resource) as GameObject;
 				}
 				else
 				{
-					Debug.LogError("Failed to load " + group_number + "!", this);
+					Debug.LogError("Failed to load " + resource_path + "!", this);
 				}
 				initialize_puzzles_in_group();
 			}
@@ -823,7 +823,7 @@ public class PuzzleGroup : MonoBehaviour
 			// Unlock wait grows by 60 minutes per group already completed, clamped between 60
 			// minutes and 12 hours. Example: 4 groups completed gives 60 + 60*3 = 240 minutes; 20
 			// completed gives 1200, clamped to 720.
-			m_total_minutes_to_unlock = Mathf.Clamp( BASE_MINUTES_FOR_GROUP_UNLOCK + (ADDITIONAL_MINUTES_FOR_GROUPS_COMPLETED * (float)(PuzzleGroupManager.PuzzleGroupsCompleted - 1)), BASE_MINUTES_FOR_GROUP_UNLOCK, s_max_hours_for_group_unlock_timer * 60.0f);
+			m_total_minutes_to_unlock = Mathf.Clamp( BASE_MINUTES_FOR_GROUP_UNLOCK + (ADDITIONAL_MINUTES_FOR_GROUPS_COMPLETED * (PuzzleGroupManager.PuzzleGroupsCompleted - 1)), BASE_MINUTES_FOR_GROUP_UNLOCK, s_max_hours_for_group_unlock_timer * 60.0f);
 			
 			if (PuzzleGroupManager.Instance != null)
 			{
@@ -882,7 +882,7 @@ public class PuzzleGroup : MonoBehaviour
 		}
 	}
 	
-	private void on_application_resume_listener(bool obj = true)
+	private void on_application_resume_listener(bool new_session = true)
 	{
 		if (try_start_file_download())
 		{
@@ -912,7 +912,7 @@ public class PuzzleGroup : MonoBehaviour
 		}
 	}
 		
-	private void application_resume_check_timer(bool obj)
+	private void application_resume_check_timer(bool new_session)
 	{
 		// On resume, the clock may have passed the unlock time while paused, so the timer is
 		// checked again and restarted.
@@ -999,7 +999,7 @@ public class PuzzleGroup : MonoBehaviour
 
 	public void debug_set_platinum_records(int count)
 	{
-		if (Debug.isDebugBuild && IsPlatinumMode && count > 0 && count <= 3)
+		if (Debug.isDebugBuild && IsPlatinumMode && count > 0 && count <= MAX_PLATINUM_RECORDS_PER_GROUP)
 		{
 			m_debug_platinum_count = count;
 		}
