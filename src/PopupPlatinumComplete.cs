@@ -174,7 +174,7 @@ public class PopupPlatinumComplete : PopupBase
     }
 
     /// <summary>
-    /// Zero records starts immediately; otherwise a retry costs 10 coins unless free_retry is set.
+    /// Zero records starts immediately; otherwise a retry costs PLATINUM_RETRY_COST coins unless free_retry is set.
     /// On too few coins, the error shows and the popup stays open.
     /// </summary>
     public void dismiss_popup(bool free_retry)
@@ -185,20 +185,20 @@ public class PopupPlatinumComplete : PopupBase
             {
                 begin_puzzle();
             }
-            else if (PowerManager.Instance.can_spend_currency_amount(10) || free_retry)
+            else if (PowerManager.Instance.can_spend_currency_amount(PuzzleGroup.PLATINUM_RETRY_COST) || free_retry)
             {
                 SoundManager.play_sound_static(SoundItem.SoundEnum.IAP_SUCCESSFUL);
 
                 if (!free_retry)
                 {
-                    // Only paid retries spend coins; the event below reports the coins spent, 10
-                    // or 0.
-                    PowerManager.Instance.change_currency_amount(-10, false, false);
+                    // Only paid retries spend coins; the event below reports the coins spent, the
+                    // retry cost or 0.
+                    PowerManager.Instance.change_currency_amount(-PuzzleGroup.PLATINUM_RETRY_COST, false, false);
                 }
                 ShowingCompletionPopup                              = false;
                 if (s_platinum_retry_event != null)
                 {
-                    s_platinum_retry_event(m_current_puzzle_group, free_retry ? 0 : 10);
+                    s_platinum_retry_event(m_current_puzzle_group, free_retry ? 0 : PuzzleGroup.PLATINUM_RETRY_COST);
                 }
                 begin_puzzle();
             }
