@@ -94,7 +94,7 @@ public class PuzzleGroupUIParent : MonoBehaviour
 		if (m_page_prefab != null)
 		{
 			// Instantiate a new UI puzzle page and place it in this parent.
-			m_pages[i] = (UIPuzzlePage) Instantiate(m_page_prefab);
+			m_pages[i] = Instantiate(m_page_prefab);
 			m_pages[i].transform.localPosition += Vector3.right * (i * m_ui_snap_drag_panel.PageOffset);
 			m_pages[i].name = "UIPuzzlePage" + i;
 			UnityHelper.add_child_to_parent(m_pages[i].gameObject, gameObject, true);
@@ -135,7 +135,7 @@ public class PuzzleGroupUIParent : MonoBehaviour
 	protected void page_reordered_listener(UISnapDragPage page)
 	{
 		UIPuzzlePage ui_page = page as UIPuzzlePage;
-		if ((bool)ui_page)
+		if (ui_page)
 		{
 			for (int j = 0; j < ui_page.PuzzleGroupRows.Length; j++)
 			{
