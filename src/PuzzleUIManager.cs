@@ -42,8 +42,8 @@ public class PuzzleUIManager : MonoBehaviour
 	[SerializeField] private UIPlatinumRecordProgress m_platinum_record_progress_bar = null;
 	[SerializeField] private ForceDeactivate m_label_background = null;
 	[SerializeField] private UILabel m_copyright_label = null;
-	[SerializeField] private UITexture[] m_texture_array = new UITexture[4];
-	[SerializeField] private UIActionButton[] m_texture_pivots = new UIActionButton[4];
+	[SerializeField] private UITexture[] m_texture_array = new UITexture[Puzzle.NUM_PICTURES];
+	[SerializeField] private UIActionButton[] m_texture_pivots = new UIActionButton[Puzzle.NUM_PICTURES];
 	[SerializeField] private UIPlatinumButton[] m_platinum_buy_buttons = new UIPlatinumButton[3];
 
 	// The default tween player(tween where only 2 buttons are shown on screen) power button tables.
