@@ -55,23 +55,23 @@ public class RewardNotification : FourPicsNotification
 			return;
 
 
-		int val = 0;
+		int amount = 0;
 		// A missing, non-string or non-numeric value grants nothing.
-		if( !int.TryParse( custom_data[REWARD_KEY] as string, out val ) )
+		if( !int.TryParse( custom_data[REWARD_KEY] as string, out amount ) )
 			return;
 		
 		// Zero or negative amounts neither grant coins nor count toward the limit.
-		if( val <= 0 )
+		if( amount <= 0 )
 			return;
 		
 		// Finally, pass the reward
-		PowerManager.Instance.change_currency_amount( val );
+		PowerManager.Instance.change_currency_amount( amount );
 		
 		// Counted only after the coins are granted.
 		SaveSystem.set_int( REWARD_SAVE_STRING, SaveSystem.get_int( REWARD_SAVE_STRING, 0 ) + 1 );
 
 		if( s_reward_notification_awarded != null )
-			s_reward_notification_awarded( val );
+			s_reward_notification_awarded( amount );
 	}
 
 }
