@@ -92,13 +92,13 @@ public class PopupPowerPanel : PopupBase
         m_confirm_button.SetActive(m_can_afford_power && m_can_use_power);
         
         // A/B tests for the out-of-coins layout
-        Case case_a = CaseStudyManager.get_current_case_study_case("NotEnoughCoinsPopup");
+        Case layout_case = CaseStudyManager.get_current_case_study_case("NotEnoughCoinsPopup");
         // With no A/B case, sublayout A is the fallback; the others need a case name containing
         // their keyword.
-        m_out_of_coins_sublayout_a.SetActive(!m_can_afford_power && (case_a == null || case_a.m_parameter_name.Contains("Old")));
-        m_out_of_coins_sublayout_b.SetActive(!m_can_afford_power && case_a != null && case_a.m_parameter_name.Contains("Get"));
-        m_out_of_coins_sublayout_c.SetActive(!m_can_afford_power && case_a != null && case_a.m_parameter_name.Contains("Free"));
-        m_out_of_coins_sublayout_d.SetActive(!m_can_afford_power && case_a != null && case_a.m_parameter_name.Contains("Infinite"));
+        m_out_of_coins_sublayout_a.SetActive(!m_can_afford_power && (layout_case == null || layout_case.m_parameter_name.Contains("Old")));
+        m_out_of_coins_sublayout_b.SetActive(!m_can_afford_power && layout_case != null && layout_case.m_parameter_name.Contains("Get"));
+        m_out_of_coins_sublayout_c.SetActive(!m_can_afford_power && layout_case != null && layout_case.m_parameter_name.Contains("Free"));
+        m_out_of_coins_sublayout_d.SetActive(!m_can_afford_power && layout_case != null && layout_case.m_parameter_name.Contains("Infinite"));
         
         // activeSelf is checked because the parent layout may be inactive while D itself is set
         // active.
