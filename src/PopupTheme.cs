@@ -79,10 +79,6 @@ public class PopupTheme : PopupBase {
 	/// Shows the popup for the given theme and sets up its buttons.
 	/// </summary>
 	public void show(string message, Theme theme, bool goto_theme_shop) {
-		// A named constant for true; comparing with it works the same as testing can_spend
-		// directly.
-		const bool CONSTANT_TRUE = true;
-		
 		// first setup title
 		show();
 		
@@ -115,7 +111,7 @@ public class PopupTheme : PopupBase {
 	
 			bool can_spend = PowerManager.Instance.can_spend_currency_amount(m_theme_ref.Price);
 			
-			m_confirm_button.SetActive((state == Theme.State.Buyable) && can_spend == CONSTANT_TRUE);
+			m_confirm_button.SetActive((state == Theme.State.Buyable) && can_spend);
 			m_coins_button.SetActive((state == Theme.State.Buyable) && can_spend == false);
 			m_locked_button.SetActive(false);
 
