@@ -43,16 +43,14 @@ public class SoundManager : MonoBehaviour
 	
 	private void Start()
 	{
-		// 13 matches SOUNDS_SIZE. If several children share an event, the one found later wins.
-		this.m_sound_array = new SoundItem[13];
-		SoundItem[] componentsInChildren = base.gameObject.GetComponentsInChildren<SoundItem>();
-		SoundItem[] array = componentsInChildren;
+		// One slot per sound event. If several children share an event, the one found later wins.
+		this.m_sound_array = new SoundItem[(int)SoundItem.SoundEnum.SOUNDS_SIZE];
 		
-	    foreach (SoundItem soundItem in array)
+	    foreach (SoundItem sound_item in base.gameObject.GetComponentsInChildren<SoundItem>())
 	    {
-			if (soundItem.play_event != SoundItem.SoundEnum.SOUND_NONE && soundItem.play_event != SoundItem.SoundEnum.SOUNDS_SIZE)
+			if (sound_item.play_event != SoundItem.SoundEnum.SOUND_NONE && sound_item.play_event != SoundItem.SoundEnum.SOUNDS_SIZE)
 			{
-				this.m_sound_array[(int)soundItem.play_event] = soundItem;
+				this.m_sound_array[(int)sound_item.play_event] = sound_item;
 			}
 		}
 	}
@@ -87,21 +85,21 @@ public class SoundManager : MonoBehaviour
 	{
 		// Events outside the table's range, SOUND_NONE included, are ignored, as are all sounds
 		// while suppression is on.
-		if (this.m_sound_array.Length == 0 || !MathHelper.within((int)play_event, 0, 13) || SuppressSounds)
+		if (this.m_sound_array.Length == 0 || !MathHelper.within((int)play_event, 0, (int)SoundItem.SoundEnum.SOUNDS_SIZE) || SuppressSounds)
 		{
 			return;
 		}
-		SoundItem soundItem = this.m_sound_array[(int)play_event];
-		if (soundItem)
+		SoundItem sound_item = this.m_sound_array[(int)play_event];
+		if (sound_item)
 		{
-			AudioClip sound_file = soundItem.sound_file;
+			AudioClip sound_file = sound_item.sound_file;
 			if (sound_file)
 			{
-				NGUITools.PlaySound(sound_file, soundItem.volume);
+				NGUITools.PlaySound(sound_file, sound_item.volume);
 			}
 			else
 			{
-				Debug.LogWarning("No audio clip attached to sound item: " + soundItem);
+				Debug.LogWarning("No audio clip attached to sound item: " + sound_item);
 			}
 		}
 	}
