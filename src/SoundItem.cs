@@ -66,7 +66,7 @@ public class SequentialSoundItem : SoundItem
 	
 	private AudioClip m_current_sound;
 	
-	private int i;
+	private int m_next_index;
 
 	public SequentialSoundItem()
 	{
@@ -74,11 +74,11 @@ public class SequentialSoundItem : SoundItem
 
 	protected override AudioClip get_audio_clip()
 	{
-		if (i >= m_sound_files.Length)
-			i = 0;
+		if (m_next_index >= m_sound_files.Length)
+			m_next_index = 0;
 		if(m_sound_files.Length>0)
 		{
-			m_current_sound = m_sound_files[i++];
+			m_current_sound = m_sound_files[m_next_index++];
 			return m_current_sound;
 		}
 		
