@@ -522,7 +522,7 @@ public class SolutionUIManager : MonoBehaviour
             lines_of_solution = new List<string>();
         }
         Vector3 pos = Vector3.zero;
-        int i = 0;
+        int socket_index = 0;
         for( int line_of_solution_index = 0; line_of_solution_index < lines_of_solution.Count; line_of_solution_index++ ) {
             string line_of_solution = lines_of_solution[ line_of_solution_index ];
             int num_letters_in_line = 0;
@@ -541,13 +541,13 @@ public class SolutionUIManager : MonoBehaviour
             float x_pos_for_first_letter_in_line = -( m_letter_button_width * num_letters_in_line + m_horizontal_solution_letter_padding * ( num_letters_in_line - 1 )
                                                 + m_horizontal_space_width * num_spaces_in_line ) * 0.5f + m_letter_button_width * 0.5f;
             pos.x = x_pos_for_first_letter_in_line;
-            for( int letter_index = 0; letter_index < line_of_solution.Length && i < m_letter_socket_pool.Count; letter_index++ ) {
+            for( int letter_index = 0; letter_index < line_of_solution.Length && socket_index < m_letter_socket_pool.Count; letter_index++ ) {
                 if( line_of_solution[ letter_index ] != ' ' ) {
-                    create_socket_display( m_letter_socket_pool[ i ], letter_button_dropped_on_socket_event );
-                    UnityHelper.add_child_to_parent( m_letter_socket_pool[ i ].gameObject, m_solution_letter_area, false );
-                    m_letter_socket_pool[ i ].transform.localPosition = pos;
+                    create_socket_display( m_letter_socket_pool[ socket_index ], letter_button_dropped_on_socket_event );
+                    UnityHelper.add_child_to_parent( m_letter_socket_pool[ socket_index ].gameObject, m_solution_letter_area, false );
+                    m_letter_socket_pool[ socket_index ].transform.localPosition = pos;
                     pos.x += m_horizontal_solution_letter_offset;
-                    i++;
+                    socket_index++;
                 }
                 else {
                     pos.x += m_horizontal_space_width;
@@ -556,8 +556,8 @@ public class SolutionUIManager : MonoBehaviour
             pos.y -= m_vertical_solution_letter_spacing;
         }
         // Sockets beyond those just placed are parked so they no longer show.
-        for( int i2 = i; i2 < m_letter_socket_pool.Count; i2++ ) {
-            put_into_unused_pool( m_letter_socket_pool[ i2 ].gameObject );
+        for( int i = socket_index; i < m_letter_socket_pool.Count; i++ ) {
+            put_into_unused_pool( m_letter_socket_pool[ i ].gameObject );
         }
         TutorialManager.Instance.refresh_tutorial();
     }
@@ -972,7 +972,7 @@ public class SolutionUIManager : MonoBehaviour
 				return i;
 			}
 		}
-		return -1;
+		return LETTER_BUTTON_NOT_IN_SOCKET;
 	}
 
 	private UILetterSocket find_socket_that_button_is_on( UILetterButton letter_button ) {
