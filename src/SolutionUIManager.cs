@@ -69,8 +69,8 @@ public class SolutionUIManager : MonoBehaviour
     // 3 because there are no puzzles with more than 3 special characters in Songify
     private const int           NUM_SPARE_BUTTONS_FOR_SPECIAL_CHARS = 3;
     // letter button/letter socket pools
-    private List<UILetterButton> m_letter_button_pool = new List<UILetterButton>(14);
-    private List<UILetterSocket> m_letter_socket_pool = new List<UILetterSocket>(14);
+    private List<UILetterButton> m_letter_button_pool = new List<UILetterButton>(Puzzle.NUM_JUMBLED_LETTERS);
+    private List<UILetterSocket> m_letter_socket_pool = new List<UILetterSocket>(Puzzle.NUM_JUMBLED_LETTERS);
     // y-offset for puzzle ui when power buttons are on the bottom of the screen
 	private float				m_puzzle_ui_y_offset_for_center_buttons = 41.25f;
     // y-offset for solution ui when power buttons are on the bottom of the screen
@@ -109,7 +109,7 @@ public class SolutionUIManager : MonoBehaviour
     // for constructing the solution for m_solution_attempt
     private StringBuilder		m_solution_attempt_sb = new StringBuilder(14);
     // special letter buttons, with their own pool
-    private List<UILetterButton>         m_special_letter_button_pool = new List<UILetterButton>(3);
+    private List<UILetterButton>         m_special_letter_button_pool = new List<UILetterButton>(NUM_SPARE_BUTTONS_FOR_SPECIAL_CHARS);
 	#endregion
 
     #region Properties
@@ -203,7 +203,7 @@ public class SolutionUIManager : MonoBehaviour
 
         // creating our letter button and letter socket pools
         if( !m_are_button_pools_created ) {
-            for( int i = 0; i < 14; i++ ) {
+            for( int i = 0; i < Puzzle.NUM_JUMBLED_LETTERS; i++ ) {
                 create_and_add_to_pool( m_letter_button_prefab, m_letter_button_pool );
                 create_and_add_to_pool( m_letter_socket_prefab, m_letter_socket_pool );
             }
@@ -368,9 +368,9 @@ public class SolutionUIManager : MonoBehaviour
         reset_solution_attempt();
         // controls whether the solution letter area is normal, or the special blank for failing to solve
         if( does_display_flag_combo_contain_flag( flags, CreateDisplayFlags.CreateSolutionArea ) ) {
-            // The socket pool is built with 14 entries, so longer solutions get an empty solution
-            // area instead of running past the pool.
-            if( m_solution_no_spaces.Length <= 14 ) {
+            // The socket pool is built with NUM_JUMBLED_LETTERS entries, so longer solutions get an
+            // empty solution area instead of running past the pool.
+            if( m_solution_no_spaces.Length <= Puzzle.NUM_JUMBLED_LETTERS ) {
                 create_solution_area( orig_solution );
             }
             else {
