@@ -62,7 +62,7 @@ public class SolutionUIManager : MonoBehaviour
     private const int           NO_EMPTY_SPOT_IN_SOLUTION_AREA = -1;
     private const int           LETTER_BUTTON_NOT_IN_SOCKET = -1;
     // y-distance between each row of letters
-    private const float         m_vertical_solution_letter_spacing = 95.0f;
+    private const float         VERTICAL_SOLUTION_LETTER_SPACING = 95.0f;
     // how many frames to wait for anchor initialization
     private const int           NUM_FRAMES_TO_WAIT_FOR_ANCHOR_INITIALIZATION = 3;
     // number of special letter buttons to pre-create after initial creation to accommodate new puzzles
@@ -75,7 +75,7 @@ public class SolutionUIManager : MonoBehaviour
 	private float				m_puzzle_ui_y_offset_for_center_buttons = 41.25f;
     // y-offset for solution ui when power buttons are on the bottom of the screen
 	private float				m_solution_letter_area_y_offset_for_center_buttons = -35.0f;
-	private static Vector3		m_solution_letter_area_offset_for_center_buttons = Vector3.zero;
+	private static Vector3		s_solution_letter_area_offset_for_center_buttons = Vector3.zero;
     // horizontal width each letter is given
 	private float		m_solution_area_width;
     // width of the letter button
@@ -126,15 +126,15 @@ public class SolutionUIManager : MonoBehaviour
         get { return m_letter_socket_pool; }
     }
     public static Vector3 SolutionLetterAreaOffset {
-        get { return m_solution_letter_area_offset_for_center_buttons; }
+        get { return s_solution_letter_area_offset_for_center_buttons; }
     }
     public static bool ArePowerButtonsInCenter {
-        get { return m_are_power_buttons_in_center; }
+        get { return s_are_power_buttons_in_center; }
     }
     #endregion
 
     #region Static Variables
-	private static bool		m_are_power_buttons_in_center = false;
+	private static bool		s_are_power_buttons_in_center = false;
 	#endregion
 
 	#region Singleton Logic
@@ -181,8 +181,8 @@ public class SolutionUIManager : MonoBehaviour
 			UnityHelper.destroy_other_set_of_monobehaviours( m_power_buttons_center, m_power_buttons );
 			m_power_buttons = m_power_buttons_center;
 			puzzle_ui_y_offset.y = m_puzzle_ui_y_offset_for_center_buttons;
-			m_solution_letter_area_offset_for_center_buttons.y = m_solution_letter_area_y_offset_for_center_buttons;
-			m_are_power_buttons_in_center = true;
+			s_solution_letter_area_offset_for_center_buttons.y = m_solution_letter_area_y_offset_for_center_buttons;
+			s_are_power_buttons_in_center = true;
 		}
 		// One set has been destroyed by now and m_power_buttons always refers to the survivor.
 		m_power_buttons_center = null;
@@ -553,7 +553,7 @@ public class SolutionUIManager : MonoBehaviour
                     pos.x += m_horizontal_space_width;
                 }
             }
-            pos.y -= m_vertical_solution_letter_spacing;
+            pos.y -= VERTICAL_SOLUTION_LETTER_SPACING;
         }
         // Sockets beyond those just placed are parked so they no longer show.
         for( int i = socket_index; i < m_letter_socket_pool.Count; i++ ) {
