@@ -25,16 +25,16 @@ public static class TimeHelper
 
 	public const int HOURS_IN_A_DAY = 24;
 
-	private static TimeStruct m_logon_time = null;
+	private static TimeStruct s_logon_time = null;
 
 	/// <summary>
 	/// Keeps the time of the first call. Later calls are ignored.
 	/// </summary>
 	public static void register_logon_time()
 	{
-		if (m_logon_time == null)
+		if (s_logon_time == null)
 		{
-			m_logon_time = get_current_time_struct();
+			s_logon_time = get_current_time_struct();
 		}
 	}
 
@@ -125,9 +125,9 @@ public static class TimeHelper
 	/// </summary>
 	public static string get_timestamp_since_logon()
 	{
-		if (m_logon_time != null)
+		if (s_logon_time != null)
 		{
-			int seconds_since_logon = get_time_difference_in_seconds(m_logon_time);
+			int seconds_since_logon = get_time_difference_in_seconds(s_logon_time);
 			return format_time(seconds_since_logon);
 		}
 		return string.Empty;
