@@ -78,7 +78,7 @@ public class SaveStateExporter
 		// The current appendix is saved and restored around the write because
 		// save_game_state_to_file switches it on success; without the restore the A/B alternation
 		// would be lost after a backup.
-		SaveFileAppendixType original_tertiary_file_appendix = s_file_appendix_to_use;
+		SaveFileAppendixType original_file_appendix = s_file_appendix_to_use;
 
 		// Force out exporter to save to tertiary save file, regardless what was planned
 
@@ -91,7 +91,7 @@ public class SaveStateExporter
 
 		// After a successful tertiary save, switch_file_appendix_to_be_used has already moved
 		// Tertiary to Primary; this line puts back the appendix that was planned before.
-		s_file_appendix_to_use = original_tertiary_file_appendix;
+		s_file_appendix_to_use = original_file_appendix;
 	}
 
 	// Save to primary/secondaty file
@@ -172,7 +172,7 @@ public class SaveStateExporter
 				} finally {
 					if (file_writer != null)
 					{
-						((IDisposable)file_writer).Dispose();
+						file_writer.Dispose();
 					}
 				}
 
