@@ -570,31 +570,31 @@ public class SaveStateExporter
 	{
 		// Both files are read with the current 16-byte header size, so files in an older format
 		// fail the size check and count as missing.
-		uint[] first_test = read_file_header(get_save_file_path(save_file_name, SaveFileAppendixType.Primary), FILE_HEADER_SIZE);
-		uint[] second_test = read_file_header(get_save_file_path(save_file_name, SaveFileAppendixType.Secondary), FILE_HEADER_SIZE);
+		uint[] primary_header = read_file_header(get_save_file_path(save_file_name, SaveFileAppendixType.Primary), FILE_HEADER_SIZE);
+		uint[] secondary_header = read_file_header(get_save_file_path(save_file_name, SaveFileAppendixType.Secondary), FILE_HEADER_SIZE);
 
-		if (first_test != null && second_test != null)
+		if (primary_header != null && secondary_header != null)
 		{
-			uint first_id = first_test[(int)FileHeaderIndices.FileCounterIndex];
-			uint second_id = second_test[(int)FileHeaderIndices.FileCounterIndex];
+			uint primary_counter = primary_header[(int)FileHeaderIndices.FileCounterIndex];
+			uint secondary_counter = secondary_header[(int)FileHeaderIndices.FileCounterIndex];
 			// On a tie the primary file wins; a file whose header fails to read counts as absent,
 			// so a corrupt newer file falls back to the other one.
-			if (first_id >= second_id)
+			if (primary_counter >= secondary_counter)
 			{
-				return new SaveFileAppendixAndHeader(SaveFileAppendixType.Primary, first_test);
+				return new SaveFileAppendixAndHeader(SaveFileAppendixType.Primary, primary_header);
 			}
 			else
 			{
-				return new SaveFileAppendixAndHeader(SaveFileAppendixType.Secondary, second_test);
+				return new SaveFileAppendixAndHeader(SaveFileAppendixType.Secondary, secondary_header);
 			}
 		}
-		else if (first_test != null && second_test == null)
+		else if (primary_header != null && secondary_header == null)
 		{
-			return new SaveFileAppendixAndHeader(SaveFileAppendixType.Primary, first_test);
+			return new SaveFileAppendixAndHeader(SaveFileAppendixType.Primary, primary_header);
 		}
-		else if (first_test == null && second_test != null)
+		else if (primary_header == null && secondary_header != null)
 		{
-			return new SaveFileAppendixAndHeader(SaveFileAppendixType.Secondary, second_test);
+			return new SaveFileAppendixAndHeader(SaveFileAppendixType.Secondary, secondary_header);
 		}
 
 		// Check for tertiary save (worst, backup save!)
@@ -889,13 +889,13 @@ public class SaveStateExporter
 		int target_offset = 4;
 		for (int i = 0; i < value_string_list.Count; ++i)
 		{
-			uint value_to_serialize_as_uint = (uint)System.Text.Encoding.UTF8.GetByteCount(value_string_list[i]);
+			uint value_byte_count = (uint)System.Text.Encoding.UTF8.GetByteCount(value_string_list[i]);
 
-			byte_buffer = BitConverter.GetBytes(value_to_serialize_as_uint);
+			byte_buffer = BitConverter.GetBytes(value_byte_count);
 			Buffer.BlockCopy(byte_buffer, 0, serialized_data, target_offset, (int)int_data_size);
 			target_offset += 4;
 			byte[] char_array = System.Text.Encoding.UTF8.GetBytes(value_string_list[i]);
-			Buffer.BlockCopy(char_array, 0, serialized_data, target_offset, (int)value_to_serialize_as_uint);
+			Buffer.BlockCopy(char_array, 0, serialized_data, target_offset, (int)value_byte_count);
 			target_offset += char_array.Length;
 		}
 
@@ -918,15 +918,14 @@ public class SaveStateExporter
 
 	private static void deserialize_string_dictionary(Dictionary<string, string> the_dictionary, byte[] raw_save_data, ref int save_data_byte_index)
 	{
-		// Read int_array_length from first 4 bytes of metadata:
-		int int_array_byte_size = BitConverter.ToInt32(raw_save_data, save_data_byte_index);
-		// The value read here is the entry count, not a byte size; it sets how many value strings
-		// and then key strings are read.
+		// Read dictionary size from first 4 bytes of metadata:
+		int dictionary_size = BitConverter.ToInt32(raw_save_data, save_data_byte_index);
+		// The entry count sets how many value strings and then key strings are read.
 		save_data_byte_index += 4; // vs: save_data_byte_index += sizeof(int); <- we assume the sizeof a 32-bit int is 4 bytes
 
 		// Then read back the strings:
-		List<string> value_string_list = new List<string>(int_array_byte_size);
-		for (int i = 0; i < int_array_byte_size; ++i)
+		List<string> value_string_list = new List<string>(dictionary_size);
+		for (int i = 0; i < dictionary_size; ++i)
 		{
 			int string_length = BitConverter.ToInt32(raw_save_data, save_data_byte_index);
 			save_data_byte_index += 4;
@@ -940,8 +939,8 @@ public class SaveStateExporter
 		}
 
 		// Read back the strings:
-		List<string> key_string_list = new List<string>(int_array_byte_size);
-		for (int i = 0; i < int_array_byte_size; ++i)
+		List<string> key_string_list = new List<string>(dictionary_size);
+		for (int i = 0; i < dictionary_size; ++i)
 		{
 			int string_length = BitConverter.ToInt32(raw_save_data, save_data_byte_index);
 			save_data_byte_index += 4;
@@ -954,7 +953,7 @@ public class SaveStateExporter
 		}
 
 		// Create keys-values pairs:
-		for (int i = 0; i < int_array_byte_size; ++i)
+		for (int i = 0; i < dictionary_size; ++i)
 		{
 			string key_string = key_string_list[i];
 			if (the_dictionary.ContainsKey(key_string))
