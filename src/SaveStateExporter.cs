@@ -1086,16 +1086,15 @@ public class SaveStateExporter
 
 	private static BitArray get_bit_array_from_int_dictionary(Dictionary<string, int> int_dictionary, string prefix, int default_size, bool default_value = false)
 	{
-		int bytes_count = 0;
-		if (int_dictionary.TryGetValue(prefix + "len", out bytes_count))
+		int bit_count = 0;
+		if (int_dictionary.TryGetValue(prefix + "len", out bit_count))
 		{
-			if (bytes_count > 0)
+			if (bit_count > 0)
 			{
 				BitArray bit_array;
-				// The stored count is treated as a bit count; the array takes the larger of it and
-				// default_size, so an update that grows default_size still loads older shorter
-				// data.
-				if (default_size > bytes_count)
+				// The array takes the larger of the stored bit count and default_size, so an update
+				// that grows default_size still loads older shorter data.
+				if (default_size > bit_count)
 				{
 					// Don't shorten existing bit arrays that were more lengthy when they were saved.
 					bit_array = new BitArray(default_size, default_value);
@@ -1103,22 +1102,16 @@ public class SaveStateExporter
 				else
 				{
 					// When the stored data is larger (after an update), use this for the bit array size instead
-					bit_array = new BitArray(bytes_count, default_value);
+					bit_array = new BitArray(bit_count, default_value);
 				}
 				// Each stored int holds 32 bits, keyed as prefix plus a two-digit index; for
 				// example a length of 70 reads entries "00", "01" and "02" (ceil(70 / 32) = 3),
 				// and missing entries read as all-false.
-				for (int i = 0; i < Mathf.CeilToInt((float)bytes_count / 32.0f); ++i)
+				for (int i = 0; i < Mathf.CeilToInt((float)bit_count / 32.0f); ++i)
 				{
 					// Try getting dictionary entry from filesystem:
-					int dictionary_entry = 0;
-					{
-						int dictionary_entry_temp;
-						if (int_dictionary.TryGetValue(prefix + i.ToString("00"), out dictionary_entry_temp))
-						{
-							dictionary_entry = dictionary_entry_temp;
-						}
-					}
+					int dictionary_entry;
+					int_dictionary.TryGetValue(prefix + i.ToString("00"), out dictionary_entry);
 
 					// The loop stops at the array's length, so when default_size is smaller than
 					// the stored length the extra bits are never written, and when it is larger
