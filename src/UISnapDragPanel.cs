@@ -154,7 +154,7 @@ public class UISnapDragPanel : MonoBehaviour
 		// Shifts the grid left by half its width to centre it, e.g. cellWidth 40 and 5 pages gives
 		// x = -100.
 		m_page_indicator_grid.transform.localPosition = new Vector3(
-			(float) (m_page_indicator_grid.cellWidth * NumTotalPages * - 0.5f), 
+			m_page_indicator_grid.cellWidth * NumTotalPages * - 0.5f, 
 			m_page_indicator_grid.transform.localPosition.y, 
 			m_page_indicator_grid.transform.localPosition.z
 		);
@@ -174,15 +174,15 @@ public class UISnapDragPanel : MonoBehaviour
 			{
 				for(int i = m_page_indicators.Count; i < m_total_pages; i++)
 				{
-                    GameObject obj = GameObject.Instantiate(m_page_indicator_prefab) as GameObject;
-					obj.transform.parent = m_page_indicator_grid.transform;
-					obj.transform.localScale = Vector3.one;
-					m_page_indicators.Add( obj );
+                    GameObject indicator = GameObject.Instantiate(m_page_indicator_prefab) as GameObject;
+					indicator.transform.parent = m_page_indicator_grid.transform;
+					indicator.transform.localScale = Vector3.one;
+					m_page_indicators.Add( indicator );
 				}
 			}
 
 			m_page_indicator_grid.transform.localPosition = new Vector3(
-				(float) (m_page_indicator_grid.cellWidth * m_total_pages * - 0.5f), 
+				m_page_indicator_grid.cellWidth * m_total_pages * - 0.5f, 
 				m_page_indicator_grid.transform.localPosition.y, 
 				m_page_indicator_grid.transform.localPosition.z
 			);
@@ -267,7 +267,7 @@ public class UISnapDragPanel : MonoBehaviour
 		int previous_page = m_page;
 		// Clamped so out-of-range requests land on the first or last page; with zero pages this
 		// clamps to -1.
-		m_page = (int) Mathf.Clamp(page_number, 0, m_total_pages - 1);
+		m_page = Mathf.Clamp(page_number, 0, m_total_pages - 1);
 
 		SpringPanel.Begin(m_draggable_panel.gameObject, m_first_page_local_position + Vector3.left*(m_page_offset*m_page), 13);
 
