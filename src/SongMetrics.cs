@@ -334,10 +334,10 @@ public class SongMetrics : MonoBehaviour
     {
         string category = "Monetization";
         string action = "CrossPromo";
-        string val = "Promotional Game";
+        string promoted_game_key = "Promotional Game";
 
         Dictionary<string,string> dict = new Dictionary<string,string>();
-        dict.Add(val, promoted_game_name);
+        dict.Add(promoted_game_key, promoted_game_name);
 
         MetricEventData data = new MetricEventData(event_name, category, action, dict);
         Metrics.track_event(data);
