@@ -56,8 +56,8 @@ public class SocialNetworkingManager : MonoBehaviour
         {
             if (s_instance == null)
             {
-                GameObject obj = new GameObject("SocialNetworkingManager");
-                s_instance = obj.AddComponent<SocialNetworkingManager>();
+                GameObject manager_object = new GameObject("SocialNetworkingManager");
+                s_instance = manager_object.AddComponent<SocialNetworkingManager>();
 
                 s_instance.init();
                 s_instance.load_instance_data();
