@@ -105,7 +105,7 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 		m_special_ui_snap_drag_panel    = gameObject.GetComponent<UISnapDragPanel>();
 
         // Rounds up so a partial page still gets a page, e.g. 10 packs / 9 gives 2 pages.
-        m_special_ui_snap_drag_panel.NumTotalPages = Mathf.CeilToInt(PuzzleGroupManager.Instance.SpecialPuzzleGroupsTotal/9f);
+        m_special_ui_snap_drag_panel.NumTotalPages = Mathf.CeilToInt(PuzzleGroupManager.Instance.SpecialPuzzleGroupsTotal/(float)PUZZLE_GROUPS_PER_PAGE);
 
         DownloadManager4Pics.s_new_puzzle_groups_available_from_server_event += this.new_groups_need_to_be_added;
 
@@ -182,7 +182,7 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 			m_special_pages[i].PageNumber = i;
 			for (int j=0; j < m_special_pages[i].PuzzleGroupRows.Length; ++j) {
 				// First pack index of a row is page*9 + row*3, e.g. page 1 row 2 starts at 15.
-				m_special_pages[i].PuzzleGroupRows[j].init(m_main_screen_reference.puzzle_group_button_clicked, (i*9)+(j*3));
+				m_special_pages[i].PuzzleGroupRows[j].init(m_main_screen_reference.puzzle_group_button_clicked, (i*PUZZLE_GROUPS_PER_PAGE)+(j*PUZZLE_GROUPS_PER_ROW));
 			}
 		}
 	}
@@ -255,7 +255,7 @@ public class SpecialPuzzleGroupUIParent : PuzzleGroupUIParent {
 	/// pages now or on next enable.
 	/// </summary>
 	protected void new_groups_need_to_be_added() {
-		m_special_ui_snap_drag_panel.NumTotalPages = Mathf.CeilToInt(PuzzleGroupManager.Instance.SpecialPuzzleGroupsTotal/9f);
+		m_special_ui_snap_drag_panel.NumTotalPages = Mathf.CeilToInt(PuzzleGroupManager.Instance.SpecialPuzzleGroupsTotal/(float)PUZZLE_GROUPS_PER_PAGE);
 		
 		if (this.gameObject.activeInHierarchy)
 			StartCoroutine(special_create_puzzle_pages());
