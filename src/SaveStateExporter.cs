@@ -1063,13 +1063,13 @@ public class SaveStateExporter
 			int num_puzzle_groups = PuzzleGroupManager.Instance.PuzzleGroupsTotal;
 			for (int pg_id = 0; pg_id < num_puzzle_groups; ++pg_id)
 			{
-				// The size is passed as FILE_HEADER_SIZE (16), so each puzzle group counts at most
-				// 16 bits; bits past 16 in a longer stored array are dropped by the length reset
+				// One bit per puzzle, so each puzzle group counts at most NUM_PUZZLES_IN_GROUP (16)
+				// bits; bits past 16 in a longer stored array are dropped by the length reset
 				// below, and shorter arrays are padded with false.
-				BitArray puzzle_bit_array = get_bit_array_from_int_dictionary(int_dictionary, "PG_" + pg_id + "::puzzle_status", FILE_HEADER_SIZE);
-				if (puzzle_bit_array.Length != FILE_HEADER_SIZE)
+				BitArray puzzle_bit_array = get_bit_array_from_int_dictionary(int_dictionary, "PG_" + pg_id + "::puzzle_status", PuzzleGroup.NUM_PUZZLES_IN_GROUP);
+				if (puzzle_bit_array.Length != PuzzleGroup.NUM_PUZZLES_IN_GROUP)
 				{
-					puzzle_bit_array.Length = FILE_HEADER_SIZE; // NOTE: When setting length explicitly, empty bits are automatically understood as false == bit disabled..
+					puzzle_bit_array.Length = PuzzleGroup.NUM_PUZZLES_IN_GROUP; // NOTE: When setting length explicitly, empty bits are automatically understood as false == bit disabled..
 				}
 				foreach (bool puzzle_complete in puzzle_bit_array)
 				{
