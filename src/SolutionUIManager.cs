@@ -725,9 +725,9 @@ public class SolutionUIManager : MonoBehaviour
         return false;
     }
 
-    private void put_into_unused_pool( GameObject letter_button ) {
-        letter_button.gameObject.SetActive( false );
-        UnityHelper.add_child_to_parent( letter_button, m_unused_letter_pool_area, false );
+    private void put_into_unused_pool( GameObject pooled_object ) {
+        pooled_object.gameObject.SetActive( false );
+        UnityHelper.add_child_to_parent( pooled_object, m_unused_letter_pool_area, false );
     }
 
     private void set_button_into_socket( UILetterButton button, UILetterSocket socket, UILetterButton.State state, bool play_sound ) {
