@@ -22,7 +22,7 @@ public class CaseStudy
 	/// <summary>
 	/// The number of cases in this study.
 	/// </summary>
-	public int get_num_case_studies()
+	public int get_num_cases()
 	{
 		return m_cases.Count;
 	}

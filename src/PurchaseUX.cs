@@ -148,7 +148,7 @@ public class PurchaseUX : MonoBehaviour
 
 						offer_idx += winning_case_offset;
 
-						extra = cs_referenced.get_num_case_studies() - winning_case_offset - 1;
+						extra = cs_referenced.get_num_cases() - winning_case_offset - 1;
 					}
 
 				} // end of get cs_referenced
