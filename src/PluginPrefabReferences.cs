@@ -93,7 +93,7 @@ public class PluginPrefabReferences : MonoBehaviour
 	/// <summary>
 	/// Gets the load test handler prefab.
 	/// </summary>
-	public static GameObject GCLoadTesteHandler
+	public static GameObject GCLoadTestHandler
 	{
 		get { return s_instance.m_gc_load_test_handler; }
 	}
