@@ -224,14 +224,14 @@ namespace RenleRia.Leaderboards
         {
             // Users are keyed as "id:type", the same form UserHashKey and save_leaderboards
             // produce. For example, id "123" and type "fb" give "123:fb".
-            string sha = user_id + ":" + user_type;
+            string user_key = user_id + ":" + user_type;
             User result = null;
             
-            foreach(KeyValuePair<string,User> s_user in m_users_list)
+            foreach(KeyValuePair<string,User> entry in m_users_list)
             {
-                if (s_user.Key.ToString() == sha)
+                if (entry.Key.ToString() == user_key)
                 {
-                    result = s_user.Value;
+                    result = entry.Value;
                     break;
                 }
             }
@@ -249,12 +249,12 @@ namespace RenleRia.Leaderboards
             
             if (m_active_user == null)
             {
-                string sha = user_id + ":" + user_type;
+                string user_key = user_id + ":" + user_type;
 
                 m_active_user = new User();
                 m_active_user.UserId = user_id;
                 m_active_user.UserType = user_type;
-                m_users_list.Add(sha, m_active_user);
+                m_users_list.Add(user_key, m_active_user);
             }
         }
 
@@ -473,13 +473,13 @@ namespace RenleRia.Leaderboards
             // check for an active user
             if (root.ContainsKey(ACTIVE_USER_KEY))
             {
-                string user = root[ACTIVE_USER_KEY] as string;
-                if (user == null)
+                string active_user_key = root[ACTIVE_USER_KEY] as string;
+                if (active_user_key == null)
                     return;
                 // The saved active user is restored only when that user was also saved in the
                 // users table.
-                if (m_users_list.ContainsKey(user))
-                    m_active_user = m_users_list[user];
+                if (m_users_list.ContainsKey(active_user_key))
+                    m_active_user = m_users_list[active_user_key];
                 
             }
         }
@@ -625,30 +625,30 @@ namespace RenleRia.Leaderboards
                     }
                     
                     // we got a score back, so update and store it
-                    foreach (System.Collections.Hashtable r2 in score_list)
+                    foreach (System.Collections.Hashtable score_entry in score_list)
                     {
-                        if (r2.ContainsKey(SCORE_TYPE_KEY) == false)
+                        if (score_entry.ContainsKey(SCORE_TYPE_KEY) == false)
                             continue;
                         
                         int type = 0;
-                        if (Int32.TryParse(r2[SCORE_TYPE_KEY] as string, out type) == false)
+                        if (Int32.TryParse(score_entry[SCORE_TYPE_KEY] as string, out type) == false)
                             continue;
                         
                         try
                         {
                             Internal.Board board = inner_user.get_board(type);
                             
-                            if (r2.ContainsKey(SCORE_ROLLING_KEY))
-                                board.set_aggregate_score(Int32.Parse(r2[SCORE_ROLLING_KEY].ToString()), true);
+                            if (score_entry.ContainsKey(SCORE_ROLLING_KEY))
+                                board.set_aggregate_score(Int32.Parse(score_entry[SCORE_ROLLING_KEY].ToString()), true);
                             
-                            if (r2.ContainsKey(SCORE_LIFETIME_KEY))
-                                board.set_lifetime_score(Int64.Parse(r2[SCORE_LIFETIME_KEY].ToString()), true);
+                            if (score_entry.ContainsKey(SCORE_LIFETIME_KEY))
+                                board.set_lifetime_score(Int64.Parse(score_entry[SCORE_LIFETIME_KEY].ToString()), true);
                             
-                            if (r2.ContainsKey(SCORE_DAILY_KEY))
+                            if (score_entry.ContainsKey(SCORE_DAILY_KEY))
                             {
                                 // The fetched daily scores replace the board's list.
                                 List<int> scores_buffer = board.DailyScores;
-                                System.Collections.ArrayList daily_scores = r2[SCORE_DAILY_KEY] as System.Collections.ArrayList;
+                                System.Collections.ArrayList daily_scores = score_entry[SCORE_DAILY_KEY] as System.Collections.ArrayList;
                                 // This continue skips to the next score type, which also skips the
                                 // rest of this entry.
                                 if (daily_scores == null)
@@ -666,8 +666,8 @@ namespace RenleRia.Leaderboards
                                     }
                                     // A bad number throws and the catch below drops the rest of
                                     // this score type's update.
-                                    int irs = Int32.Parse(ds);
-                                    scores_buffer.Add(irs);
+                                    int daily_score = Int32.Parse(ds);
+                                    scores_buffer.Add(daily_score);
                                 }
                             }
                         }
@@ -751,12 +751,12 @@ namespace RenleRia.Leaderboards
             action.Action = LeaderAction.ScoreAction.PutScore;
             // The count is taken first so the array is sized exactly. The loop below fills it from
             // the same list, which must not change between the two steps.
-            int t = num_users_to_put();
+            int user_count = num_users_to_put();
             
-            if (t == 0)
+            if (user_count == 0)
                 return;
             
-            User[] users_to_post = new User[t];
+            User[] users_to_post = new User[user_count];
             int count = 0;
             foreach (KeyValuePair<string,User> user in m_users_list)
             {
