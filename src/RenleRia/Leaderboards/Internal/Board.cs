@@ -184,7 +184,7 @@ namespace RenleRia.Leaderboards.Internal
 		/// <returns>The board.</returns>
 		public Hashtable save_board()
 		{
-			Hashtable dummy = new Hashtable();
+			Hashtable board = new Hashtable();
 			
 			// Create scores
 			Hashtable scores = new Hashtable();
@@ -207,16 +207,16 @@ namespace RenleRia.Leaderboards.Internal
 				}
 			}
 			
-            dummy.Add(BOARD_TYPE_KEY, m_board_type);
+            board.Add(BOARD_TYPE_KEY, m_board_type);
 			
-            dummy.Add(AGGREGATE_SCORE_KEY, m_aggregate_score);
-            dummy.Add(LIFETIME_SCORE_KEY, m_lifetime_score);
-            dummy.Add(NEXT_SCORE_ID_KEY, m_next_score_id);
+            board.Add(AGGREGATE_SCORE_KEY, m_aggregate_score);
+            board.Add(LIFETIME_SCORE_KEY, m_lifetime_score);
+            board.Add(NEXT_SCORE_ID_KEY, m_next_score_id);
 			
-            dummy.Add(SCORES_KEY, scores);
+            board.Add(SCORES_KEY, scores);
 			
 			
-			return dummy;
+			return board;
 		}
 		
 		/// <summary>

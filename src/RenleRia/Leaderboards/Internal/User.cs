@@ -129,29 +129,29 @@ namespace RenleRia.Leaderboards.Internal
         /// \brief Internal method to load data into boards inside the user hash
         /// table.
         public void load_user(
-            string user_id,
+            string user_key,
             Hashtable data)
         {
-            UserHashKey = user_id;
+            UserHashKey = user_key;
 
             // check if it has the boards dictionary
             if (data.ContainsKey(BOARDS_KEY))
             {
-                Hashtable trueboard = data[BOARDS_KEY] as Hashtable;
+                Hashtable boards = data[BOARDS_KEY] as Hashtable;
 
-                if (trueboard != null)
+                if (boards != null)
                 {
-                    foreach (DictionaryEntry de in trueboard)
+                    foreach (DictionaryEntry de in boards)
                     {
-                        Board inner = null;
+                        Board board = null;
                         // Board keys are saved as strings; keys that don't parse as integers are
                         // skipped.
-                        try { inner = new Board(Int32.Parse(de.Key.ToString())); }
+                        try { board = new Board(Int32.Parse(de.Key.ToString())); }
                         catch (Exception) { continue; }
 
                         // Boards that fail to load are dropped, not kept empty.
-                        if (inner.load_board(de.Value as Hashtable) == true)
-                            m_boards.Add(inner.BoardType, inner);
+                        if (board.load_board(de.Value as Hashtable) == true)
+                            m_boards.Add(board.BoardType, board);
                     }
                 }
             }
