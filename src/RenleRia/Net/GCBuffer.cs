@@ -129,9 +129,9 @@ namespace RenleRia.Net
             m_buffer.Position = m_read_pos;
             // Returns fewer bytes than requested when less data is buffered, and the pointer moves
             // only by the amount actually read.
-            int headerSize = m_buffer.Read(buffer, offset, length);
+            int bytes_read = m_buffer.Read(buffer, offset, length);
             m_read_pos = m_buffer.Position;
-            return headerSize;
+            return bytes_read;
         }
     }
 
