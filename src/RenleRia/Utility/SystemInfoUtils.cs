@@ -60,7 +60,7 @@ namespace RenleRia.Utility
 			KVOCentral.add_observer(Manager.Instance.AttachedGameObject, 
 			                           SPEED_TEST_DONE, 
 			                           KVOCentral.NotificationTypes.MessageBroadcast, 
-			                           finish_speed_test = (message, arg2)=> {
+			                           finish_speed_test = (message, data)=> {
 
 				KVOCentral.remove_observer(Manager.Instance.AttachedGameObject, SPEED_TEST_DONE, finish_speed_test);
 				if(message != SPEED_TEST_DONE) {
@@ -68,10 +68,10 @@ namespace RenleRia.Utility
 				}
 				// Throws if the broadcast argument is null; only a boxed double reaches the
 				// notifier.
-				if(arg2.GetType() != typeof(Double)) {
+				if(data.GetType() != typeof(Double)) {
 					return;
 				}
-				notifier((Double) arg2);
+				notifier((Double) data);
 			});
 			AndroidJavaClass plugin = RenleRiaBindings.JavaObject;
 			// With no plugin the observer is removed again and the notifier is never called.
