@@ -151,17 +151,17 @@ public partial class AdSystemCore : MonoBehaviour
 	private void add_profiles()
 	{
 		UnityEngine.Object[] profiles_objects = Resources.LoadAll("AdProfiles", typeof(TextAsset));
-		foreach (TextAsset obj in profiles_objects)
+		foreach (TextAsset profile_asset in profiles_objects)
 		{
-			if (obj == null)
+			if (profile_asset == null)
 			{
 				continue;
 			}
 
 			// A later asset with the same name replaces an earlier one. Adding a duplicate key
 			// would throw.
-			remove_profile(obj.name);
-			m_profiles.Add(obj.name, obj.text);
+			remove_profile(profile_asset.name);
+			m_profiles.Add(profile_asset.name, profile_asset.text);
 		}
 	}
 
@@ -200,15 +200,15 @@ public partial class AdSystemCore : MonoBehaviour
 
 	public void request_banner(string json)
 	{
-		Hashtable hasht = JSONUtility.decode_json(json) as Hashtable;
+		Hashtable value_table = JSONUtility.decode_json(json) as Hashtable;
 		// The JSON must decode to an object with a GC_PLATFORM_NAME key. Every SDK whose identity
 		// matches gets the call. If none matches, nothing happens.
-		string platform_name = hasht["GC_PLATFORM_NAME"] as string;
+		string platform_name = value_table["GC_PLATFORM_NAME"] as string;
 		foreach (AdWrapperBase item in m_list_sdks)
 		{
 			if (item.get_identity().Equals(platform_name))
 			{
-				item.create_platform_banner(hasht);
+				item.create_platform_banner(value_table);
 			}
 		}
 	}
@@ -216,13 +216,13 @@ public partial class AdSystemCore : MonoBehaviour
 
 	public void request_interstitial(string json)
 	{
-		Hashtable hasht = JSONUtility.decode_json(json) as Hashtable;
-		string platform_name = hasht["GC_PLATFORM_NAME"] as string;
+		Hashtable value_table = JSONUtility.decode_json(json) as Hashtable;
+		string platform_name = value_table["GC_PLATFORM_NAME"] as string;
 		foreach (AdWrapperBase item in m_list_sdks)
 		{
 			if (item.get_identity().Equals(platform_name))
 			{
-				item.create_platform_interstitial(hasht);
+				item.create_platform_interstitial(value_table);
 			}
 		}
 	}
