@@ -200,14 +200,14 @@ public class InternalBanner : AdWrapperBase,  IBanner, IInputLayer
 			return true;
 		}
 
-		AppType url = m_banner_list[m_current_banner].m_url_type;
+		AppType app_type = m_banner_list[m_current_banner].m_url_type;
 
 		if (on_touched_banner_event != null) 
 		{
-			on_touched_banner_event (url);
+			on_touched_banner_event (app_type);
 		}
 
-		Metrics.track_event(new MetricEventData(url.ToString(), "Ads", "InternalBannerClicked"));
+		Metrics.track_event(new MetricEventData(app_type.ToString(), "Ads", "InternalBannerClicked"));
 		
 		// An offline tap is still tracked and consumed, but no store page opens.
 		if(!NetworkStateManager.isConnected)
@@ -215,7 +215,7 @@ public class InternalBanner : AdWrapperBase,  IBanner, IInputLayer
 			return false;
 		}
 		
-		string app_url = URLData.Instance.get_url_by_app_type(url);
+		string app_url = URLData.Instance.get_url_by_app_type(app_type);
 			
 		if(!string.IsNullOrEmpty(app_url))
 		{
