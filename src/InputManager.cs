@@ -23,17 +23,17 @@ public class InputManager : MonoBehaviour
 		{
 			if (s_instance == null)
 			{
-				GameObject new_instance = GameObject.Find(INPUT_MANAGER_NAME);
-				if (new_instance == null)
+				GameObject manager_object = GameObject.Find(INPUT_MANAGER_NAME);
+				if (manager_object == null)
 				{
-					new_instance = new GameObject(INPUT_MANAGER_NAME);
+					manager_object = new GameObject(INPUT_MANAGER_NAME);
 				}
-				s_instance = new_instance.GetComponent<InputManager>();
+				s_instance = manager_object.GetComponent<InputManager>();
 				if (s_instance == null)
 				{
-					s_instance = new_instance.AddComponent<InputManager>();
+					s_instance = manager_object.AddComponent<InputManager>();
 				}
-				GameObject.DontDestroyOnLoad(new_instance);
+				GameObject.DontDestroyOnLoad(manager_object);
 			}
 			return s_instance;
 		}
