@@ -121,7 +121,7 @@ public class CoroutineManager : MonoBehaviour
 		if(m_available_coroutines.Count == 0)
 		{
 			// The pool grows without bound, one component at a time, whenever every slot is busy.
-			m_available_coroutines.Enqueue(gameObject.AddComponent<CoroutineComponent>() as CoroutineComponent);
+			m_available_coroutines.Enqueue(gameObject.AddComponent<CoroutineComponent>());
 		}
 		CoroutineComponent component = m_available_coroutines.Dequeue();
 		m_info_to_component.Add(new CoroutineInfoKey(calling_object, coroutine_name), component);
