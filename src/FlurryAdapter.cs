@@ -53,14 +53,14 @@ public class FlurryAdapter : AdWrapperBase, IBanner, IInterstitial
 
 	void IInterstitial.show(string placement_alias)
 	{
-		add_banner_mapping(placement_alias, FlurryAdTypes.Interstitial);
+		add_space_mapping(placement_alias, FlurryAdTypes.Interstitial);
 		load_ad_internal(placement_alias, FlurryAdTypes.Interstitial);
 	}
 
 	void IInterstitial.cache(string placement_alias)
 	{
 		m_caching_interstitial = true;
-		add_banner_mapping(placement_alias, FlurryAdTypes.Interstitial);
+		add_space_mapping(placement_alias, FlurryAdTypes.Interstitial);
 		load_ad_internal(placement_alias, FlurryAdTypes.Interstitial);
 	}
 
@@ -79,7 +79,7 @@ public class FlurryAdapter : AdWrapperBase, IBanner, IInterstitial
 			return false;
 		}
 		m_banner_placement = params_in;
-		add_banner_mapping(m_banner_placement, FlurryAdTypes.Banner);
+		add_space_mapping(m_banner_placement, FlurryAdTypes.Banner);
 		load_ad_internal(m_banner_placement, FlurryAdTypes.Banner);
 
 		return true;
@@ -188,7 +188,7 @@ public class FlurryAdapter : AdWrapperBase, IBanner, IInterstitial
 		}
 	}
 
-	private void add_banner_mapping(string placement, FlurryAdTypes ad_type)
+	private void add_space_mapping(string placement, FlurryAdTypes ad_type)
 	{
 		FlurryAdTypes type;
 		if (!m_space_to_ad_type.TryGetValue(placement, out type))
@@ -310,14 +310,14 @@ public class FlurryAdapter : AdWrapperBase, IBanner, IInterstitial
 	
 // -------------- Private Helper Methods ------------- //
 
-	private void load_ad_internal(string space, FlurryAdTypes placement)
+	private void load_ad_internal(string space, FlurryAdTypes ad_type)
 	{
-		FlurryAndroid.fetchAdsForSpace (space, convert_enum (placement));
+		FlurryAndroid.fetchAdsForSpace (space, convert_enum (ad_type));
 	}
 
-	private void display_ad_internal (string space, FlurryAdTypes placement)
+	private void display_ad_internal (string space, FlurryAdTypes ad_type)
 	{
-		FlurryAndroid.displayAd(space, convert_enum(placement), TIMEOUT_MILLISECONDS);
+		FlurryAndroid.displayAd(space, convert_enum(ad_type), TIMEOUT_MILLISECONDS);
 	}
 
 	private FlurryAdPlacement convert_enum (FlurryAdTypes ad_type)
