@@ -12,9 +12,9 @@ public class GCChartboostInterstitialAndroid
 	{
 		if(s_plugin == null)
 		{
-			using (AndroidJavaClass player = new AndroidJavaClass("com.dalratec.GCChartboostAndroid"))
+			using (AndroidJavaClass plugin_class = new AndroidJavaClass("com.dalratec.GCChartboostAndroid"))
 			{
-				s_plugin = player.CallStatic<AndroidJavaObject>("instance");
+				s_plugin = plugin_class.CallStatic<AndroidJavaObject>("instance");
 			}
 		}
 		return s_plugin;

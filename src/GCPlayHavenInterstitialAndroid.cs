@@ -12,9 +12,9 @@ public class GCPlayHavenInterstitialAndroid
 	{
 		if(s_plugin == null)
 		{
-			using (AndroidJavaClass player = new AndroidJavaClass("com.dalratec.GCPlayHavenAndroid"))
+			using (AndroidJavaClass plugin_class = new AndroidJavaClass("com.dalratec.GCPlayHavenAndroid"))
 			{
-				s_plugin = player.CallStatic<AndroidJavaObject>("instance");
+				s_plugin = plugin_class.CallStatic<AndroidJavaObject>("instance");
 			}
 		}
 		return s_plugin;
